@@ -3,7 +3,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using DrasaZo.GameStateManagement;
+using GameStateManagement;
 
 namespace DrasaZo
 {

@@ -25,5 +25,6 @@ namespace DrasaZo
         HintOuch,
         HintOut,
         HintEject,
+        Up_Arrow = 7,
     }
 }

@@ -3,7 +3,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using AvatarCustomAnimation;
 
 #endregion
 namespace DrasaZo
@@ -24,7 +23,7 @@ namespace DrasaZo
         /// Rotation is in degrees; a rotation of 0 fires along +Y, and 90 degrees fires along -X
         /// because forward is (-sin, cos).
         /// </summary>
-        public void New(float x, float y, float z, float accX, float accY, float rotation, float vel, float barrelSize, BulletType bullType, BaseObject playerSource, Vector4 sourceColour, int target)
+        public void New(float x, float y, float z, float accX, float accY, float rotation, float vel, float barrelSize, BulletType bullType, BaseObject playerSource, Vector4 sourceColour, int target = -1)
         {
             // When the pool is full the shot is silently discarded rather than replacing an older
             // bullet.

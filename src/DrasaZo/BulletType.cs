@@ -15,6 +15,8 @@ namespace DrasaZo
         Rocket,
         HeatSeeker,
         Mine,
-        Flare
+        Flare,
+        Gun,
+        BeamGun
     }
 }

@@ -29,9 +29,9 @@ namespace DrasaZo
 
         public PlayerInput GetInput(float deltaTime, ControlType controlType, PlayerIndex playerIndex, PlayerObject player, bool overrideGameState)
         {
-            // A player whose state is Dead or above takes replayed ghost inputs unless
+            // A player whose state is Finished or above takes replayed ghost inputs unless
             // overrideGameState is set.
-            if (controlType == ControlType.GhostBasedAI || ((overrideGameState == false) && (player.state >= PlayerState.Dead)))
+            if (controlType == ControlType.GhostBasedAI || ((overrideGameState == false) && (player.state >= GameState.Finished)))
             {
                 PlayerInput p = GameStateManagement.ScreenManager.colMan.trackGhost.data.GetInputs(deltaTime, player);
                 return p;

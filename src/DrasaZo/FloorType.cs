@@ -23,6 +23,7 @@ namespace DrasaZo
         Pickup,
         Ambient1,
         Ambient2,
-        Ambient3
+        Ambient3,
+        PickupBalls
     }
 }

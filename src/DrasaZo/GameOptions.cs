@@ -178,10 +178,10 @@ namespace DrasaZo
 
         public void CycleItemMode()
         {
-            // Any value past Finite wraps back to Shop.
+            // Any value past Off wraps back to Shop.
             ItemsMode++;
             {
-                if (ItemsMode > ItemMode.Finite)
+                if (ItemsMode > ItemMode.Off)
                     ItemsMode = ItemMode.Shop;
             }
         }

@@ -1,7 +1,6 @@
 #region Using Statements
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using AvatarCustomAnimation;
 using Microsoft.Xna.Framework.Content;
 
 #endregion

@@ -5,15 +5,6 @@ using Microsoft.Xna.Framework.Storage;
 
 namespace DrasaZo
 {
-    /// <summary>
-    /// Name and description shown for a fighter.
-    /// </summary>
-    public struct Fighter
-    {
-        public string name;
-        public String description;
-
-    }
     class Loader
     {
 

@@ -37,6 +37,7 @@ namespace DrasaZo
         PenaltiesOn,
         WTAOff,
         WTAOn,
-        Infected
+        Infected,
+        FeedbackButton
     }
 }

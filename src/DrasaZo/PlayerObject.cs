@@ -724,7 +724,7 @@ namespace DrasaZo
                 // packet is the ghost's lap time divided by the packet count, e.g. 60 s over 600
                 // packets gives 0.1 s each, so 0.5 s at delta 1 moves five packets on from
                 // onTrackIndex.
-                float dVal = onTrackIndex + ((float)(onTrackTime * perfomanceDelta) / (data.LapTime.TotalSeconds / data.LapData.Count));
+                float dVal = onTrackIndex + (float)((onTrackTime * perfomanceDelta) / (data.LapTime.TotalSeconds / data.LapData.Count));
                 // The fractional part blends between this packet and the next, so the AI moves
                 // smoothly between recorded samples.
                 float lerp = dVal - (int)dVal;

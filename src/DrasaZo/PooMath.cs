@@ -10,6 +10,8 @@ namespace DrasaZo
     /// </summary>
     public class PooMath
     {
+        public const int ANGLECOUNT = PlayerCollection.colours;
+
         /// <summary>
         /// Calculates the Sin of an angle given in Radians
         /// </summary>

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 
 using GameStateManagement;
-using AvatarCustomAnimation;
 
 
 #endregion

@@ -19,6 +19,7 @@ namespace DrasaZo
         public const float bX = 200.0f;
         public const float bY = 200.0f;
         public const float gravity = -25.4f;
+        public const int GALDALORHEADS = PlayerCollection.heads - 1;
         public GameOptions options;
 
         public float sSpaceX;

@@ -26,7 +26,7 @@ namespace GameStateManagement
                 index++;
 
             }
-            MenuEntries.Add(new MenuEntry("Back", true, DrasaZo.MenuGraphic.TitleMenuBack, 2, 1, () => OnCancel()));      
+            MenuEntries.Add(new MenuEntry("Back", true, DrasaZo.MenuGraphic.Back, 2, 1, () => OnCancel()));      
         }
 
         public override void LoadGraphicsContent(bool loadAllContent)

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using GameStateManagement;
-using XmlContent;
 using DrasaZo;
 
 namespace GameStateManagement
@@ -36,10 +35,10 @@ namespace GameStateManagement
 		{
 		
 			// Create our menu entries.
-			MenuEntries.Add(new MenuEntry("250cc", true, false, MenuGraphic.ManBanedge, 0, 0,() => DoSelectEntry()));
-			MenuEntries.Add(new MenuEntry("500cc", true, ScreenManager.colMan.options.CCLocked(1), MenuGraphic.NinjaBanana, 1, 0,() => DoSelectEntry()));
-			MenuEntries.Add(new MenuEntry("1000cc", true, ScreenManager.colMan.options.CCLocked(2), MenuGraphic.Mombie, 2, 0,() => DoSelectEntry()));
-			MenuEntries.Add(new MenuEntry("Back", true, MenuGraphic.Backspace, 2, 1, () => OnCancel()));
+			MenuEntries.Add(new MenuEntry("250cc", true, false, MenuGraphic.CC250, 0, 0,() => DoSelectEntry()));
+			MenuEntries.Add(new MenuEntry("500cc", true, ScreenManager.colMan.options.CCLocked(1), MenuGraphic.CC500, 1, 0,() => DoSelectEntry()));
+			MenuEntries.Add(new MenuEntry("1000cc", true, ScreenManager.colMan.options.CCLocked(2), MenuGraphic.CC1000, 2, 0,() => DoSelectEntry()));
+			MenuEntries.Add(new MenuEntry("Back", true, MenuGraphic.Back, 2, 1, () => OnCancel()));
 			// Restores the last chosen class as the highlight; this needs CCClass values to stay
 			// within the first three entries.
 			selectedEntry = (int)ScreenManager.colMan.options.Class;

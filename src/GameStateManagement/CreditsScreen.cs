@@ -48,6 +48,7 @@ namespace GameStateManagement
         bool introPlayed = false;
 
         Thread loadingThread;
+        volatile bool stopLoading;
 
         const int splashCount = 14;
 
@@ -124,7 +125,7 @@ namespace GameStateManagement
 
             ThreadStart threadStart = delegate
             {
-                for (int i = 1; i < texs.Length; i++)
+                for (int i = 1; i < texs.Length && !stopLoading; i++)
                 {
                     texs[i] = content.Load<Texture2D>("Content/Credits/" + i);
 
@@ -213,7 +214,7 @@ namespace GameStateManagement
             // Stops the background load if it is still running before the screen exits.
             if (loadingThread != null)
             {
-                loadingThread.Abort();
+                stopLoading = true;
             }
             ExitScreen();
         }

@@ -24,7 +24,7 @@ namespace GameStateManagement
             GameOptions options = ScreenManager.colMan.options;
             
             MenuEntries.Add(new MenuEntry("Send", true, MenuGraphic.FeedbackButton, 3, 0, () => SendFeedback()));
-            MenuEntries.Add(new MenuEntry("Back", true, MenuGraphic.BackButton, 3, 1, () => OnCancel()));
+            MenuEntries.Add(new MenuEntry("Back", true, MenuGraphic.Back, 3, 1, () => OnCancel()));
             
             Viewport viewport = ScreenManager.colMan.device.Viewport;
             

@@ -21,6 +21,7 @@ namespace GameStateManagement
         private static int _loadedSteps = 0;
         private List<InstructionStep> _steps;
         private Thread loadingThread;
+        private volatile bool stopLoading;
 
         public HowToPlayScreen()
         {
@@ -60,7 +61,7 @@ namespace GameStateManagement
             {
                 // This starts at 1 because page 0 is already loaded. _loadedSteps goes up only
                 // after a page finishes loading, so it never counts a page that is half loaded.
-                for (int i = 1; i < _steps.Count; ++i)
+                for (int i = 1; i < _steps.Count && !stopLoading; ++i)
                 {
                     _steps[i].LoadContent(content);
                     ++_loadedSteps;
@@ -137,7 +138,7 @@ namespace GameStateManagement
             // returning to the main menu.
             if (loadingThread != null)
             {
-                loadingThread.Abort();
+                stopLoading = true;
             }
             ScreenManager.AddScreen(new MainMenuScreen());
             ExitScreen();

@@ -18,10 +18,10 @@ namespace GameStateManagement
             ScreenManager.MenuCrums.Clear();
             // The grid coordinates put Play, Instructions, Options and Credits in row 0, with Exit
             // under Credits.
-            MenuEntries.Add(new MenuEntry("Play", true, MenuGraphic.ImgPlay, 0, 0, () => PlayGame()));
+            MenuEntries.Add(new MenuEntry("Play", true, MenuGraphic.Play, 0, 0, () => PlayGame()));
             MenuEntries.Add(new MenuEntry("Instructions", true, MenuGraphic.Instructions, 1, 0, 
                 () => LoadingScreen.Load(() => new HowToPlayScreen(), true)));
-            MenuEntries.Add(new MenuEntry("Options", true, MenuGraphic.ImgOptions, 2, 0, () => 
+            MenuEntries.Add(new MenuEntry("Options", true, MenuGraphic.Options, 2, 0, () => 
                 ScreenManager.AddScreen(new OptionsMenuScreen())));
             MenuEntries.Add(new MenuEntry("Credits", true, MenuGraphic.Credits, 3, 0, () =>
                 ScreenManager.AddScreen(new CreditsScreen())));

@@ -51,6 +51,14 @@ namespace GameStateManagement
             : this(name, true, false, null, -1, -1, doExecute)
         { }
 
+        public MenuEntry(string name, bool isEnabled, MenuGraphic graphic, int posX, int posY, Action doExecute)
+            : this(name, isEnabled, false, graphic, posX, posY, doExecute)
+        { }
+
+        public MenuEntry(string name, bool isEnabled, bool isTrialLocked, MenuGraphic graphic, int posX, int posY, Action doExecute)
+            : this(name, isEnabled, isTrialLocked, () => (int)graphic, posX, posY, doExecute)
+        { }
+
         public MenuEntry(string name, bool isEnabled, Func<int> getTexture, int posX, int posY, Action doExecute)
             : this(name, isEnabled, false, getTexture, posX, posY, doExecute)
         { }

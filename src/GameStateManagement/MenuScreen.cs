@@ -61,6 +61,11 @@ namespace GameStateManagement
             TransitionOffTime = TimeSpan.FromSeconds(0.5);
         }
 
+        public MenuScreen(string menuTitle)
+            : this()
+        {
+        }
+
 
         /// <summary>
         /// Gets the list of menu entries, so derived classes can add

@@ -1,7 +1,6 @@
 #region Using Statements
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using AvatarCustomAnimation;
 using GameStateManagement;
 using DrasaZo;
 #endregion
@@ -21,12 +20,12 @@ namespace GameStateManagement
         public ModeMenuScreen()
         {
             // Create our menu entries.
-            MenuEntries.Add(new MenuEntry("Race", true, MenuGraphic.Race, 0, 0, () => DoRace()));
+            MenuEntries.Add(new MenuEntry("Race", true, MenuGraphic.RaceSeries, 0, 0, () => DoRace()));
             // The fourth and fifth arguments look like menu grid column and row; each entry sits
             // in its own column on row 0.
             MenuEntries.Add(new MenuEntry("Battle", true, MenuGraphic.Battle, 1, 0, () => DoBattle()));
             MenuEntries.Add(new MenuEntry("Drag", true, MenuGraphic.Drag, 2, 0, () => DoDrag()));
-            MenuEntries.Add(new MenuEntry("Infection", true, MenuGraphic.Infection, 3, 0, () => DoInfected()));
+            MenuEntries.Add(new MenuEntry("Infection", true, MenuGraphic.Infected, 3, 0, () => DoInfected()));
         }
 
         #endregion

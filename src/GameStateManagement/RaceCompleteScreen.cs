@@ -3,7 +3,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using AvatarCustomAnimation;
 using Microsoft.Xna.Framework.Storage;
 using DrasaZo;
 #endregion

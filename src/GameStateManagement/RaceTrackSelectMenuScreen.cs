@@ -10,8 +10,8 @@ namespace GameStateManagement
         /// </summary>
         public RaceTrackSelectMenuScreen() 
         {
-            MenuEntries.Add(new MenuEntry("Random Track", true, DrasaZo.MenuGraphic.TrackSelection, 0, 0, () => DoRandom()));
-            MenuEntries.Add(new MenuEntry("Select Track", true, DrasaZo.MenuGraphic.Series, 1, 0, () => DoSelectTrack()));
+            MenuEntries.Add(new MenuEntry("Random Track", true, DrasaZo.MenuGraphic.Random, 0, 0, () => DoRandom()));
+            MenuEntries.Add(new MenuEntry("Select Track", true, DrasaZo.MenuGraphic.RaceSeries, 1, 0, () => DoSelectTrack()));
             // Laps shows a texture chosen at draw time, so the label follows CycleLapCount.
             MenuEntries.Add(new MenuEntry("Laps", true, () => GameStateManagement.ScreenManager.colMan.options.GetLapsTexture(), 0, 1, () => GameStateManagement.ScreenManager.colMan.options.CycleLapCount()));
             MenuEntries.Add(new MenuEntry("Back", true, DrasaZo.MenuGraphic.Back, 1, 1, () => OnCancel()));

@@ -358,7 +358,7 @@ namespace GameStateManagement
 
             spriteBatch.Draw(blankTexture,
                              new Rectangle(0, 0, viewport.Width, viewport.Height),
-                             new Color(0, 0, 0, (byte)alpha));
+                             new Color(0, 0, 0, alpha));
 
             spriteBatch.End();
         }
@@ -386,7 +386,7 @@ namespace GameStateManagement
         }
 
         /// <summary>
-        /// The thread is aborted only while IsLoading is set.
+        /// The thread is waited for only while IsLoading is set.
         /// </summary>
         public static void ExitGame()
         {
@@ -394,7 +394,7 @@ namespace GameStateManagement
             {
                 if (loadingThread != null)
                 {
-                    loadingThread.Abort();
+                    loadingThread.Join();
                 }
             }
         }

@@ -20,9 +20,9 @@ namespace GameStateManagement
             // exit path must go through it to keep the trail in step.
             ScreenManager.MenuCrums.Add("Single Player");
 
-            MenuEntries.Add(new MenuEntry("Race Series", true, MenuGraphic.GraphRes, 5, 0,
+            MenuEntries.Add(new MenuEntry("Race Series", true, MenuGraphic.RaceSeries, 5, 0,
                 delegate { DoRace(); }));
-            MenuEntries.Add(new MenuEntry("Single Race", true, MenuGraphic.Race, 1, 0,
+            MenuEntries.Add(new MenuEntry("Single Race", true, MenuGraphic.RaceSeries, 1, 0,
                 delegate { DoSingleRace(); }));
             MenuEntries.Add(new MenuEntry("Time Trial", true, MenuGraphic.TimeTrial, 2, 0,
   delegate { DoTimeTrial(); }));
@@ -31,7 +31,7 @@ namespace GameStateManagement
             MenuEntries.Add(new MenuEntry("Items", true, delegate { return ScreenManager.colMan.options.GetItemTexture(); }, 0, 1, delegate { ScreenManager.colMan.options.CycleItemMode(); }));
             MenuEntries.Add(new MenuEntry("Laps", true, delegate { return ScreenManager.colMan.options.GetLapsTexture(); }, 1, 1, delegate { ScreenManager.colMan.options.CycleLapCount(); }));
 
-            MenuEntries.Add(new MenuEntry("Back", true, MenuGraphic.BackArrow, 2, 1, delegate { OnCancel(); }));
+            MenuEntries.Add(new MenuEntry("Back", true, MenuGraphic.Back, 2, 1, delegate { OnCancel(); }));
         }
 
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
