@@ -46,6 +46,11 @@ namespace DrasaZo
                 else
                 {
                     this.body = body;
+                    // A body made before its object (a floor's) gets the object as its owner.
+                    if (body.owner == null)
+                    {
+                        body.owner = this;
+                    }
                 }
             }
             updateLev = UpdateLevel.physics;
