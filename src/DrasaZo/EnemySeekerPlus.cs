@@ -8,16 +8,16 @@ using Xna = Microsoft.Xna.Framework;
 
 namespace DrasaZo
 {
-    public class EnemyMover : EnemyObject
+    public class EnemySeekerPlus : EnemyObject
     {
         /// <summary>
         /// Small enemy, size 0.5, that starts moving with the given acceleration and dies in one
         /// hit.
         /// </summary>
-        public EnemyMover(
+        public EnemySeekerPlus(
             float accX, float accY, float rotZ,
             Matrix[] bones)
-            : base(new Vector2(.5f), rotZ, 1, bones)
+            : base(new Vector2(.5f), rotZ, (int)EnemyType.SeekerPlus, bones)
         {
             this.accX = accX;
             this.accY = accY;

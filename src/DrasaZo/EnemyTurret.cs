@@ -5,15 +5,15 @@ using GameStateManagement;
 
 namespace DrasaZo
 {
-    public class EnemyShooter : EnemyObject
+    public class EnemyTurret : EnemyObject
     {
         float shotCount1;
         float shootRate1;
         
 
         float shotVel;
-        public EnemyShooter(float accX, float accY,float rotZ, float shotRate, float shotVel, Matrix[] bones)
-            : base(new Vector2(.5f), rotZ,3, bones)
+        public EnemyTurret(float accX, float accY,float rotZ, float shotRate, float shotVel, Matrix[] bones)
+            : base(new Vector2(.5f), rotZ,(int)EnemyType.Turret, bones)
         {
             this.accX = accX;
             this.accY = accY;
