@@ -48,7 +48,7 @@ namespace DrasaZo
         /// </summary>
         public static void SaveLevel<T>(string level, Position<T>[] positions, int count, string extension)
         {
-            BinaryWriter bw = new BinaryWriter(File.Open("Content\\Maps\\" + level + "."+extension, FileMode.Create));
+            BinaryWriter bw = new BinaryWriter(File.Open(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content", "Maps", level + "." + extension), FileMode.Create));
 
             for (int i = 0; i < count; i++)
             {
