@@ -149,6 +149,41 @@ namespace DrasaZo
             decDiffuse = decorationEffect.Parameters["diffuseTexture"];
             decLightPos = decorationEffect.Parameters["lightPos"];
         }
+
+        /// <summary>
+        /// Loads one track's look and ground data, all named Content\BackGrounds\&lt;prefix&gt; plus:
+        /// "Tex" the ground texture, "Friction" the ground data (R friction, G above 0 on the
+        /// track, B the AI item zone), "Map" the minimap, "Sky" the backdrop, "Dec" the decoration
+        /// model with its texture "DecTex", and "WallTex" and "WallInnerTex" for the wall models.
+        /// Tex and Friction are read back into trackData and frictionData, so they must be
+        /// square, uncompressed Color textures, Friction at least as large as Tex.
+        /// </summary>
+        public void LoadLevel(string filePrefix)
+        {
+            string name = @"Content\BackGrounds\" + filePrefix;
+
+            TrackTexture = content.Load<Texture2D>(name + "Tex");
+            trackData = new Color[TrackTexture.Width * TrackTexture.Height];
+            TrackTexture.GetData(trackData);
+
+            // A fresh copy also drops the oil that AddOil wrote into the last level's data.
+            frictionTexture = content.Load<Texture2D>(name + "Friction");
+            frictionData = new Color[frictionTexture.Width * frictionTexture.Height];
+            frictionTexture.GetData(frictionData);
+
+            trackMapTexture = content.Load<Texture2D>(name + "Map");
+            sky = content.Load<Texture2D>(name + "Sky");
+            levelDecModel = content.Load<Model>(name + "Dec");
+            levelDecTexture = content.Load<Texture2D>(name + "DecTex");
+            wallTexture = content.Load<Texture2D>(name + "WallTex");
+            wallInnerTexture = content.Load<Texture2D>(name + "WallInnerTex");
+
+            diffuseTexParam.SetValue(TrackTexture);
+            frictionTextureParam.SetValue(frictionTexture);
+            decDiffuse.SetValue(levelDecTexture);
+            basicEffect.Parameters["DiffuseTexture"].SetValue(wallInnerTexture);
+            wallEffect.Parameters["DiffuseTexture"].SetValue(wallTexture);
+        }
         
 
         /// <summary>
