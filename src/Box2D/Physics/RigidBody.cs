@@ -33,6 +33,10 @@ namespace Box2D.Physics
         /// against moving bodies.
         /// </summary>
         public bool moving;
+        /// <summary>
+        /// Mirrors the owner's DoesGravity, which is gravity on z (BaseObject.DoGravity); the
+        /// world applies none in its plane.
+        /// </summary>
         public bool doesGravity;
         public int playerNumber;
         public BodyType bodyType;
@@ -43,6 +47,12 @@ namespace Box2D.Physics
 
         internal float invMass;
         internal float invI;
+        /// <summary>
+        /// Velocities that push overlapping bodies apart within one step; they move the body but
+        /// are dropped after the step, so position correction never adds to its real motion.
+        /// </summary>
+        internal Vector2 biasVelocity;
+        internal float biasAngularVelocity;
         /// <summary>
         /// Order of addition to the world; fixes which body of a pair is body1.
         /// </summary>

@@ -130,9 +130,11 @@ namespace Box2D.Physics
             {
                 if (body.moving)
                 {
-                    body.position += dt * body.velocity;
-                    body.rotation += dt * body.angularVelocity;
+                    body.position += dt * (body.velocity + body.biasVelocity);
+                    body.rotation += dt * (body.angularVelocity + body.biasAngularVelocity);
                 }
+                body.biasVelocity = Vector2.Zero;
+                body.biasAngularVelocity = 0.0f;
             }
         }
 
@@ -284,7 +286,6 @@ namespace Box2D.Physics
                     {
                         mergedContacts[i].Pn = old.contacts[j].Pn;
                         mergedContacts[i].Pt = old.contacts[j].Pt;
-                        mergedContacts[i].Pnb = old.contacts[j].Pnb;
                         break;
                     }
                 }
@@ -462,8 +463,10 @@ namespace Box2D.Physics
                 kTangent += body1.invI * (MathPhysics.Dot(r1, r1) - rt1 * rt1) + body2.invI * (MathPhysics.Dot(r2, r2) - rt2 * rt2);
                 c.massTangent = 1.0f / kTangent;
 
-                // Overlap past the allowance is pushed out over the next steps.
+                // Overlap past the allowance is pushed out over the next steps, through the bias
+                // velocities; Pnb sums this step's bias impulses.
                 c.bias = -biasFactor * invDt * Math.Min(0.0f, c.separation + allowedPenetration);
+                c.Pnb = 0.0f;
 
                 // Warm start with last step's impulses.
                 Vector2 p = c.Pn * c.normal + c.Pt * tangent;
@@ -489,7 +492,7 @@ namespace Box2D.Physics
                 // Normal impulse, kept non-negative in total so bodies are only ever pushed apart.
                 Vector2 dv = body2.velocity + MathPhysics.Cross(body2.angularVelocity, c.r2) - body1.velocity - MathPhysics.Cross(body1.angularVelocity, c.r1);
                 float vn = MathPhysics.Dot(dv, c.normal);
-                float dPn = c.massNormal * (-vn + c.bias);
+                float dPn = c.massNormal * (-vn);
                 float pn0 = c.Pn;
                 c.Pn = Math.Max(pn0 + dPn, 0.0f);
                 dPn = c.Pn - pn0;
@@ -499,6 +502,19 @@ namespace Box2D.Physics
                 body1.angularVelocity -= body1.invI * MathPhysics.Cross(c.r1, pn);
                 body2.velocity += body2.invMass * pn;
                 body2.angularVelocity += body2.invI * MathPhysics.Cross(c.r2, pn);
+
+                // Position correction impulse on the bias velocities alone.
+                Vector2 dvb = body2.biasVelocity + MathPhysics.Cross(body2.biasAngularVelocity, c.r2) - body1.biasVelocity - MathPhysics.Cross(body1.biasAngularVelocity, c.r1);
+                float dPnb = c.massNormal * (-MathPhysics.Dot(dvb, c.normal) + c.bias);
+                float pnb0 = c.Pnb;
+                c.Pnb = Math.Max(pnb0 + dPnb, 0.0f);
+                dPnb = c.Pnb - pnb0;
+
+                Vector2 pnb = dPnb * c.normal;
+                body1.biasVelocity -= body1.invMass * pnb;
+                body1.biasAngularVelocity -= body1.invI * MathPhysics.Cross(c.r1, pnb);
+                body2.biasVelocity += body2.invMass * pnb;
+                body2.biasAngularVelocity += body2.invI * MathPhysics.Cross(c.r2, pnb);
 
                 // Friction impulse, limited in total by friction times the normal impulse.
                 dv = body2.velocity + MathPhysics.Cross(body2.angularVelocity, c.r2) - body1.velocity - MathPhysics.Cross(body1.angularVelocity, c.r1);
