@@ -11,23 +11,22 @@ namespace BelbeTro.Tests
     /// <summary>
     /// The physics world as the race uses it, with bodies owned by the game's own objects. The
     /// objects find the world through ScreenManager.colMan, so each test builds a fresh
-    /// CollectionManager on the GraphicsDevice of one shared, never-run MonoGame Game (under
-    /// Xvfb); no content is loaded.
+    /// CollectionManager on the shared test device (a never-run MonoGame Game under Xvfb); no
+    /// content is loaded.
     /// </summary>
-    public class PhysicsTests
+    public class PhysicsTests : IClassFixture<ContentDevice>
     {
         const float dt = 1f / 60f;
-        static Game game;
+        readonly ContentDevice device;
 
-        static CollectionManager NewColMan()
+        public PhysicsTests(ContentDevice device)
         {
-            if (game == null)
-            {
-                game = new Game();
-                var graphics = new GraphicsDeviceManager(game);
-                ((IGraphicsDeviceManager)graphics).CreateDevice();
-            }
-            ScreenManager.colMan = new CollectionManager(null, game, game.GraphicsDevice, 1280, 720);
+            this.device = device;
+        }
+
+        CollectionManager NewColMan()
+        {
+            ScreenManager.colMan = new CollectionManager(null, device.Game, device.Device, 1280, 720);
             return ScreenManager.colMan;
         }
 
@@ -40,8 +39,8 @@ namespace BelbeTro.Tests
         }
 
         /// <summary>
-        /// A kart with the body PlayerObject.ResetPhysics gives it (that method also needs the
-        /// car list and the kart's wheels and head), on a 1 x 2 chassis.
+        /// A kart with the body PlayerObject.ResetPhysics gives it (that method also shows the
+        /// kart's wheels and head, which a bare kart lacks), on a 1 x 2 chassis.
         /// </summary>
         static PlayerObject Kart(CollectionManager colMan, int number, float x, float y)
         {
