@@ -10,6 +10,8 @@ texture DiffuseTexture;
 sampler DiffuseSampler = sampler_state
 {
     Texture = <DiffuseTexture>;
+    AddressU = Wrap;
+    AddressV = Wrap;
 };
 
 struct VSInput

@@ -10,6 +10,8 @@ texture diffuseTexture;
 sampler DiffuseSampler = sampler_state
 {
     Texture = <diffuseTexture>;
+    AddressU = Wrap;
+    AddressV = Wrap;
 };
 
 struct VSInput

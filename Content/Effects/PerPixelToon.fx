@@ -22,6 +22,8 @@ texture CelMap;
 sampler DiffuseSampler = sampler_state
 {
     Texture = <DiffuseTexture>;
+    AddressU = Wrap;
+    AddressV = Wrap;
 };
 
 sampler CelSampler = sampler_state

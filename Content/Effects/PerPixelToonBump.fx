@@ -23,6 +23,8 @@ texture frictionTexture;
 sampler DiffuseSampler = sampler_state
 {
     Texture = <diffuseTexture>;
+    AddressU = Wrap;
+    AddressV = Wrap;
 };
 
 sampler BumpSampler = sampler_state

@@ -9,6 +9,8 @@ texture diffuseTexture;
 sampler DiffuseSampler = sampler_state
 {
     Texture = <diffuseTexture>;
+    AddressU = Wrap;
+    AddressV = Wrap;
 };
 
 struct VSInput

@@ -9,6 +9,8 @@ texture DiffuseTexture;
 sampler DiffuseSampler = sampler_state
 {
     Texture = <DiffuseTexture>;
+    AddressU = Wrap;
+    AddressV = Wrap;
 };
 
 struct VSInput

@@ -5,7 +5,6 @@ using GameStateManagement;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Graphics.PackedVector;
 using Xunit;
 
 /// <summary>
@@ -53,47 +52,26 @@ public class EffectTests : IClassFixture<EffectTests.Device>, IDisposable
 
     private enum Input { Model, Instanced, Particle, Sprite }
 
-    private struct Particle
+    // Every asset spelling the code loads, the techniques it picks by index, the vertices it draws with and the
+    // parameters it sets, each with the C# type it sets it with: m Matrix, v2/v3/v4 Vector2/3/4, f float,
+    // i int, b bool, t Texture2D.
+    private static readonly (string Names, int Techniques, Input Input, string Parameters)[] Effects =
     {
-        public Short2 Corner;
-        public Vector3 Position;
-        public Vector3 Velocity;
-        public Color Random;
-        public float Time;
-        public Color Color;
-    }
-
-    // Every asset spelling the code loads, the techniques it picks by index, the parameters it sets (with the
-    // C# type it sets them with) and the vertices it draws with.
-    private static readonly (string[] Names, int Techniques, Input Input, (string, object)[] Parameters)[] Effects =
-    {
-        (new[] { "Content\\Shaders\\basiceffect" }, 1, Input.Model,
-            new (string, object)[] { ("WorldViewProj", Matrix.Identity), ("diffuseTexture", null), ("Saturation", 1f) }),
-        (new[] { "Content\\Shaders\\basiceffect2", @"content\shaders\basiceffect2" }, 1, Input.Model,
-            new (string, object)[] { ("World", Matrix.Identity), ("ViewProj", Matrix.Identity), ("DiffuseTexture", null) }),
-        (new[] { "Content\\Shaders\\BasicEffectWithColour" }, 1, Input.Model,
-            new (string, object)[] { ("World", Matrix.Identity), ("ViewProj", Matrix.Identity), ("DiffuseTexture", null), ("Colour", Vector4.One) }),
-        (new[] { "Content\\Shaders\\PerPixelToon", "content\\Shaders\\PerPixelToon" }, 5, Input.Model,
-            new (string, object)[] { ("World", Matrix.Identity), ("ViewProj", Matrix.Identity), ("DiffuseTexture", null), ("CelMap", null),
-                ("LightPos", Vector4.One), ("MaxHeight", 1f), ("AniVector", 0.5f), ("Saturation", 1f), ("MaskOutputColour", Vector4.One), ("IsMasked", true) }),
-        (new[] { @"content\shaders\PerPixelToonBump" }, 1, Input.Model,
-            new (string, object)[] { ("World", Matrix.Identity), ("ViewProj", Matrix.Identity), ("lightPos", Vector4.One), ("MaxHeight", 1), ("AniVector", 0),
-                ("Saturation", 1f), ("bumpTexture", null), ("skidTexture", null), ("diffuseTexture", null), ("frictionTexture", null), ("screenWidth", 320), ("screenHeight", 180) }),
-        (new[] { @"content\shaders\PerPixel" }, 1, Input.Model,
-            new (string, object)[] { ("World", Matrix.Identity), ("ViewProj", Matrix.Identity), ("lightPos", Vector4.One), ("diffuseTexture", null) }),
-        (new[] { "Content\\Shaders\\InstancedModelBasic" }, 1, Input.Instanced,
-            new (string, object)[] { ("ViewProj", Matrix.Identity), ("DiffuseTexture", null) }),
-        (new[] { "Content\\Shaders\\InstancedModelToon" }, 1, Input.Instanced,
-            new (string, object)[] { ("ViewProj", Matrix.Identity), ("DiffuseTexture", null), ("CelMap", null), ("LightPos", Vector4.One), ("MaxHeight", 1f), ("AniVector", 0.5f) }),
-        (new[] { "Content\\Shaders\\InstancedModelToonWithAnimation" }, 5, Input.Instanced,
-            new (string, object)[] { ("ViewProj", Matrix.Identity), ("DiffuseTexture", null), ("CelMap", null), ("LightPos", Vector4.One), ("MaxHeight", 1f), ("AniVector", 0.5f) }),
-        (new[] { "Content\\Shaders\\SpriteBatchMasking" }, 1, Input.Sprite, new (string, object)[0]),
-        (new[] { "Content/Shaders/LomoEffect" }, 1, Input.Sprite,
-            new (string, object)[] { ("GrainMap", null), ("VignettingMap", null), ("Tile", Vector2.One), ("TileOffset", Vector2.Zero) }),
-        (new[] { "Content/Shaders/ParticleEffect" }, 1, Input.Particle,
-            new (string, object)[] { ("View", Matrix.Identity), ("Projection", Matrix.Identity), ("ViewportScale", Vector2.One), ("CurrentTime", 1f),
-                ("Duration", 2f), ("DurationRandomness", 0f), ("Gravity", Vector3.Zero), ("EndVelocity", 1f), ("MinColor", Vector4.One),
-                ("MaxColor", Vector4.One), ("RotateSpeed", Vector2.Zero), ("StartSize", Vector2.One), ("EndSize", Vector2.One), ("Texture", null) }),
+        ("Content\\Shaders\\basiceffect", 1, Input.Model, "WorldViewProj:m diffuseTexture:t Saturation:f"),
+        ("Content\\Shaders\\basiceffect2 content\\shaders\\basiceffect2", 1, Input.Model, "World:m ViewProj:m DiffuseTexture:t"),
+        ("Content\\Shaders\\BasicEffectWithColour", 1, Input.Model, "World:m ViewProj:m DiffuseTexture:t Colour:v4"),
+        ("Content\\Shaders\\PerPixelToon content\\Shaders\\PerPixelToon", 5, Input.Model,
+            "World:m ViewProj:m DiffuseTexture:t CelMap:t LightPos:v4 MaxHeight:f AniVector:f Saturation:f MaskOutputColour:v4 IsMasked:b"),
+        ("content\\shaders\\PerPixelToonBump", 1, Input.Model, "World:m ViewProj:m lightPos:v4 MaxHeight:i AniVector:i Saturation:f " +
+            "bumpTexture:t skidTexture:t diffuseTexture:t frictionTexture:t screenWidth:i screenHeight:i"),
+        ("content\\shaders\\PerPixel", 1, Input.Model, "World:m ViewProj:m lightPos:v4 diffuseTexture:t"),
+        ("Content\\Shaders\\InstancedModelBasic", 1, Input.Instanced, "ViewProj:m DiffuseTexture:t"),
+        ("Content\\Shaders\\InstancedModelToon", 1, Input.Instanced, "ViewProj:m DiffuseTexture:t CelMap:t LightPos:v4 MaxHeight:f AniVector:f"),
+        ("Content\\Shaders\\InstancedModelToonWithAnimation", 5, Input.Instanced, "ViewProj:m DiffuseTexture:t CelMap:t LightPos:v4 MaxHeight:f AniVector:f"),
+        ("Content\\Shaders\\SpriteBatchMasking", 1, Input.Sprite, ""),
+        ("Content/Shaders/LomoEffect", 1, Input.Sprite, "GrainMap:t VignettingMap:t Tile:v2 TileOffset:v2"),
+        ("Content/Shaders/ParticleEffect", 1, Input.Particle, "View:m Projection:m ViewportScale:v2 CurrentTime:f Duration:f DurationRandomness:f " +
+            "Gravity:v3 EndVelocity:f MinColor:v4 MaxColor:v4 RotateSpeed:v2 StartSize:v2 EndSize:v2 Texture:t"),
     };
 
     [Fact]
@@ -101,30 +79,32 @@ public class EffectTests : IClassFixture<EffectTests.Device>, IDisposable
     {
         foreach (var e in Effects)
         {
-            foreach (string name in e.Names)
+            foreach (string name in e.Names.Split(' '))
             {
                 Effect effect = _d.Content.Load<Effect>(name);
-                foreach (var (parameter, value) in e.Parameters)
+                foreach (string spec in e.Parameters.Split(' ', StringSplitOptions.RemoveEmptyEntries))
                 {
-                    EffectParameter p = effect.Parameters[parameter];
-                    Assert.True(p != null, name + " lacks " + parameter);
-                    switch (value ?? _d.White)
+                    string[] nameAndType = spec.Split(':');
+                    EffectParameter p = effect.Parameters[nameAndType[0]];
+                    Assert.True(p != null, name + " lacks " + nameAndType[0]);
+                    // MonoGame throws InvalidCastException when the declared type does not take the value.
+                    switch (nameAndType[1])
                     {
-                        case Matrix m: p.SetValue(m); break;
-                        case Vector4 v4: p.SetValue(v4); break;
-                        case Vector3 v3: p.SetValue(v3); break;
-                        case Vector2 v2: p.SetValue(v2); break;
-                        case float f: p.SetValue(f); break;
-                        case int i: p.SetValue(i); break;
-                        case bool b: p.SetValue(b); break;
-                        case Texture2D t: p.SetValue(t); break;
+                        case "m": p.SetValue(Matrix.Identity); break;
+                        case "v4": p.SetValue(Vector4.One); break;
+                        case "v3": p.SetValue(Vector3.Zero); break;
+                        case "v2": p.SetValue(Vector2.One); break;
+                        case "f": p.SetValue(1f); break;
+                        case "i": p.SetValue(1); break;
+                        case "b": p.SetValue(true); break;
+                        default: p.SetValue(_d.White); break;
                     }
                 }
                 Assert.Equal(e.Techniques, effect.Techniques.Count);
                 foreach (EffectTechnique technique in effect.Techniques)
                 {
                     effect.CurrentTechnique = technique;
-                    Draw(effect, e.Input);
+                    Render(() => Draw(effect, e.Input));
                 }
             }
         }
@@ -132,71 +112,55 @@ public class EffectTests : IClassFixture<EffectTests.Device>, IDisposable
 
     private void Draw(Effect effect, Input input)
     {
-        G.SetRenderTarget(_d.Target);
-        G.Clear(Color.Black);
         if (input == Input.Sprite)
         {
             var batch = new SpriteBatch(G);
             batch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.LinearClamp, DepthStencilState.Default, RasterizerState.CullNone, effect);
             batch.Draw(_d.White, new Rectangle(8, 8, 48, 48), Color.White);
             batch.End();
+            return;
         }
-        else if (input == Input.Particle)
+        VertexBuffer particles = null;
+        if (input == Input.Particle)
         {
+            // Zeroed particles have no size: only that the shaders compile and link is at stake here.
             var decl = (VertexDeclaration)typeof(CollectionManager).Assembly.GetType("DrasaZo.ParticleVertex").GetField("VertexDeclaration").GetValue(null);
-            var corners = new[] { new Short2(-1, -1), new Short2(1, -1), new Short2(1, 1), new Short2(-1, 1) };
-            var particles = Array.ConvertAll(corners, c => new Particle { Corner = c, Position = Vector3.Zero, Velocity = Vector3.UnitX, Random = Color.White, Time = 0, Color = Color.White });
-            var vb = new VertexBuffer(G, decl, 4, BufferUsage.WriteOnly);
-            vb.SetData(particles);
-            G.SetVertexBuffer(vb);
-            G.Indices = QuadIndices();
-            foreach (EffectPass pass in effect.CurrentTechnique.Passes)
-            {
-                pass.Apply();
-                G.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, 2);
-            }
+            particles = new VertexBuffer(G, decl, 4, BufferUsage.WriteOnly);
+            particles.SetData(new byte[4 * decl.VertexStride]);
         }
-        else
-        {
-            var instances = new VertexTypeInstancingData[] { new VertexTypeInstancingData { Transform = Matrix.Identity, Colour = Vector4.One, Saturation = 1 } };
-            DrawQuad(effect, input == Input.Instanced ? instances : null);
-        }
-        G.SetRenderTarget(null);
-    }
-
-    private IndexBuffer QuadIndices()
-    {
-        var ib = new IndexBuffer(G, IndexElementSize.SixteenBits, 6, BufferUsage.WriteOnly);
-        ib.SetData(new short[] { 0, 1, 2, 0, 2, 3 });
-        return ib;
+        var instance = new VertexTypeInstancingData { Transform = Matrix.Identity, Colour = Vector4.One, Saturation = 1 };
+        DrawQuad(effect, input == Input.Instanced ? new[] { instance } : null, particles);
     }
 
     /// <summary>
-    /// An 8 x 8 quad about the model origin, facing up (+Z), bound as ModelCollection binds a mesh part, or with
-    /// an instance stream as InstancedModelCollection.DrawModelHardwareInstancing binds it.
+    /// vb, or an 8 x 8 quad about the model origin facing up (+Z), bound as ModelCollection binds a mesh part, or
+    /// with an instance stream as InstancedModelCollection.DrawModelHardwareInstancing binds it.
     /// </summary>
-    private void DrawQuad(Effect effect, VertexTypeInstancingData[] instances)
+    private void DrawQuad(Effect effect, VertexTypeInstancingData[] instances, VertexBuffer vb = null)
     {
-        var vb = new VertexBuffer(G, VertexPositionNormalTexture.VertexDeclaration, 4, BufferUsage.WriteOnly);
-        vb.SetData(new[]
+        if (vb == null)
         {
-            new VertexPositionNormalTexture(new Vector3(-4, -4, 0), Vector3.UnitZ, new Vector2(0, 1)),
-            new VertexPositionNormalTexture(new Vector3(4, -4, 0), Vector3.UnitZ, new Vector2(1, 1)),
-            new VertexPositionNormalTexture(new Vector3(4, 4, 0), Vector3.UnitZ, new Vector2(1, 0)),
-            new VertexPositionNormalTexture(new Vector3(-4, 4, 0), Vector3.UnitZ, new Vector2(0, 0)),
-        });
+            vb = new VertexBuffer(G, VertexPositionNormalTexture.VertexDeclaration, 4, BufferUsage.WriteOnly);
+            vb.SetData(new[]
+            {
+                new VertexPositionNormalTexture(new Vector3(-4, -4, 0), Vector3.UnitZ, new Vector2(0, 1)),
+                new VertexPositionNormalTexture(new Vector3(4, -4, 0), Vector3.UnitZ, new Vector2(1, 1)),
+                new VertexPositionNormalTexture(new Vector3(4, 4, 0), Vector3.UnitZ, new Vector2(1, 0)),
+                new VertexPositionNormalTexture(new Vector3(-4, 4, 0), Vector3.UnitZ, new Vector2(0, 0)),
+            });
+        }
         G.RasterizerState = RasterizerState.CullNone;
         G.DepthStencilState = DepthStencilState.Default;
         G.BlendState = BlendState.AlphaBlend;
-        G.Indices = QuadIndices();
-        DynamicVertexBuffer instanceBuffer = null;
+        G.Indices = new IndexBuffer(G, IndexElementSize.SixteenBits, 6, BufferUsage.WriteOnly);
+        G.Indices.SetData(new short[] { 0, 1, 2, 0, 2, 3 });
         if (instances == null)
         {
             G.SetVertexBuffer(vb, 0);
         }
         else
         {
-            instanceBuffer = new DynamicVertexBuffer(G, VertexTypeInstancingData.VertexDeclaration, instances.Length, BufferUsage.WriteOnly);
+            var instanceBuffer = new DynamicVertexBuffer(G, VertexTypeInstancingData.VertexDeclaration, instances.Length, BufferUsage.WriteOnly);
             G.SetVertexBuffer(null);
             instanceBuffer.SetData(instances, 0, instances.Length, SetDataOptions.Discard);
             G.SetVertexBuffers(new VertexBufferBinding(vb, 0, 0), new VertexBufferBinding(instanceBuffer, 0, 1));
