@@ -378,7 +378,7 @@ namespace DrasaZo
             StorageContainer container = null;
             if (isAIGhost)
             {
-                bw = new BinaryWriter(File.Open("Content\\maps\\" + fileName, FileMode.Create));
+                bw = new BinaryWriter(File.Open(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content", "maps", fileName), FileMode.Create));
             }
             else
             {
@@ -440,7 +440,7 @@ namespace DrasaZo
 
             if (isAIGhost)
             {
-                var info = new FileInfo("Content\\maps\\" + fileName);
+                var info = new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content", "maps", fileName));
                 if (!info.Exists)
                 {
                     //needed to count laps
