@@ -31,7 +31,16 @@ public sealed class ContentDevice : IDisposable
     }
 }
 
-public class ContentTests : IClassFixture<ContentDevice>
+/// <summary>
+/// The test classes that share one ContentDevice: one Game for all of them, disposed once.
+/// </summary>
+[CollectionDefinition("Device")]
+public class DeviceCollection : ICollectionFixture<ContentDevice>
+{
+}
+
+[Collection("Device")]
+public class ContentTests
 {
     private readonly ContentDevice _d;
 

@@ -14,7 +14,8 @@ namespace BelbeTro.Tests
     /// CollectionManager on the shared test device (a never-run MonoGame Game under Xvfb); no
     /// content is loaded.
     /// </summary>
-    public class PhysicsTests : IClassFixture<ContentDevice>
+    [Collection("Device")]
+    public class PhysicsTests
     {
         const float dt = 1f / 60f;
         readonly ContentDevice device;
