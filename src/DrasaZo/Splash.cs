@@ -67,7 +67,7 @@ namespace DrasaZo
             float toRot,
             Color colour,
             Func<Texture2D> getTex,
-            string text = null)
+            string text = "")
         {
             IsMasked = isMasked;
 

@@ -113,7 +113,8 @@ namespace GameStateManagement
         {
             ScreenManager.IsLoading = false;
 
-            
+            // The menu goes on first, so that the sign-in question stays above it and takes the input.
+            ScreenManager.AddScreen(new MainMenuScreen());
             if (!ScreenManager.colMan.options.BypassStorage
                 && (ScreenManager.colMan.storageDevice == null || !ScreenManager.colMan.storageDevice.IsConnected))
             {
@@ -126,12 +127,11 @@ namespace GameStateManagement
                 }
             }
             ExitScreen();
-            
-            ScreenManager.AddScreen(new MainMenuScreen());
         }
         void SignInMessageBoxAccepted(object sender, EventArgs e)
         {
             Guide.ShowSignIn(4, false);
+            ScreenManager.colMan.options.LookupProfileData();
         }
         void SignInMessageBoxCancelled(object sender, EventArgs e)
         {

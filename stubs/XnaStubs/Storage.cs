@@ -23,7 +23,7 @@ namespace Microsoft.Xna.Framework.Storage
         public static IAsyncResult BeginShowSelector(AsyncCallback callback, object state)
         {
             string title = (Assembly.GetEntryAssembly() ?? typeof(StorageDevice).Assembly).GetName().Name;
-            string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), title);
+            string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), title);
             return Complete(new StorageDevice(root), callback, state);
         }
 
