@@ -28,6 +28,23 @@ namespace DrasaZo
         }
 
         /// <summary>
+        /// Keeps where each wheel is in the world, for the next frame's ground test, skid marks
+        /// and dirt.
+        /// </summary>
+        public override void Update(float deltaTime)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                WheelObject wheel = objects[i] as WheelObject;
+                wheel.frontLOldPos = wheel.frontL.Translation;
+                wheel.frontROldPos = wheel.frontR.Translation;
+                wheel.BackLOldPos = wheel.backL.Translation;
+                wheel.BackROldPos = wheel.backR.Translation;
+            }
+            base.Update(deltaTime);
+        }
+
+        /// <summary>
         /// Draws the four wheels of every visible kart in each human player's viewport.
         /// </summary>
         public override void Draw()

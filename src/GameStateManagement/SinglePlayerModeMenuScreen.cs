@@ -20,7 +20,7 @@ namespace GameStateManagement
             // exit path must go through it to keep the trail in step.
             ScreenManager.MenuCrums.Add("Single Player");
 
-            MenuEntries.Add(new MenuEntry("Race Series", true, MenuGraphic.RaceSeries, 5, 0,
+            MenuEntries.Add(new MenuEntry("Race Series", true, MenuGraphic.RaceSeries, 0, 0,
                 delegate { DoRace(); }));
             MenuEntries.Add(new MenuEntry("Single Race", true, MenuGraphic.RaceSeries, 1, 0,
                 delegate { DoSingleRace(); }));
