@@ -1,0 +1,251 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using BelbeTro;
+using DrasaZo;
+using GameStateManagement;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+
+/// <summary>
+/// One real Game1 for the whole test run (under Xvfb), driven frame by frame at 60 frames a simulated
+/// second, with a keyboard that the tests press. It is never disposed: disposing a Game shuts OpenAL down
+/// for the rest of the process.
+/// </summary>
+static class GameRunner
+{
+    public const float FrameTime = 1f / 60f;
+
+    static Game1 game;
+    static CollectionManager colMan;
+    static readonly List<Keys> keys = new List<Keys>();
+    static TimeSpan total;
+
+    /// <summary>
+    /// Whether the start asked to sign in (it was answered yes).
+    /// </summary>
+    public static bool SignInAsked;
+
+    static readonly MethodInfo doUpdate = typeof(Game).GetMethod("DoUpdate", BindingFlags.Instance | BindingFlags.NonPublic);
+    static readonly MethodInfo doDraw = typeof(Game).GetMethod("DoDraw", BindingFlags.Instance | BindingFlags.NonPublic);
+    // Runs what other threads queued for this one, as the game loop does after each frame (content that
+    // the credits and instructions load in the background).
+    static readonly MethodInfo runQueued = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.NonPublic);
+
+    /// <summary>
+    /// Saves go to a folder of this run, not to the user's.
+    /// </summary>
+    public static readonly string DataHome = Path.Combine(Path.GetTempPath(), "BelbeTroTests" + Environment.ProcessId);
+
+    /// <summary>
+    /// The game after its start: the load screen has run its steps and the main menu is up.
+    /// Other tests build their own collection managers, so the game's is put back each time.
+    /// </summary>
+    public static Game1 Game
+    {
+        get
+        {
+            if (game == null)
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
+                game = new Game1();
+                game.RunOneFrame();
+                typeof(Keyboard).GetMethod("SetKeys", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { keys });
+                colMan = null;
+                Until(() => ScreenManager.colMan != null && Screen<MainMenuScreen>() != null && Top.ScreenState == ScreenState.Active, 600);
+                colMan = ScreenManager.colMan;
+                // The first start asks to sign in, above the menu: yes.
+                SignInAsked = Top is MessageBoxScreen;
+                if (SignInAsked)
+                {
+                    Press(Keys.Enter);
+                    Until(() => Top is MainMenuScreen && Top.ScreenState == ScreenState.Active, 300);
+                }
+            }
+            ScreenManager.colMan = colMan;
+            return game;
+        }
+    }
+
+    public static ScreenManager Screens
+    {
+        get { return game.Components.OfType<ScreenManager>().First(); }
+    }
+
+    /// <summary>
+    /// The topmost screen of that type on the stack, or null.
+    /// </summary>
+    public static T Screen<T>() where T : GameScreen
+    {
+        return Screens.GetScreens().OfType<T>().LastOrDefault();
+    }
+
+    public static GameScreen Top
+    {
+        get { return Screens.GetScreens().Last(); }
+    }
+
+    /// <summary>
+    /// Runs frames, drawing every tenth and the last.
+    /// </summary>
+    public static void Frames(int count)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            Frame(i % 10 == 9 || i == count - 1);
+        }
+    }
+
+    public static void Seconds(float seconds)
+    {
+        Frames((int)(seconds / FrameTime));
+    }
+
+    /// <summary>
+    /// Runs frames until the condition holds; fails after maxFrames.
+    /// </summary>
+    public static void Until(Func<bool> condition, int maxFrames)
+    {
+        for (int i = 0; !condition(); i++)
+        {
+            if (i >= maxFrames)
+                throw new TimeoutException("Not reached in " + maxFrames + " frames; top screen " + Top.GetType().Name);
+            Frame(i % 10 == 9);
+        }
+        Frame(true);
+    }
+
+    static void Frame(bool draw)
+    {
+        TimeSpan step = TimeSpan.FromSeconds(FrameTime);
+        total += step;
+        GameTime time = new GameTime(total, step);
+        doUpdate.Invoke(game, new object[] { time });
+        if (draw)
+            doDraw.Invoke(game, new object[] { time });
+        runQueued.Invoke(null, null);
+    }
+
+    /// <summary>
+    /// Presses and releases the keys together, a frame each.
+    /// </summary>
+    public static void Press(params Keys[] pressed)
+    {
+        keys.AddRange(pressed);
+        Frame(false);
+        foreach (Keys key in pressed)
+            keys.Remove(key);
+        Frame(false);
+    }
+
+    /// <summary>
+    /// Holds the keys down until Release.
+    /// </summary>
+    public static void Hold(params Keys[] held)
+    {
+        keys.AddRange(held.Where(k => !keys.Contains(k)));
+    }
+
+    public static void Release(params Keys[] released)
+    {
+        foreach (Keys key in released)
+            keys.Remove(key);
+    }
+
+    /// <summary>
+    /// Back to a fresh main menu, with Play selected, as the podium leaves for it.
+    /// </summary>
+    public static MainMenuScreen ToMainMenu()
+    {
+        Game1 g = Game;
+        colMan.options.Stop();
+        foreach (GameScreen screen in Screens.GetScreens())
+            Screens.RemoveScreen(screen);
+        colMan.options.State = GameState.PlayerSelect;
+        Screens.AddScreen(new BackgroundScreen());
+        Screens.AddScreen(new MainMenuScreen());
+        Until(() => Top is MainMenuScreen && Top.ScreenState == ScreenState.Active, 300);
+        return (MainMenuScreen)Top;
+    }
+
+    /// <summary>
+    /// From the main menu: Play, then the keyboard joins (holding Enter), keeps its driver, picks the
+    /// kart that many steps to the right and is ready. The one-player mode menu comes up.
+    /// </summary>
+    public static void JoinKeyboardPlayer(int kartSteps)
+    {
+        ToMainMenu();
+        Press(Keys.Enter);
+        Until(() => Top is PlayerSelectScreen && Top.ScreenState == ScreenState.Active, 300);
+        Hold(Keys.Enter);
+        Frames(5);
+        Release(Keys.Enter);
+        Frames(2);
+        Press(Keys.Enter);
+        for (int i = 0; i < kartSteps; i++)
+            Press(Keys.Right);
+        Press(Keys.Enter);
+        Until(() => Top is SinglePlayerModeMenuScreen && Top.ScreenState == ScreenState.Active, 300);
+    }
+
+    /// <summary>
+    /// Drives the kart with the arrow keys along the track's racing line (its B-class AI ghost),
+    /// frame by frame, until the condition holds; fails after maxFrames.
+    /// </summary>
+    public static void Drive(PlayerObject kart, Func<bool> until, int maxFrames)
+    {
+        GhostData line = new GhostData();
+        GhostData.LoadGhost("B", colMan.options.CurrentLevel.FilePrefix, line, true);
+        List<Vector2> points = line.LapData.Select(p => new Vector2(p.Position.X, p.Position.Y)).ToList();
+        Hold(Keys.Up);
+        for (int i = 0; !until(); i++)
+        {
+            if (i >= maxFrames)
+                throw new TimeoutException("Not reached in " + maxFrames + " frames of driving; kart at " + kart.position);
+            Vector2 pos = new Vector2(kart.position.X, kart.position.Y);
+            int nearest = 0;
+            for (int p = 1; p < points.Count; p++)
+            {
+                if (Vector2.DistanceSquared(points[p], pos) < Vector2.DistanceSquared(points[nearest], pos))
+                    nearest = p;
+            }
+            Vector2 toTarget = points[(nearest + 30) % points.Count] - pos;
+            // Forward is (-sin, cos) of the body's rotation; Left turns it one way, Right the other.
+            Vector2 forward = new Vector2(-(float)Math.Sin(kart.body.rotation), (float)Math.Cos(kart.body.rotation));
+            float cross = forward.X * toTarget.Y - forward.Y * toTarget.X;
+            Release(Keys.Left, Keys.Right);
+            if (cross > 0.1f * toTarget.Length())
+                Hold(Keys.Left);
+            else if (cross < -0.1f * toTarget.Length())
+                Hold(Keys.Right);
+            Frame(i % 10 == 9);
+        }
+        Release(Keys.Up, Keys.Left, Keys.Right);
+    }
+
+    /// <summary>
+    /// From a track's loading: the keyboard player walks through the shop (Enter on each slot),
+    /// waits out the countdown and drives until it has finished the race.
+    /// </summary>
+    public static PlayerObject RaceToTheFinish()
+    {
+        Until(() => Top is GameplayScreen && colMan.Shop.IsActive, 900);
+        PlayerObject me = colMan.players.InPartyHumanPlayers[0];
+        while (me.inShop)
+            Press(Keys.Enter);
+        Until(() => colMan.options.State == GameState.Race, 600);
+        Drive(me, () => me.state >= GameState.Finished, 60 * 60 * colMan.options.LapCount);
+        return me;
+    }
+
+    /// <summary>
+    /// Presses the key once the top screen is of that type and fully on.
+    /// </summary>
+    public static void PressOn<T>(Keys key) where T : GameScreen
+    {
+        Until(() => Top is T && Top.ScreenState == ScreenState.Active, 600);
+        Press(key);
+    }
+}

@@ -1,0 +1,290 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using DrasaZo;
+using GameStateManagement;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+/// <summary>
+/// The jobs of the game, run the way a player runs them: one real Game1, driven with the keyboard.
+/// </summary>
+[Collection("Game")]
+public class JobTests
+{
+    static CollectionManager ColMan
+    {
+        get { return ScreenManager.colMan; }
+    }
+
+    /// <summary>
+    /// The storage folder of a container: the stand-in names the device after the program, here the test host.
+    /// </summary>
+    static string Container(string name)
+    {
+        return Path.Combine(GameRunner.DataHome, Assembly.GetEntryAssembly().GetName().Name, name);
+    }
+
+    static string[] EntryNames(MenuScreen menu)
+    {
+        var entries = (System.Collections.Generic.IList<MenuEntry>)typeof(MenuScreen)
+            .GetProperty("MenuEntries", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
+        return entries.Select(e => e.Name).ToArray();
+    }
+
+    [Fact]
+    public void StartLoadsAsksToSignInAndShowsTheMainMenu()
+    {
+        GameRunner.ToMainMenu();
+
+        Assert.True(GameRunner.SignInAsked);
+        Assert.Single(Gamer.SignedInGamers);
+        Assert.True(ColMan.storageDevice.IsConnected);
+        Assert.True(Directory.Exists(Container("BelbeTroWTPlaytest")));
+        Assert.Equal(new[] { "Play", "Instructions", "Options", "Credits", "Exit" }, EntryNames(GameRunner.Screen<MainMenuScreen>()));
+        Assert.True(ColMan.isTrial);
+        Assert.Equal(3, ColMan.options.Tracks.RaceCups.Count);
+    }
+
+    [Fact]
+    public void InstructionsPageForwardAndBackThenLeave()
+    {
+        GameRunner.ToMainMenu();
+        GameRunner.Press(Keys.Right);
+        GameRunner.Press(Keys.Enter);
+        GameRunner.Until(() => GameRunner.Top is HowToPlayScreen && GameRunner.Top.ScreenState == ScreenState.Active, 600);
+        GameRunner.Seconds(1.5f);
+
+        // Eight pages: three on and one back, so six more go past the last one.
+        for (int i = 0; i < 3; i++)
+            GameRunner.Press(Keys.Right);
+        GameRunner.Press(Keys.Left);
+        for (int i = 0; i < 5; i++)
+            GameRunner.Press(Keys.Right);
+        Assert.False(GameRunner.Screen<HowToPlayScreen>().IsExiting);
+        GameRunner.Press(Keys.Right);
+        Assert.True(GameRunner.Screen<HowToPlayScreen>().IsExiting);
+        GameRunner.Until(() => GameRunner.Top is MainMenuScreen && GameRunner.Top.ScreenState == ScreenState.Active, 300);
+    }
+
+    [Fact]
+    public void CreditsRollUntilAKey()
+    {
+        GameRunner.ToMainMenu();
+        for (int i = 0; i < 3; i++)
+            GameRunner.Press(Keys.Right);
+        GameRunner.Press(Keys.Enter);
+        GameRunner.Until(() => GameRunner.Top is CreditsScreen, 60);
+        GameRunner.Seconds(7);
+        Assert.True(GameRunner.Top is CreditsScreen);
+        GameRunner.Press(Keys.Enter);
+        GameRunner.Until(() => GameRunner.Top is MainMenuScreen && GameRunner.Top.ScreenState == ScreenState.Active, 300);
+    }
+
+    [Fact]
+    public void OptionsSetVolumesOverscanClearAwardsAndSaveOnlyWhenBought()
+    {
+        GameOptions options = ColMan.options;
+        string save = Path.Combine(Container("BelbeTroWTPlaytest"), "savegame.sav");
+        File.Delete(save);
+        options.Tracks.RaceCups[1].Awards[2] = Award.Silver;
+        float music = options.MusicVolume, sfx = options.SFXVolume;
+        int safeX = CollectionManager.safeX, safeY = CollectionManager.safeY;
+
+        GameRunner.ToMainMenu();
+        GameRunner.Press(Keys.Right);
+        GameRunner.Press(Keys.Right);
+        GameRunner.Press(Keys.Enter);
+        GameRunner.PressOn<OptionsMenuScreen>(Keys.Right);  // music up
+        GameRunner.Press(Keys.Down);
+        GameRunner.Press(Keys.Left);                         // effects down
+        GameRunner.Press(Keys.Down);
+        GameRunner.Press(Keys.Down);
+        GameRunner.Press(Keys.Right);                        // overscan width
+        GameRunner.Press(Keys.Down);
+        GameRunner.Press(Keys.Left);                         // overscan height
+        GameRunner.Press(Keys.Down);
+        GameRunner.Press(Keys.Down);
+        GameRunner.Press(Keys.Enter);                        // clear awards
+        GameRunner.Press(Keys.Down);
+        GameRunner.Press(Keys.Down);
+        GameRunner.Press(Keys.Enter);                        // save and return
+
+        Assert.Equal(music + 0.1f, options.MusicVolume, 3);
+        Assert.Equal(sfx - 0.1f, options.SFXVolume, 3);
+        Assert.Equal(safeX + 5, CollectionManager.safeX);
+        Assert.Equal(safeY - 5, CollectionManager.safeY);
+        Assert.Equal(Award.None, options.Tracks.RaceCups[1].Awards[2]);
+        GameRunner.Until(() => GameRunner.Top is MainMenuScreen && GameRunner.Top.ScreenState == ScreenState.Active, 300);
+        // The trial saves nothing.
+        Assert.False(File.Exists(save));
+
+        // Once bought, the options are saved and read back.
+        Guide.IsTrialMode = false;
+        try
+        {
+            GameRunner.Frames(1);
+            options.Tracks.RaceCups[2].Awards[0] = Award.Gold;
+            options.SaveDefaults();
+            Assert.True(File.Exists(save));
+            options.Tracks.RaceCups[2].Awards[0] = Award.None;
+            CollectionManager.safeX = 0;
+            options.LoadDefaults();
+            Assert.Equal(Award.Gold, options.Tracks.RaceCups[2].Awards[0]);
+            Assert.Equal(safeX + 5, CollectionManager.safeX);
+        }
+        finally
+        {
+            Guide.IsTrialMode = true;
+            options.ClearAwards();
+            CollectionManager.safeX = safeX;
+            CollectionManager.safeY = safeY;
+            File.Delete(save);
+        }
+    }
+
+    [Fact]
+    public void ExitAsksFirst()
+    {
+        GameRunner.ToMainMenu();
+        FieldInfo shouldExit = typeof(Game).GetField("_shouldExit", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        GameRunner.Press(Keys.Escape);
+        GameRunner.PressOn<MessageBoxScreen>(Keys.Escape);
+        GameRunner.Until(() => GameRunner.Top is MainMenuScreen, 60);
+        Assert.False((bool)shouldExit.GetValue(GameRunner.Game));
+
+        GameRunner.Press(Keys.Escape);
+        GameRunner.PressOn<MessageBoxScreen>(Keys.Enter);
+        Assert.True((bool)shouldExit.GetValue(GameRunner.Game));
+        shouldExit.SetValue(GameRunner.Game, false);
+    }
+
+    [Fact]
+    public void PlayerSelectJoinsTheKeyboardAndFillsTheRestWithComputerDrivers()
+    {
+        GameRunner.ToMainMenu();
+        GameRunner.Press(Keys.Enter);
+        GameRunner.Until(() => GameRunner.Top is PlayerSelectScreen && GameRunner.Top.ScreenState == ScreenState.Active, 300);
+        GameRunner.Hold(Keys.Enter);
+        GameRunner.Frames(5);
+        GameRunner.Release(Keys.Enter);
+        GameRunner.Frames(2);
+        PlayerObject me = ColMan.players.objects.OfType<PlayerObject>().Single(p => p.inGame);
+        Assert.Equal(ControlType.Keys, me.controlType);
+
+        GameRunner.Press(Keys.Left);                // another driver
+        Assert.NotEqual(ColMan.heads.typeCount, me.headIndex);
+        GameRunner.Press(Keys.Enter);
+        Assert.Equal(GameState.CarSelect, me.state);
+        int kart = me.carIndex;
+        GameRunner.Press(Keys.Right);               // the next kart
+        Assert.Equal((kart + 1) % 3, me.carIndex);
+        GameRunner.Press(Keys.Enter);
+        GameRunner.Until(() => GameRunner.Top is SinglePlayerModeMenuScreen, 300);
+
+        Assert.Single(ColMan.players.InPartyHumanPlayers);
+        // The quarters nobody joined turn to computer drivers; the race fills the other places.
+        Assert.All(ColMan.players.objects.Take(4).OfType<PlayerObject>().Where(p => p != me), p => Assert.Same(ControlType.GhostBasedAI, p.controlType));
+        GameRunner.PressOn<SinglePlayerModeMenuScreen>(Keys.Enter);
+        PlayerObject[] cpus = ColMan.players.InPartyPlayers.Where(p => p != me).ToArray();
+        Assert.Equal(7, cpus.Length);
+        Assert.All(cpus, p => Assert.Same(ControlType.GhostBasedAI, p.controlType));
+        Assert.Equal(7, cpus.Select(p => p.headIndex).Distinct().Count());
+    }
+
+    [Fact]
+    public void ItemsAndLapsCycleOnTheModeMenu()
+    {
+        GameRunner.JoinKeyboardPlayer(2);
+        GameOptions options = ColMan.options;
+        ItemMode items = options.ItemsMode;
+        int laps = options.LapCount;
+
+        GameRunner.Press(Keys.Down);                 // Items
+        GameRunner.Press(Keys.Enter);
+        Assert.Equal(items + 1, options.ItemsMode);
+        Assert.Equal(7 + (int)items + 1, options.GetItemTexture());
+        GameRunner.Press(Keys.Enter);
+        GameRunner.Press(Keys.Enter);
+        Assert.Equal(items, options.ItemsMode);      // Shop, Pickup, Off and round again
+
+        GameRunner.Press(Keys.Right);                // Laps
+        GameRunner.Press(Keys.Enter);
+        Assert.Equal(5, options.LapCount);
+        GameRunner.Press(Keys.Enter);
+        GameRunner.Press(Keys.Enter);
+        Assert.Equal(1, options.LapCount);
+        GameRunner.Press(Keys.Enter);
+        Assert.Equal(laps, options.LapCount);
+    }
+
+    /// <summary>
+    /// From the one-player mode menu: Laps to 1, then the entry at that column of the top row.
+    /// </summary>
+    static void OneLapThen(int column)
+    {
+        GameRunner.Press(Keys.Down);
+        GameRunner.Press(Keys.Right);
+        while (ColMan.options.LapCount != 1)
+            GameRunner.Press(Keys.Enter);
+        GameRunner.Press(Keys.Up);
+        GameRunner.Press(Keys.Left);
+        for (int i = 0; i < column; i++)
+            GameRunner.Press(Keys.Right);
+        GameRunner.Press(Keys.Enter);
+    }
+
+    [Fact]
+    public void RaceSeriesRunsFiveRacesThenThePodiumAwardsTheCup()
+    {
+        GameRunner.JoinKeyboardPlayer(2);
+        OneLapThen(0);
+        GameRunner.PressOn<CCMenuScreen>(Keys.Enter);
+        GameRunner.PressOn<CupSelectMenuScreen>(Keys.Enter);
+
+        var prefixes = new System.Collections.Generic.List<string>();
+        for (int race = 1; race <= 5; race++)
+        {
+            GameRunner.RaceToTheFinish();
+            prefixes.Add(ColMan.options.CurrentLevel.FilePrefix);
+            GameRunner.Until(() => GameRunner.Top is LevelTransitionScreen, 600);
+            Assert.Equal(8, ColMan.resultsTable.lines.Length);
+            while (GameRunner.Top is LevelTransitionScreen)
+                GameRunner.PressOn<LevelTransitionScreen>(Keys.Enter);
+        }
+        Assert.Equal(new[] { "Cup0Track0", "Cup0Track1", "Cup0Track2", "Cup0Track0", "Cup0Track1" }, prefixes);
+
+        PlayerObject me = ColMan.players.InPartyHumanPlayers[0];
+        Award award = me.stats.CurrentAward;
+        Assert.Equal(ColMan.players.InPartyPlayers.Count(p => p.stats.compRacePoints > me.stats.compRacePoints), me.stats.CompPosition);
+        GameRunner.PressOn<PartyFinishScreen>(Keys.Enter);
+        GameRunner.Until(() => GameRunner.Top is MainMenuScreen, 600);
+        Assert.Equal(award, ColMan.options.Tracks.RaceCups[0].Awards[(int)CCClass.A]);
+        ColMan.options.ClearAwards();
+    }
+
+    [Fact]
+    public void SingleRaceOnAChosenTrackEndsOnThePodiumWithNoAward()
+    {
+        GameRunner.JoinKeyboardPlayer(2);
+        OneLapThen(1);
+        GameRunner.PressOn<CCMenuScreen>(Keys.Enter);
+        GameRunner.PressOn<CupSelectMenuScreen>(Keys.Enter);
+        GameRunner.Until(() => GameRunner.Top is SingleTrackSelectMenuScreen && GameRunner.Top.ScreenState == ScreenState.Active, 300);
+        Assert.Equal(new[] { "Rookie Track 1", "Rookie Track 2", "Rookie Track 3", "Back" }, EntryNames((MenuScreen)GameRunner.Top));
+        GameRunner.Press(Keys.Right);
+        GameRunner.Press(Keys.Enter);
+
+        GameRunner.RaceToTheFinish();
+        Assert.Equal("Cup0Track1", ColMan.options.CurrentLevel.FilePrefix);
+        GameRunner.Until(() => GameRunner.Top is LevelTransitionScreen, 600);
+        while (GameRunner.Top is LevelTransitionScreen)
+            GameRunner.PressOn<LevelTransitionScreen>(Keys.Enter);
+        GameRunner.PressOn<PartyFinishScreen>(Keys.Enter);
+        GameRunner.Until(() => GameRunner.Top is MainMenuScreen, 600);
+        Assert.All(ColMan.options.Tracks.RaceCups, c => Assert.All(c.Awards, a => Assert.Equal(Award.None, a)));
+    }
+}
