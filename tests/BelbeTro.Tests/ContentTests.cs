@@ -8,17 +8,16 @@ using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 /// <summary>
-/// A small MonoGame device (under Xvfb) and a root-less ContentManager, as every screen of the game has.
+/// The device of the one Game of the test run (under Xvfb), and a root-less ContentManager, as every screen
+/// of the game has. One device only: several OpenGL devices in one process get in each other's way.
 /// </summary>
 public sealed class ContentDevice : IDisposable
 {
-    public readonly Game Game = new Game();
+    public readonly Game Game = GameRunner.Game;
     public readonly ContentManager Content;
 
     public ContentDevice()
     {
-        var graphics = new GraphicsDeviceManager(Game) { PreferredBackBufferWidth = 320, PreferredBackBufferHeight = 180 };
-        ((IGraphicsDeviceManager)graphics).CreateDevice();
         Content = new ContentManager(Game.Services);
     }
 
@@ -26,13 +25,13 @@ public sealed class ContentDevice : IDisposable
 
     public void Dispose()
     {
+        // The Game stays: disposing one shuts OpenAL down for the rest of the test run.
         Content.Dispose();
-        Game.Dispose();
     }
 }
 
 /// <summary>
-/// The test classes that share one ContentDevice: one Game for all of them, disposed once.
+/// The test classes that share one ContentDevice: one Game for all of them.
 /// </summary>
 [CollectionDefinition("Device")]
 public class DeviceCollection : ICollectionFixture<ContentDevice>

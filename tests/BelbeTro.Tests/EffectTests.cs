@@ -14,15 +14,13 @@ public class EffectTests : IClassFixture<EffectTests.Device>, IDisposable
 {
     public sealed class Device : IDisposable
     {
-        public readonly Game Game = new Game();
+        public readonly Game Game = GameRunner.Game;
         public readonly ContentManager Content;
         public readonly RenderTarget2D Target;
         public readonly Texture2D White;
 
         public Device()
         {
-            var graphics = new GraphicsDeviceManager(Game) { PreferredBackBufferWidth = 320, PreferredBackBufferHeight = 180 };
-            ((IGraphicsDeviceManager)graphics).CreateDevice();
             Content = new ContentManager(Game.Services);
             Target = new RenderTarget2D(Game.GraphicsDevice, 64, 64, false, SurfaceFormat.Color, DepthFormat.Depth24);
             White = new Texture2D(Game.GraphicsDevice, 2, 2);
@@ -31,8 +29,8 @@ public class EffectTests : IClassFixture<EffectTests.Device>, IDisposable
 
         public void Dispose()
         {
+            // The Game stays: disposing one shuts OpenAL down for the rest of the test run.
             Content.Dispose();
-            Game.Dispose();
         }
     }
 

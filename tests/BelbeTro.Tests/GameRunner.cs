@@ -29,6 +29,8 @@ static class GameRunner
     public static bool SignInAsked;
 
     static readonly MethodInfo doUpdate = typeof(Game).GetMethod("DoUpdate", BindingFlags.Instance | BindingFlags.NonPublic);
+    // The keyboard reads the keys of the last Game made; another test's Game takes it over, so every frame sets it.
+    static readonly MethodInfo setKeys = typeof(Keyboard).GetMethod("SetKeys", BindingFlags.Static | BindingFlags.NonPublic);
     static readonly MethodInfo doDraw = typeof(Game).GetMethod("DoDraw", BindingFlags.Instance | BindingFlags.NonPublic);
     // Runs what other threads queued for this one, as the game loop does after each frame (content that
     // the credits and instructions load in the background).
@@ -52,7 +54,6 @@ static class GameRunner
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
                 game = new Game1();
                 game.RunOneFrame();
-                typeof(Keyboard).GetMethod("SetKeys", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { keys });
                 colMan = null;
                 Until(() => ScreenManager.colMan != null && Screen<MainMenuScreen>() != null && Top.ScreenState == ScreenState.Active, 600);
                 colMan = ScreenManager.colMan;
@@ -122,6 +123,7 @@ static class GameRunner
         TimeSpan step = TimeSpan.FromSeconds(FrameTime);
         total += step;
         GameTime time = new GameTime(total, step);
+        setKeys.Invoke(null, new object[] { keys });
         doUpdate.Invoke(game, new object[] { time });
         if (draw)
             doDraw.Invoke(game, new object[] { time });
@@ -196,6 +198,14 @@ static class GameRunner
     /// </summary>
     public static void Drive(PlayerObject kart, Func<bool> until, int maxFrames)
     {
+        Drive(kart, until, maxFrames, null);
+    }
+
+    /// <summary>
+    /// The same, heading for a place on the track, where there is one, instead of along the line.
+    /// </summary>
+    public static void Drive(PlayerObject kart, Func<bool> until, int maxFrames, Vector2? place)
+    {
         GhostData line = new GhostData();
         GhostData.LoadGhost("B", colMan.options.CurrentLevel.FilePrefix, line, true);
         List<Vector2> points = line.LapData.Select(p => new Vector2(p.Position.X, p.Position.Y)).ToList();
@@ -211,7 +221,7 @@ static class GameRunner
                 if (Vector2.DistanceSquared(points[p], pos) < Vector2.DistanceSquared(points[nearest], pos))
                     nearest = p;
             }
-            Vector2 toTarget = points[(nearest + 30) % points.Count] - pos;
+            Vector2 toTarget = (place ?? points[(nearest + 30) % points.Count]) - pos;
             // Forward is (-sin, cos) of the body's rotation; Left turns it one way, Right the other.
             Vector2 forward = new Vector2(-(float)Math.Sin(kart.body.rotation), (float)Math.Cos(kart.body.rotation));
             float cross = forward.X * toTarget.Y - forward.Y * toTarget.X;
@@ -231,12 +241,22 @@ static class GameRunner
     /// </summary>
     public static PlayerObject RaceToTheFinish()
     {
+        PlayerObject me = RaceStart();
+        Drive(me, () => me.state >= GameState.Finished, 60 * 60 * colMan.options.LapCount);
+        return me;
+    }
+
+    /// <summary>
+    /// From a track's loading to the start: the keyboard player walks through the shop (Enter on
+    /// each slot) and waits out the countdown.
+    /// </summary>
+    public static PlayerObject RaceStart()
+    {
         Until(() => Top is GameplayScreen && colMan.Shop.IsActive, 900);
         PlayerObject me = colMan.players.InPartyHumanPlayers[0];
         while (me.inShop)
             Press(Keys.Enter);
         Until(() => colMan.options.State == GameState.Race, 600);
-        Drive(me, () => me.state >= GameState.Finished, 60 * 60 * colMan.options.LapCount);
         return me;
     }
 

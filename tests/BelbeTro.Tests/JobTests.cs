@@ -55,7 +55,9 @@ public class JobTests
         GameRunner.Press(Keys.Right);
         GameRunner.Press(Keys.Enter);
         GameRunner.Until(() => GameRunner.Top is HowToPlayScreen && GameRunner.Top.ScreenState == ScreenState.Active, 600);
-        GameRunner.Seconds(1.5f);
+        // The pages after the first load in the background; a page not loaded yet cannot be turned to.
+        FieldInfo loaded = typeof(HowToPlayScreen).GetField("_loadedSteps", BindingFlags.Static | BindingFlags.NonPublic);
+        GameRunner.Until(() => (int)loaded.GetValue(null) == 8, 600);
 
         // Eight pages: three on and one back, so six more go past the last one.
         for (int i = 0; i < 3; i++)
@@ -286,5 +288,142 @@ public class JobTests
         GameRunner.PressOn<PartyFinishScreen>(Keys.Enter);
         GameRunner.Until(() => GameRunner.Top is MainMenuScreen, 600);
         Assert.All(ColMan.options.Tracks.RaceCups, c => Assert.All(c.Awards, a => Assert.Equal(Award.None, a)));
+    }
+
+    [Fact]
+    public void TimeTrialSavesTheBestLapAndRacesItsGhostNextTime()
+    {
+        string ghostFile = Path.Combine(Container("BelbeTro"), "A - Cup0Track0.ghst");
+        if (File.Exists(ghostFile))
+            File.Delete(ghostFile);
+        for (int run = 0; run < 2; run++)
+        {
+            GameRunner.JoinKeyboardPlayer(2);
+            GameRunner.Press(Keys.Right);
+            GameRunner.Press(Keys.Right);
+            GameRunner.Press(Keys.Enter);            // Time Trial
+            GameRunner.PressOn<CCMenuScreen>(Keys.Enter);
+            GameRunner.PressOn<CupSelectMenuScreen>(Keys.Enter);
+            GameRunner.PressOn<SingleTrackSelectMenuScreen>(Keys.Enter);
+            GameRunner.Until(() => GameRunner.Top is GameplayScreen && ColMan.options.State == GameState.Race, 900);
+
+            PlayerObject me = ColMan.players.InPartyHumanPlayers[0];
+            Assert.Single(ColMan.players.InGamePlayers, p => p.controlType.IsHuman);
+            Assert.Single(ColMan.players.InGamePlayers, p => p.controlType == ControlType.Ghost);
+            // The first run has no ghost to race; the second replays the first run's best lap.
+            Assert.Equal(run == 1, ColMan.trackGhost.data.LapData.Count > 0);
+            // Lap times show the best lap, then the last: the stored best and none yet when there is a ghost.
+            Assert.Equal(run == 1 ? 2 : 0, me.LapTimes.Count);
+            GameRunner.Drive(me, () => me.LapTimes.Count > 0 && me.LapTimes[1] > System.TimeSpan.Zero, 60 * 60);
+            Assert.True(File.Exists(ghostFile));
+            Assert.True(ColMan.trackGhost.data.IsActive);
+
+            GameRunner.Press(Keys.Escape);
+            GameRunner.PressOn<PauseMenuScreen>(Keys.Up);   // Quit to Main Menu
+            GameRunner.Press(Keys.Enter);
+            GameRunner.PressOn<MessageBoxScreen>(Keys.Enter);
+            GameRunner.Until(() => GameRunner.Top is MainMenuScreen, 300);
+        }
+    }
+
+    [Fact]
+    public void TheShopBuysRefundsAndRefusesWhatCannotBePaidFor()
+    {
+        GameRunner.JoinKeyboardPlayer(2);
+        OneLapThen(1);
+        GameRunner.PressOn<CCMenuScreen>(Keys.Enter);
+        GameRunner.PressOn<CupSelectMenuScreen>(Keys.Enter);
+        GameRunner.PressOn<SingleTrackSelectMenuScreen>(Keys.Enter);
+        GameRunner.Until(() => GameRunner.Top is GameplayScreen && ColMan.Shop.IsActive, 900);
+
+        PlayerObject me = ColMan.players.InPartyHumanPlayers[0];
+        PlayerItem slot = me.items[0];
+        Assert.Equal((int)PlayerItemType.RocketSalvo, slot.subType);
+        Assert.Equal(0, me.galdalorMeter);
+        GameRunner.Press(Keys.Up);        // Mine: the rocket is refunded, the mine costs more than that
+        Assert.Equal((int)PlayerItemType.Mine, slot.subType);
+        Assert.Equal(4, me.galdalorMeter);
+        Assert.False(slot.IsPurchased);
+        GameRunner.Press(Keys.Down);
+        GameRunner.Press(Keys.Down);      // NOS, bought
+        Assert.Equal((int)PlayerItemType.Boost, slot.subType);
+        Assert.True(slot.IsPurchased);
+        Assert.Equal(2, me.galdalorMeter);
+
+        // Back closes the shop, and only the shop.
+        GameRunner.Press(Keys.Escape);
+        Assert.False(me.inShop);
+        Assert.True(GameRunner.Top is GameplayScreen);
+        GameRunner.Seconds(1);
+        Assert.False(ColMan.Shop.IsActive);
+    }
+
+    [Fact]
+    public void PauseResumesOffersOptionsAndQuitsToTheMainMenu()
+    {
+        GameRunner.JoinKeyboardPlayer(2);
+        OneLapThen(1);
+        GameRunner.PressOn<CCMenuScreen>(Keys.Enter);
+        GameRunner.PressOn<CupSelectMenuScreen>(Keys.Enter);
+        GameRunner.PressOn<SingleTrackSelectMenuScreen>(Keys.Enter);
+        GameRunner.RaceStart();
+
+        GameRunner.Press(Keys.Escape);
+        Assert.True(GameRunner.Top is PauseMenuScreen);
+        Assert.True(ColMan.IsPaused);
+        float clock = ColMan.levelTickCount;
+        GameRunner.Seconds(1);
+        Assert.Equal(clock, ColMan.levelTickCount);
+        GameRunner.PressOn<PauseMenuScreen>(Keys.Enter);     // Resume Game
+        Assert.False(ColMan.IsPaused);
+        GameRunner.Seconds(0.5f);
+        Assert.True(ColMan.levelTickCount > clock);
+
+        GameRunner.Press(Keys.Escape);
+        GameRunner.PressOn<PauseMenuScreen>(Keys.Down);
+        GameRunner.Press(Keys.Enter);                         // Options
+        GameRunner.PressOn<OptionsMenuScreen>(Keys.Escape);
+        GameRunner.PressOn<PauseMenuScreen>(Keys.Down);
+        GameRunner.Press(Keys.Enter);                         // Quit to Main Menu
+        GameRunner.PressOn<MessageBoxScreen>(Keys.Enter);
+        GameRunner.Until(() => GameRunner.Top is MainMenuScreen && GameRunner.Top.ScreenState == ScreenState.Active, 300);
+        Assert.True(ColMan.options.State > GameState.Race);
+    }
+
+    [Fact]
+    public void ARaceCountsDownDrivesFiresCountsLapsAndEndsInTheResults()
+    {
+        GameRunner.JoinKeyboardPlayer(2);
+        GameRunner.Press(Keys.Right);
+        GameRunner.Press(Keys.Enter);                         // Single Race, three laps
+        GameRunner.PressOn<CCMenuScreen>(Keys.Enter);
+        GameRunner.PressOn<CupSelectMenuScreen>(Keys.Enter);
+        GameRunner.PressOn<SingleTrackSelectMenuScreen>(Keys.Enter);
+        PlayerObject me = GameRunner.RaceStart();
+        Assert.Equal(3, ColMan.options.LapCount);
+
+        // The countdown: four seconds from the shop closing to the start.
+        Assert.Equal(GameState.Race, ColMan.options.State);
+        Assert.True(ColMan.levelTickCount >= 4f && ColMan.levelTickCount < 4.5f);
+
+        // The rocket bought before the race is loaded at the pit, then goes off forward.
+        Assert.False(me.items[0].ReadyToShoot);
+        FloorsObject pit = ColMan.floors.objects.OfType<FloorsObject>().First(f => f.subType == (int)FloorType.Pits);
+        GameRunner.Drive(me, () => me.items[0].ReadyToShoot, 10 * 60, new Vector2(pit.position.X, pit.position.Y));
+        int bullets = ColMan.bullets.count;
+        GameRunner.Press(Keys.W);
+        Assert.Equal(1, me.stats.shotsFiredForward);
+        Assert.Equal(bullets + 1, ColMan.bullets.count);
+
+        GameRunner.Drive(me, () => me.lapCount == 2, 60 * 60);
+        Assert.Single(me.LapTimes);
+        Assert.Equal(Enumerable.Range(0, 8), ColMan.players.InGamePlayers.Select(p => p.lapPosition).OrderBy(p => p));
+        GameRunner.Drive(me, () => me.state >= GameState.Finished, 2 * 60 * 60);
+        Assert.Equal(3, me.LapTimes.Count);
+
+        GameRunner.Until(() => GameRunner.Top is LevelTransitionScreen, 600);
+        ResultsTable results = ColMan.resultsTable;
+        Assert.Equal(ColMan.players.InGamePlayers.OrderBy(p => p.lapPosition), results.lines.Select(l => l.Player));
+        Assert.Equal(ResultsTable.positions[me.lapPosition], results.lines.Single(l => l.Player == me).Position);
     }
 }
