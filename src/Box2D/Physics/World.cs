@@ -469,11 +469,7 @@ namespace Box2D.Physics
                 c.Pnb = 0.0f;
 
                 // Warm start with last step's impulses.
-                Vector2 p = c.Pn * c.normal + c.Pt * tangent;
-                body1.velocity -= body1.invMass * p;
-                body1.angularVelocity -= body1.invI * MathPhysics.Cross(r1, p);
-                body2.velocity += body2.invMass * p;
-                body2.angularVelocity += body2.invI * MathPhysics.Cross(r2, p);
+                Push(body1, body2, r1, r2, c.Pn * c.normal + c.Pt * tangent);
 
                 c.r1 = r1;
                 c.r2 = r2;
@@ -490,18 +486,13 @@ namespace Box2D.Physics
                 Contact c = arbiter.contacts[i];
 
                 // Normal impulse, kept non-negative in total so bodies are only ever pushed apart.
-                Vector2 dv = body2.velocity + MathPhysics.Cross(body2.angularVelocity, c.r2) - body1.velocity - MathPhysics.Cross(body1.angularVelocity, c.r1);
-                float vn = MathPhysics.Dot(dv, c.normal);
+                float vn = MathPhysics.Dot(RelativeVelocity(body1, body2, c.r1, c.r2), c.normal);
                 float dPn = c.massNormal * (-vn);
                 float pn0 = c.Pn;
                 c.Pn = Math.Max(pn0 + dPn, 0.0f);
                 dPn = c.Pn - pn0;
 
-                Vector2 pn = dPn * c.normal;
-                body1.velocity -= body1.invMass * pn;
-                body1.angularVelocity -= body1.invI * MathPhysics.Cross(c.r1, pn);
-                body2.velocity += body2.invMass * pn;
-                body2.angularVelocity += body2.invI * MathPhysics.Cross(c.r2, pn);
+                Push(body1, body2, c.r1, c.r2, dPn * c.normal);
 
                 // Position correction impulse on the bias velocities alone.
                 Vector2 dvb = body2.biasVelocity + MathPhysics.Cross(body2.biasAngularVelocity, c.r2) - body1.biasVelocity - MathPhysics.Cross(body1.biasAngularVelocity, c.r1);
@@ -517,23 +508,37 @@ namespace Box2D.Physics
                 body2.biasAngularVelocity += body2.invI * MathPhysics.Cross(c.r2, pnb);
 
                 // Friction impulse, limited in total by friction times the normal impulse.
-                dv = body2.velocity + MathPhysics.Cross(body2.angularVelocity, c.r2) - body1.velocity - MathPhysics.Cross(body1.angularVelocity, c.r1);
                 Vector2 tangent = MathPhysics.Cross(c.normal, 1.0f);
-                float vt = MathPhysics.Dot(dv, tangent);
+                float vt = MathPhysics.Dot(RelativeVelocity(body1, body2, c.r1, c.r2), tangent);
                 float dPt = c.massTangent * (-vt);
                 float maxPt = arbiter.friction * c.Pn;
                 float pt0 = c.Pt;
                 c.Pt = MathHelper.Clamp(pt0 + dPt, -maxPt, maxPt);
                 dPt = c.Pt - pt0;
 
-                Vector2 pt = dPt * tangent;
-                body1.velocity -= body1.invMass * pt;
-                body1.angularVelocity -= body1.invI * MathPhysics.Cross(c.r1, pt);
-                body2.velocity += body2.invMass * pt;
-                body2.angularVelocity += body2.invI * MathPhysics.Cross(c.r2, pt);
+                Push(body1, body2, c.r1, c.r2, dPt * tangent);
 
                 arbiter.contacts[i] = c;
             }
+        }
+
+        /// <summary>
+        /// Velocity of body2 relative to body1 at the contact point.
+        /// </summary>
+        static Vector2 RelativeVelocity(RigidBody body1, RigidBody body2, Vector2 r1, Vector2 r2)
+        {
+            return body2.velocity + MathPhysics.Cross(body2.angularVelocity, r2) - body1.velocity - MathPhysics.Cross(body1.angularVelocity, r1);
+        }
+
+        /// <summary>
+        /// Applies impulse p to body2 and -p to body1, at their contact offsets.
+        /// </summary>
+        static void Push(RigidBody body1, RigidBody body2, Vector2 r1, Vector2 r2, Vector2 p)
+        {
+            body1.velocity -= body1.invMass * p;
+            body1.angularVelocity -= body1.invI * MathPhysics.Cross(r1, p);
+            body2.velocity += body2.invMass * p;
+            body2.angularVelocity += body2.invI * MathPhysics.Cross(r2, p);
         }
     }
 }
