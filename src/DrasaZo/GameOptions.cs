@@ -216,11 +216,11 @@ namespace DrasaZo
                 if (value != null)
                 {
                     VisitedLevels.Add(value);
-                    // Keeps the visited list, used by the random track picker, at no more than 8
-                    // entries.
+                    // Keeps the visited list, used by the random track picker, to the last 8
+                    // entries: the oldest goes.
                     while (VisitedLevels.Count > 8)
                     {
-                        VisitedLevels.Remove(VisitedLevels.Last());
+                        VisitedLevels.RemoveAt(0);
                     }
                 }
                 _currentLevel = value;
