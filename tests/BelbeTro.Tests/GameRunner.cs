@@ -8,6 +8,7 @@ using DrasaZo;
 using GameStateManagement;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using VirtualPads;
 
 /// <summary>
 /// One real Game1 for the whole test run (under Xvfb), driven frame by frame at 60 frames a simulated
@@ -31,6 +32,10 @@ static class GameRunner
     static readonly MethodInfo doUpdate = typeof(Game).GetMethod("DoUpdate", BindingFlags.Instance | BindingFlags.NonPublic);
     // The keyboard reads the keys of the last Game made; another test's Game takes it over, so every frame sets it.
     static readonly MethodInfo setKeys = typeof(Keyboard).GetMethod("SetKeys", BindingFlags.Static | BindingFlags.NonPublic);
+    // MonoGame's run loop pumps SDL's events before each frame: that is when SDL applies what the virtual pads
+    // set, and how MonoGame learns that a pad was plugged in.
+    static readonly MethodInfo pumpEvents = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.SdlGamePlatform").GetMethod("SdlRunLoop", BindingFlags.Instance | BindingFlags.NonPublic);
+    static readonly FieldInfo platform = typeof(Game).GetField("Platform", BindingFlags.Instance | BindingFlags.NonPublic);
     static readonly MethodInfo doDraw = typeof(Game).GetMethod("DoDraw", BindingFlags.Instance | BindingFlags.NonPublic);
     // Runs what other threads queued for this one, as the game loop does after each frame (content that
     // the credits and instructions load in the background).
@@ -39,6 +44,20 @@ static class GameRunner
     /// <summary>
     /// Saves go to a folder of this run, not to the user's.
     /// </summary>
+    /// <summary>
+    /// Three virtual pads, plugged in as the gamepad stand-in does it: PlayerIndex One to Three, with the keyboard
+    /// as player four. A digit chooses the pad that the stand-in's keys drive.
+    /// </summary>
+    public static VirtualPadComponent Pads;
+
+    /// <summary>
+    /// The stand-in's keys for a pad's A and B buttons, its right trigger, both shoulders together (eject) and
+    /// its left stick up, left and right.
+    /// </summary>
+    public static readonly Keys PadA = VirtualPadComponent.ButtonKeys[0], PadB = VirtualPadComponent.ButtonKeys[1],
+        PadThrottle = VirtualPadComponent.AxisKeys[5, 1], PadUp = VirtualPadComponent.AxisKeys[1, 0],
+        PadLeft = VirtualPadComponent.AxisKeys[0, 0], PadRight = VirtualPadComponent.AxisKeys[0, 1];
+
     public static readonly string DataHome = Path.Combine(Path.GetTempPath(), "BelbeTroTests" + Environment.ProcessId);
 
     /// <summary>
@@ -53,6 +72,8 @@ static class GameRunner
             {
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
                 game = new Game1();
+                Pads = new VirtualPadComponent(game, 3);
+                game.Components.Add(Pads);
                 game.RunOneFrame();
                 colMan = null;
                 Until(() => ScreenManager.colMan != null && Screen<MainMenuScreen>() != null && Top.ScreenState == ScreenState.Active, 600);
@@ -124,6 +145,7 @@ static class GameRunner
         total += step;
         GameTime time = new GameTime(total, step);
         setKeys.Invoke(null, new object[] { keys });
+        pumpEvents.Invoke(platform.GetValue(game), null);
         doUpdate.Invoke(game, new object[] { time });
         if (draw)
             doDraw.Invoke(game, new object[] { time });
@@ -143,6 +165,15 @@ static class GameRunner
     }
 
     /// <summary>
+    /// Presses the keys together on that pad of the stand-in (0 is PlayerIndex.One): its digit chooses the pad.
+    /// The game sees a pad a frame after its keys.
+    /// </summary>
+    public static void PadPress(int pad, params Keys[] pressed)
+    {
+        Press(pressed.Append(Keys.D1 + pad).ToArray());
+    }
+
+    /// <summary>
     /// Holds the keys down until Release.
     /// </summary>
     public static void Hold(params Keys[] held)
@@ -157,15 +188,20 @@ static class GameRunner
     }
 
     /// <summary>
-    /// Back to a fresh main menu, with Play selected, as the podium leaves for it.
+    /// Back to a fresh main menu, with Play selected, as the podium leaves for it, and the race and party rules
+    /// as a new game has them.
     /// </summary>
     public static MainMenuScreen ToMainMenu()
     {
         Game1 g = Game;
-        colMan.options.Stop();
+        GameOptions options = colMan.options;
+        options.Stop();
         foreach (GameScreen screen in Screens.GetScreens())
             Screens.RemoveScreen(screen);
-        colMan.options.State = GameState.PlayerSelect;
+        options.State = GameState.PlayerSelect;
+        // The rules a new game starts with; an earlier test may have changed them.
+        (options.HumanOnly, options.PenaltiesEnabled, options.WinnerTakesItAllEnabled) = (false, true, true);
+        (options.MaxPartyRoundCount, options.LapCount, options.ItemsMode) = (5, 3, ItemMode.Shop);
         Screens.AddScreen(new BackgroundScreen());
         Screens.AddScreen(new MainMenuScreen());
         Until(() => Top is MainMenuScreen && Top.ScreenState == ScreenState.Active, 300);
@@ -190,6 +226,63 @@ static class GameRunner
             Press(Keys.Right);
         Press(Keys.Enter);
         Until(() => Top is SinglePlayerModeMenuScreen && Top.ScreenState == ScreenState.Active, 300);
+    }
+
+    /// <summary>
+    /// From the main menu: Play, then the pads join in turn (A), the first of them taking control, and the
+    /// keyboard (holding Enter); each steps through driver and kart to Ready. The multi-player menu comes up.
+    /// </summary>
+    public static void JoinPlayers(params int[] pads)
+    {
+        ToMainMenu();
+        Press(Keys.Enter);
+        Until(() => Top is PlayerSelectScreen && Top.ScreenState == ScreenState.Active, 300);
+        foreach (int pad in pads)
+            PadPress(pad, PadA);
+        Hold(Keys.Enter);
+        Frames(5);
+        Release(Keys.Enter);
+        Frames(2);
+        for (int step = 0; step < 2; step++)
+        {
+            foreach (int pad in pads)
+                PadPress(pad, PadA);
+            Press(Keys.Enter);
+        }
+        Until(() => Top is MultiPlayerModeMenuScreen && Top.ScreenState == ScreenState.Active, 300);
+    }
+
+    /// <summary>
+    /// From an event's loading to its start: each human in a shop leaves it (the keyboard with Esc first, while
+    /// another shop keeps Esc from pausing, then each pad with B), and the countdown runs.
+    /// </summary>
+    public static void EventStart()
+    {
+        Until(() => Top is GameplayScreen && colMan.options.State >= GameState.PreRace, 900);
+        Frames(30);
+        foreach (PlayerObject human in colMan.players.InPartyHumanPlayers.OrderBy(p => p.controlType == ControlType.XBox))
+        {
+            if (human.inShop)
+            {
+                if (human.controlType == ControlType.XBox)
+                    PadPress(human.pNumber, PadB);
+                else
+                    Press(Keys.Escape);
+            }
+        }
+        Until(() => colMan.options.State == GameState.Race, 600);
+    }
+
+    /// <summary>
+    /// Ends the event at once (F12, the developer key) and steps through its results.
+    /// </summary>
+    public static void EventEnd()
+    {
+        Hold(Keys.F12);
+        Until(() => Top is LevelTransitionScreen, 600);
+        Release(Keys.F12);
+        while (Top is LevelTransitionScreen)
+            PressOn<LevelTransitionScreen>(Keys.Enter);
     }
 
     /// <summary>
