@@ -181,6 +181,9 @@ public class PartyJobTests
         GameRunner.PressOn<SingleTrackSelectMenuScreen>(Keys.Right);
         GameRunner.Press(Keys.Enter);
         GameRunner.EventStart();
+        // Two humans: the top and bottom halves of the screen, with the wide projection.
+        Assert.Equal(new[] { new Rectangle(0, 0, 1280, 360), new Rectangle(0, 360, 1280, 360) }, ColMan.viewPorts.Select(v => v.Bounds));
+        Assert.Equal(ColMan.wideScreen, ColMan.activeProj);
         Assert.Equal("Cup0Track1", ColMan.options.CurrentLevel.FilePrefix);
         Assert.Equal(1, ColMan.options.LapCount);
         GameRunner.EventEnd();
