@@ -1,7 +1,8 @@
 // Stand-in for gamepads, a device these machines do not have. It plugs virtual pads into the SDL that MonoGame
 // has loaded (SDL's virtual joysticks, reached through the same library name) and sets their buttons and axes
 // every frame from keys the game does not read: digits 1-4 choose the pad that the keys drive, and the other
-// pads are let go. SDL applies what is set when MonoGame pumps its events at the start of the next frame.
+// pads are let go; 0 lets them all go (to type into the game's text boxes). SDL applies what is set when
+// MonoGame pumps its events at the start of the next frame.
 using System;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
@@ -46,7 +47,7 @@ namespace VirtualPads
         readonly IntPtr[] pads;
 
         /// <summary>
-        /// The pad that the keys drive (0 is PlayerIndex.One, when no real pad is plugged in).
+        /// The pad that the keys drive (0 is PlayerIndex.One, when no real pad is plugged in), or -1 for none.
         /// </summary>
         public int Selected;
 
@@ -74,6 +75,8 @@ namespace VirtualPads
         public override void Update(GameTime gameTime)
         {
             KeyboardState keys = Keyboard.GetState();
+            if (keys.IsKeyDown(Keys.D0))
+                Selected = -1;
             for (int i = 0; i < pads.Length; i++)
             {
                 if (keys.IsKeyDown(Keys.D1 + i))
