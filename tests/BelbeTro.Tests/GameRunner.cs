@@ -189,7 +189,7 @@ static class GameRunner
 
     /// <summary>
     /// Back to a fresh main menu, with Play selected, as the podium leaves for it, and the race and party rules
-    /// as a new game has them.
+    /// and the kart choices as a new game has them.
     /// </summary>
     public static MainMenuScreen ToMainMenu()
     {
@@ -199,9 +199,11 @@ static class GameRunner
         foreach (GameScreen screen in Screens.GetScreens())
             Screens.RemoveScreen(screen);
         options.State = GameState.PlayerSelect;
-        // The rules a new game starts with; an earlier test may have changed them.
+        // The rules and the kart choices a new game starts with; an earlier test may have changed them.
         (options.HumanOnly, options.PenaltiesEnabled, options.WinnerTakesItAllEnabled) = (false, true, true);
         (options.MaxPartyRoundCount, options.LapCount, options.ItemsMode) = (5, 3, ItemMode.Shop);
+        foreach (PlayerObject player in colMan.players.objects.OfType<PlayerObject>())
+            player.carIndex = 0;
         Screens.AddScreen(new BackgroundScreen());
         Screens.AddScreen(new MainMenuScreen());
         Until(() => Top is MainMenuScreen && Top.ScreenState == ScreenState.Active, 300);
