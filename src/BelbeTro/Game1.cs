@@ -29,6 +29,9 @@ namespace BelbeTro
 
             Content.RootDirectory = "Content";
 
+            // The menus, the feedback button and its text boxes take the mouse.
+            IsMouseVisible = true;
+
             audioManager = new AudioManager(this);
             Components.Add(audioManager);
 

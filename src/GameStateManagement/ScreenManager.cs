@@ -72,6 +72,15 @@ namespace GameStateManagement
 
         public static bool DoFeedBack;
 
+        /// <summary>
+        /// The feedback button shows once the game has loaded, and not while a level loads (the feedback screen
+        /// needs the loaded game, and a loading screen removes the screens under it).
+        /// </summary>
+        bool FeedbackShown
+        {
+            get { return !IsLoading && screens.Count > 0 && !(screens[screens.Count - 1] is LoadingScreen); }
+        }
+
         public static string DefaultEmail = "";
 
         bool traceEnabled;
@@ -199,6 +208,16 @@ namespace GameStateManagement
             {
                 colMan.PartyHUD.Update((float)gameTime.ElapsedGameTime.TotalSeconds);
             }
+
+            // A left click on the feedback button, pressed this frame, opens the feedback screen once.
+            MouseState mouseState = Mouse.GetState();
+            if (FeedbackShown && !DoFeedBack && mouseState.LeftButton == ButtonState.Pressed && _oldMouseState.LeftButton == ButtonState.Released &&
+                FeedbackRect.Contains(mouseState.X, mouseState.Y))
+            {
+                DoFeedBack = true;
+                AddScreen(new FeedbackMenuScreen());
+            }
+            _oldMouseState = mouseState;
             if (IsLoading)
             {
                 // The spinner turns 360 degrees per second, so 0.5 seconds adds 180.
@@ -263,6 +282,14 @@ namespace GameStateManagement
                 if (colMan != null && !(screens[screens.Count-1] is LoadingScreen))
                 { 
                     colMan.PartyHUD.Draw();
+                }
+
+                // The feedback button sits above the screens, in the top right corner.
+                if (FeedbackShown)
+                {
+                    spriteBatch.Begin();
+                    spriteBatch.Draw(Feedback, FeedbackRect, Color.White);
+                    spriteBatch.End();
                 }
 
                 if (IsLoading)

@@ -426,4 +426,74 @@ public class JobTests
         Assert.Equal(ColMan.players.InGamePlayers.OrderBy(p => p.lapPosition), results.lines.Select(l => l.Player));
         Assert.Equal(ResultsTable.positions[me.lapPosition], results.lines.Single(l => l.Player == me).Position);
     }
+
+    /// <summary>
+    /// A left click at that point of the window: the pointer is moved there, and the button pressed and
+    /// released through the X server (xdotool), where the game reads the mouse.
+    /// </summary>
+    static void Click(int x, int y)
+    {
+        Mouse.SetPosition(x, y);
+        GameRunner.Frames(2);
+        foreach (string action in new[] { "mousedown", "mouseup" })
+        {
+            System.Diagnostics.Process.Start("xdotool", action + " 1").WaitForExit();
+            GameRunner.Frames(2);
+        }
+    }
+
+    [Fact]
+    public void TheFeedbackButtonOpensTheFormOnTheMenuAndPausesARace()
+    {
+        GameRunner.ToMainMenu();
+        MouseState pointer = Mouse.GetState();
+        try
+        {
+            Click(1250, 30);
+            var form = Assert.IsType<FeedbackMenuScreen>(GameRunner.Top);
+            Assert.True(ScreenManager.DoFeedBack);
+            var boxes = (XNATextBox[])typeof(FeedbackMenuScreen).GetField("TextBoxes", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+
+            // Typing goes to the e-mail box, Tab moves to the message, a click back to the e-mail.
+            GameRunner.Frames(30);
+            foreach (Keys key in new[] { Keys.E, Keys.D, Keys.OemPeriod, Keys.D })
+                GameRunner.Press(key);
+            GameRunner.Press(Keys.Tab);
+            foreach (Keys key in new[] { Keys.F, Keys.E, Keys.D })
+                GameRunner.Press(key);
+            Click(boxes[0].Rect.Center.X, boxes[0].Rect.Center.Y);
+            GameRunner.Press(Keys.S);
+            Assert.Equal(("ed.ds", "fed"), (boxes[0].Text, boxes[1].Text));
+
+            // Back closes it.
+            MenuEntry back = ((System.Collections.Generic.IList<MenuEntry>)typeof(MenuScreen).GetProperty("MenuEntries", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form))[1];
+            Click(back.lastRenderedRect.Center.X, back.lastRenderedRect.Center.Y);
+            Assert.True(form.IsExiting);
+            Assert.False(ScreenManager.DoFeedBack);
+
+            // In a race the form pauses it until Send (the pointer off the menus meanwhile).
+            Mouse.SetPosition(pointer.X, pointer.Y);
+            GameRunner.JoinKeyboardPlayer(2);
+            GameRunner.Press(Keys.Right);
+            GameRunner.Press(Keys.Enter);                         // Single Race
+            GameRunner.PressOn<CCMenuScreen>(Keys.Enter);
+            GameRunner.PressOn<CupSelectMenuScreen>(Keys.Enter);
+            GameRunner.PressOn<SingleTrackSelectMenuScreen>(Keys.Enter);
+            GameRunner.RaceStart();
+            Click(1250, 30);
+            Assert.IsType<FeedbackMenuScreen>(GameRunner.Top);
+            float clock = ColMan.levelTickCount;
+            GameRunner.Seconds(1);
+            Assert.True(ColMan.IsPaused);
+            Assert.Equal(clock, ColMan.levelTickCount);
+            GameRunner.PressOn<FeedbackMenuScreen>(Keys.Enter);   // Send
+            GameRunner.Seconds(0.5f);
+            Assert.False(ColMan.IsPaused);
+            Assert.True(ColMan.levelTickCount > clock);
+        }
+        finally
+        {
+            Mouse.SetPosition(pointer.X, pointer.Y);
+        }
+    }
 }
