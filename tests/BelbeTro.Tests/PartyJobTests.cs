@@ -35,12 +35,24 @@ public class PartyJobTests
     /// <summary>
     /// From the multi-player menu (Race Series selected): Party, 250cc, and the mode menu comes up.
     /// </summary>
-    static void ToModeMenu()
+    internal static void ToModeMenu()
     {
         GameRunner.Press(Keys.Down);
         GameRunner.Press(Keys.Enter);
         GameRunner.PressOn<CCMenuScreen>(Keys.Enter);
         OnActive<ModeMenuScreen>();
+    }
+
+    /// <summary>
+    /// From the mode menu: the mode next to Race that way (Right: Battle, Left: Infection) on the first arena,
+    /// up to its start.
+    /// </summary>
+    internal static void ArenaEventStart(Keys mode)
+    {
+        GameRunner.Press(mode);
+        GameRunner.Press(Keys.Enter);
+        GameRunner.PressOn<BattleTrackSelectMenuScreen>(Keys.Enter);
+        GameRunner.EventStart();
     }
 
     /// <summary>
@@ -212,10 +224,7 @@ public class PartyJobTests
     {
         GameRunner.JoinPlayers(0, 1);
         ToModeMenu();
-        GameRunner.Press(Keys.Right);
-        GameRunner.Press(Keys.Enter);                            // Battle, the first arena
-        GameRunner.PressOn<BattleTrackSelectMenuScreen>(Keys.Enter);
-        GameRunner.EventStart();
+        ArenaEventStart(Keys.Right);                             // Battle
         Assert.Equal(ColMan.players.InPartyHumanPlayers.OrderBy(p => p.pNumber), ColMan.players.InGamePlayers.OrderBy(p => p.pNumber));
         Assert.True(ColMan.options.HasWeaponsEnabled);
 
@@ -266,10 +275,7 @@ public class PartyJobTests
     {
         GameRunner.JoinPlayers(0);
         ToModeMenu();
-        GameRunner.Press(Keys.Left);
-        GameRunner.Press(Keys.Enter);                            // Infection, the first arena
-        GameRunner.PressOn<BattleTrackSelectMenuScreen>(Keys.Enter);
-        GameRunner.EventStart();
+        ArenaEventStart(Keys.Left);                              // Infection
         Assert.Equal(2, ColMan.players.InGamePlayers.Length);
         Assert.False(ColMan.options.HasWeaponsEnabled);
         // The player with control starts infected; the clock runs down from three minutes.
@@ -415,10 +421,7 @@ public class PartyRuleTests
     public void WinnerTakesItAllComesBeforeTheLastEventOnlyWhenOnAndTheLeaderIsMoreThanTwoAhead()
     {
         GameRunner.JoinPlayers(0);
-        GameRunner.Press(Keys.Down);
-        GameRunner.Press(Keys.Enter);                            // Party
-        GameRunner.PressOn<CCMenuScreen>(Keys.Enter);
-        GameRunner.Until(() => GameRunner.Top is ModeMenuScreen, 300);
+        PartyJobTests.ToModeMenu();
         GameOptions options = ColMan.options;
 
         // In a party: the round before the last, with a lead of 3, but not of 2, nor when switched off, nor earlier.
@@ -441,13 +444,8 @@ public class PartyRuleTests
     public void ABattleEndsWhenTheOnlyOtherKartIsAPod()
     {
         GameRunner.JoinPlayers(0);
-        GameRunner.Press(Keys.Down);
-        GameRunner.Press(Keys.Enter);                            // Party
-        GameRunner.PressOn<CCMenuScreen>(Keys.Enter);
-        GameRunner.PressOn<ModeMenuScreen>(Keys.Right);
-        GameRunner.Press(Keys.Enter);                            // Battle
-        GameRunner.PressOn<BattleTrackSelectMenuScreen>(Keys.Enter);
-        GameRunner.EventStart();
+        PartyJobTests.ToModeMenu();
+        PartyJobTests.ArenaEventStart(Keys.Right);               // Battle
 
         GameRunner.Press(Keys.E);                                // the keyboard ejects
         PlayerObject pod = ColMan.players.InPartyHumanPlayers.Single(p => p.controlType == ControlType.Keys);
@@ -460,13 +458,8 @@ public class PartyRuleTests
     public void AnInfectionEndsWhenTheClockRunsOutAndEachEscapeeScores()
     {
         GameRunner.JoinPlayers(0);
-        GameRunner.Press(Keys.Down);
-        GameRunner.Press(Keys.Enter);                            // Party
-        GameRunner.PressOn<CCMenuScreen>(Keys.Enter);
-        GameRunner.PressOn<ModeMenuScreen>(Keys.Left);
-        GameRunner.Press(Keys.Enter);                            // Infection
-        GameRunner.PressOn<BattleTrackSelectMenuScreen>(Keys.Enter);
-        GameRunner.EventStart();
+        PartyJobTests.ToModeMenu();
+        PartyJobTests.ArenaEventStart(Keys.Left);                // Infection
 
         // The last seconds of the clock: it ends below one second, with no wait.
         ColMan.options.GameTime = 1.5f;
