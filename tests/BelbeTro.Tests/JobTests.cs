@@ -261,7 +261,9 @@ public class JobTests
 
         PlayerObject me = ColMan.players.InPartyHumanPlayers[0];
         Award award = me.stats.CurrentAward;
-        Assert.Equal(ColMan.players.InPartyPlayers.Count(p => p.stats.compRacePoints > me.stats.compRacePoints), me.stats.CompPosition);
+        // The series place follows the points; a tie may fall either way.
+        Assert.InRange(me.stats.CompPosition, ColMan.players.InPartyPlayers.Count(p => p.stats.compRacePoints > me.stats.compRacePoints),
+            ColMan.players.InPartyPlayers.Count(p => p.stats.compRacePoints >= me.stats.compRacePoints) - 1);
         GameRunner.PressOn<PartyFinishScreen>(Keys.Enter);
         GameRunner.Until(() => GameRunner.Top is MainMenuScreen, 600);
         Assert.Equal(award, ColMan.options.Tracks.RaceCups[0].Awards[(int)CCClass.A]);
