@@ -5,8 +5,8 @@
 // instance, is DrasaZo.VertexTypeInstancingData: world matrix rows in TEXCOORD1-4, colour in
 // TEXCOORD5, saturation in TEXCOORD6.
 // Techniques by index, as the collections' techniques[] pick them: 0 still, 1 pulse, 2 sway,
-// 3 squash, 4 turn and bob, the same five as PerPixelToon.fx. Exactly five: with more than five
-// InstancedModelCollection.Reset switches edit mode to technique 6.
+// 3 squash, 4 turn and bob, the same five as PerPixelToon.fx. Exactly five: with a technique 6
+// InstancedModelCollection.Reset would switch edit mode to it.
 
 float4x4 ViewProj;
 float4 LightPos;

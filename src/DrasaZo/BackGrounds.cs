@@ -506,9 +506,8 @@ namespace DrasaZo
         }
         private void DrawWall(Matrix viewProj)
         {
-            // In the single-view path the world matrix is premultiplied into ViewProj and also set
-            // as World, so this effect is not given the same inputs as in the split-screen path.
-            basicEffect.Parameters["ViewProj"].SetValue(world * viewProj);
+            // As in the split-screen path, the world offset goes in World only.
+            basicEffect.Parameters["ViewProj"].SetValue(viewProj);
             basicEffect.Parameters["World"].SetValue(world);
             basicEffect.CurrentTechnique = basicEffect.Techniques[0];
             EffectPass pass = basicEffect.CurrentTechnique.Passes[0];

@@ -207,10 +207,10 @@ namespace DrasaZo
                 {
                     worldParam.SetValue(objects[a].worldMatrix);
                     pass.Apply();
-                    // Each quad is 4 vertices, and frames are laid out by subtype first. For
-                    // example, with frameCount 4, subType 2 and frame 1, the offset is (2*4+1)*4 =
-                    // 36.
-                    device.DrawPrimitives(PrimitiveType.TriangleList, (objects[a].subType* frameCount + objects[a].frame)* 4, 2);
+                    // Each quad is 4 vertices, drawn as a strip of two triangles, and frames are
+                    // laid out by subtype first. For example, with frameCount 4, subType 2 and
+                    // frame 1, the offset is (2*4+1)*4 = 36.
+                    device.DrawPrimitives(PrimitiveType.TriangleStrip, (objects[a].subType* frameCount + objects[a].frame)* 4, 2);
                 }
             }
         }

@@ -61,12 +61,12 @@ namespace DrasaZo
             CollisionManager collisions = GameStateManagement.ScreenManager.colMan.collisions;
 
             int x1 = collisions.NormalBoth(rnd((obj.body.position.X - obj.body.bb.X) / _res));
-            // The +1 turns the end into an exclusive bound for the loop, but after clamping the
-            // last column can be left out.
-            int x2 = collisions.NormalBoth((rnd((obj.body.position.X + obj.body.bb.X) / _res)) + 1);
+            // The +1 after clamping turns the end into an exclusive bound for the loop, so the
+            // last column is still covered.
+            int x2 = collisions.NormalBoth(rnd((obj.body.position.X + obj.body.bb.X) / _res)) + 1;
 
-            int y1 = collisions.NormalBoth(rnd((obj.body.position.Y - obj.body.bb.Y) / _res));
-            int y2 = collisions.NormalBoth((rnd((obj.body.position.Y + obj.body.bb.Y) / _res)) + 1);
+            int y1 = collisions.NormalBoth(rnd((obj.body.position.Y - obj.body.bb.Y) / _res), true);
+            int y2 = collisions.NormalBoth(rnd((obj.body.position.Y + obj.body.bb.Y) / _res), true) + 1;
 
             // Old slots must be cleared first or the object would sit in both old and new cells.
             ClearObject(obj);
@@ -136,8 +136,8 @@ namespace DrasaZo
                     int x1 = collisions.NormalBoth(bb.Min.X / _res);
                     int x2 = collisions.NormalBoth(bb.Max.X / _res);
 
-                    int y1 = collisions.NormalBoth(bb.Min.Y / _res);
-                    int y2 = collisions.NormalBoth(bb.Max.Y / _res);
+                    int y1 = collisions.NormalBoth(bb.Min.Y / _res, true);
+                    int y2 = collisions.NormalBoth(bb.Max.Y / _res, true);
 
                     for (int i = x1; i <= x2; i++)
                     {
@@ -172,7 +172,7 @@ namespace DrasaZo
                             Vector2 v3 = Vector2.Lerp(v1, v2, (float)i / (float)localScale);
 
                             int a1 = collisions.NormalBoth(v3.X / _res);
-                            int a2 = collisions.NormalBoth(v3.Y / _res);
+                            int a2 = collisions.NormalBoth(v3.Y / _res, true);
 
                             // Neighbouring sample points often land in the same cell; the check
                             // stops an object being added twice.
@@ -260,31 +260,33 @@ namespace DrasaZo
         }
 
         /// <summary>
-        /// Both axes are clamped to maxGridX, so the grid is assumed square.
+        /// Clamps to maxGridX, or to maxGridY for a Y index.
         /// </summary>
-        public int NormalMax(int val)
+        public int NormalMax(int val, bool isY = false)
         {
-            if (val >= maxGridX)
-                return maxGridX - 1;
+            int max = isY ? maxGridY : maxGridX;
+            if (val >= max)
+                return max - 1;
             else
                 return val;
         }
 
-        public int NormalBoth(int val)
+        public int NormalBoth(int val, bool isY = false)
         {
-            return NormalMin(NormalMax(val));
+            return NormalMin(NormalMax(val, isY));
         }
 
         /// <summary>
         /// The float version clamps before rounding, so out-of-range and NaN-free values always map
         /// to a valid cell.
         /// </summary>
-        public int NormalBoth(float val)
+        public int NormalBoth(float val, bool isY = false)
         {
+            int max = isY ? maxGridY : maxGridX;
             if (val < 0)
                 return 0;
-            else if (val > maxGridX - 1)
-                return maxGridX - 1;
+            else if (val > max - 1)
+                return max - 1;
             else
                 return rnd(val);
         }
@@ -316,7 +318,7 @@ namespace DrasaZo
                 Vector2 v = Vector2.Lerp(start, end, (float)i / stepCount);
 
                 int x = collisions.NormalBoth(rnd(v.X / _res));
-                int y = collisions.NormalBoth(rnd(v.Y / _res));
+                int y = collisions.NormalBoth(rnd(v.Y / _res), true);
 
                 // Hits only count for objects whose base is at or below the shot height, less than
                 // the shooter's height under it.

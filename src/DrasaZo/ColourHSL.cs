@@ -109,9 +109,8 @@ namespace DrasaZo
 
                 m = l + l - v;
                 sv = (v - m) / v;
-                h *= 6.0f;
-                // A hue of exactly 1 gives sextant 6, which matches no case and leaves the grey
-                // value l in every channel.
+                // A hue of exactly 1 is the same as 0 (red), so it wraps to sextant 0.
+                h = (h * 6.0f) % 6.0f;
                 sextant = (int)h;
                 fract = h - ((float)(sextant));
                 vsf = v * sv * fract;

@@ -76,7 +76,10 @@ namespace DrasaZo
 					angle -= 180;
 				}
 
-                // Wrapping the target by 360 makes the tank turn the shorter way round.
+                // With both angles in 0..360, wrapping the target by 360 makes the tank turn the
+                // shorter way round.
+                rotZ = PooMath.NormaliseAngle(rotZ);
+                angle = PooMath.NormaliseAngle(angle);
                 if (Math.Abs(rotZ - angle) > 180)
 				{
 					if (rotZ < angle)

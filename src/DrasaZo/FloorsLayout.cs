@@ -112,14 +112,14 @@ namespace DrasaZo
                 // Maps a world position onto a collision grid cell; NormalBoth is expected to keep
                 // the index inside the grid.
                 int x = col.NormalBoth(col.rnd(pt.Position.X / col._res));
-                int y = col.NormalBoth(col.rnd(pt.Position.Y / col._res));
+                int y = col.NormalBoth(col.rnd(pt.Position.Y / col._res), true);
 
                 // Subtype 5 marks a lap marker; the first one in the cell is taken.
                 var lapMarker = col.grid[x, y].Items.OfType<FloorsObject>().FirstOrDefault(f => f.subType == 5);
 
-                // Moves on only for a marker numbered above the current checkpoint, so revisits or
+                // Moves on only for the current checkpoint's marker or a later one, so revisits or
                 // earlier markers are ignored.
-                if (lapMarker != null && currCheckPoint < lapMarker.itemNumber)
+                if (lapMarker != null && currCheckPoint <= lapMarker.itemNumber)
                 {
                     currCheckPoint = lapMarker.itemNumber + 1;
 

@@ -612,9 +612,10 @@ namespace DrasaZo
         
         internal void LoadDefaults()
         {
+            StorageContainer container = null;
             try
             {
-                StorageContainer container = OpenContainer(GameStateManagement.ScreenManager.colMan.storageDevice, SaveGamePrefix);
+                container = OpenContainer(GameStateManagement.ScreenManager.colMan.storageDevice, SaveGamePrefix);
                 
                 //open savegame
                 string filename = "savegame.sav";
@@ -684,6 +685,12 @@ namespace DrasaZo
             catch (Exception e)
             {
             }
+            finally
+            {
+                // A missing or unreadable file must not leave the container open.
+                if (container != null)
+                    container.Dispose();
+            }
         }
 
         internal void SaveDefaults()
@@ -692,10 +699,10 @@ namespace DrasaZo
             // failure while writing is swallowed.
             if (!GameStateManagement.ScreenManager.colMan.isTrial && GameStateManagement.ScreenManager.colMan.storageDevice != null && GameStateManagement.ScreenManager.colMan.storageDevice.IsConnected) 
             {
-                
+                StorageContainer container = null;
                 try
                 {
-                    StorageContainer container = OpenContainer(GameStateManagement.ScreenManager.colMan.storageDevice, SaveGamePrefix);
+                    container = OpenContainer(GameStateManagement.ScreenManager.colMan.storageDevice, SaveGamePrefix);
 
                     //determine file name
                     string filename = "savegame.sav";
@@ -731,6 +738,12 @@ namespace DrasaZo
                 }
                 catch (Exception e)
                 {
+                }
+                finally
+                {
+                    // A failed write must not leave the container open.
+                    if (container != null)
+                        container.Dispose();
                 }
             }
     }
@@ -822,9 +835,8 @@ namespace DrasaZo
             {
                 RoundedGameTime = time;
                 TimeSpan ts = TimeSpan.FromSeconds(RoundedGameTime);
-                // The "g" format writes the time as minutes and seconds with a leading hour, e.g.
-                // 179 s gives "0:02:59", not the "03:00" style set in PreloadEvent.
-                GameTimeString = String.Format("{0:g}", ts);
+                // Minutes and seconds, in the "03:00" style set in PreloadEvent: 179 s gives "02:59".
+                GameTimeString = String.Format("{0:mm\\:ss}", ts);
             }
         }
 

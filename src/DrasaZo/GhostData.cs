@@ -454,6 +454,7 @@ namespace DrasaZo
                 container = GameOptions.OpenContainer(ScreenManager.colMan.storageDevice, "BelbeTro");
                 if (!container.FileExists(fileName))
                 {
+                    container.Dispose();
                     //needed to count laps
                     InitTrackData(data);
                     return;

@@ -212,7 +212,7 @@ namespace DrasaZo
             {
                 if (!deleteBut)
                 {
-                    spawnBut = true;
+                    deleteBut = true;
                 }
             }
 

@@ -180,9 +180,9 @@ namespace DrasaZo
             }
 
             Int32 k = 0;
-            // In edit mode, when the effect has more than 5 techniques, every type switches to
-            // technique 6. Otherwise each type uses the technique stored in techniques[k].
-            if (GameStateManagement.ScreenManager.colMan.InEditMode && effects[0].Effect.Techniques.Count>5)
+            // In edit mode, when the effect has technique 6, every type switches to it. Otherwise
+            // each type uses the technique stored in techniques[k].
+            if (GameStateManagement.ScreenManager.colMan.InEditMode && effects[0].Effect.Techniques.Count>6)
             {
                 foreach (IInstancedShader sh in effects)
                 {

@@ -218,6 +218,8 @@ namespace DrasaZo
             {
                 GamePad.SetVibration(controlHUD.Player.inputIndex, 0f, 0f);
             }
+            // The entry with control goes with the others, so Update does not rumble it again.
+            controlHUD = null;
             this.Clear();
         }
     }

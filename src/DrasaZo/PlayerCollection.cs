@@ -391,8 +391,8 @@ namespace DrasaZo
                 {
 
                     // Only the first three in order score: positions 0, 1 and 2 give 3, 2 and 1
-                    // points. A racer marked 8 that falls in the first three would get 3 - 8 = -5.
-                    if (i < 3)
+                    // points. A racer marked 8 is out and scores nothing, even in the first three.
+                    if (i < 3 && player.lapPosition != 8)
                     {
                         // This assignment replaces any points already held, so the awards added
                         // below stack on top of the placing points.
@@ -490,8 +490,7 @@ namespace DrasaZo
             foreach (PlayerObject player in GameStateManagement.ScreenManager.colMan.players.InPartyPlayers.OrderByDescending(p => p.PartyPoints.Total))
             {
 
-                // TrimEnd returns a new string and its result is not kept here.
-                player.stats.awardString.TrimEnd(',');
+                player.stats.awardString = player.stats.awardString.TrimEnd(',');
 
                 // Each party member has a 200-pixel column, and the whole row is centred in the
                 // viewport. Example: a 1280-wide viewport with 4 members gives x = 640 - 400 + 100

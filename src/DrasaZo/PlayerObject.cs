@@ -602,9 +602,8 @@ namespace DrasaZo
                     engine.ParticlesPerSecond = movement.carDet.hitCount * 50;
                     
                     float vel = 0.5f;
-                    float r = rotZ;
-                    // rotZ is used here as radians, while other places treat it as degrees through
-                    // ToRadians.
+                    // rotZ is in degrees.
+                    float r = MathHelper.ToRadians(rotZ);
                     float s = (float)Math.Sin(r);
                     float c = (float)Math.Cos(r);
                     
@@ -1004,11 +1003,11 @@ namespace DrasaZo
                         // forwards.
                         if (lapPosition < 2)
                         {
-                            DoShoot(true);
+                            DoShoot(false);
                         }
                         else
                         {
-                            DoShoot(false);
+                            DoShoot(true);
                         }
                         // Setting i past the end leaves the loop after the first item that
                         // matches.

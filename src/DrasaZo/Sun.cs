@@ -53,9 +53,9 @@ namespace DrasaZo
             else
             {
                 Vector3 dest = new Vector3(GameStateManagement.ScreenManager.colMan.worldLightPostion.X, GameStateManagement.ScreenManager.colMan.worldLightPostion.Y, 12);
-                // Moves 100*dt of the gap per frame, so at 60 fps about 1.7 times it, overshooting
-                // the light; stable only below 0.02 s per frame.
-                position -= (position - dest) * 100.0f * deltaTime;
+                // Moves 100*dt of the gap per frame, at most the whole gap, so a slow frame lands
+                // on the light instead of overshooting it.
+                position -= (position - dest) * MathHelper.Min(100.0f * deltaTime, 1f);
                 world[0] = Matrix.CreateRotationZ(tickCount * 10) * Matrix.CreateTranslation(position);
             }
 

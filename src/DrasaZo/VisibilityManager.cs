@@ -106,8 +106,8 @@ namespace DrasaZo
                         {
                             Vector2 lerp = Vector2.Lerp(cPos, dPos, i / length);
 
-                            int lx = rnd(lerp.X);
-                            int ly = rnd(lerp.Y);
+                            int lx = rnd(lerp.X, _maxX);
+                            int ly = rnd(lerp.Y, _maxY);
 
                             if (preFlightGrid[lx, ly] > max)
                                 max = preFlightGrid[lx,ly];
@@ -126,8 +126,8 @@ namespace DrasaZo
                         {
                             Vector2 lerp = Vector2.Lerp(cPos, dPos, i / length);
 
-                            int lx = rnd(lerp.X);
-                            int ly = rnd(lerp.Y);
+                            int lx = rnd(lerp.X, _maxX);
+                            int ly = rnd(lerp.Y, _maxY);
 
                             if (preFlightGrid[lx, ly] > max)
                                 max = preFlightGrid[lx, ly];
@@ -150,8 +150,8 @@ namespace DrasaZo
                         {
                             Vector2 lerp = Vector2.Lerp(cPos, dPos, i / length);
 
-                            int lx = rnd(lerp.X);
-                            int ly = rnd(lerp.Y);
+                            int lx = rnd(lerp.X, _maxX);
+                            int ly = rnd(lerp.Y, _maxY);
 
                             if (preFlightGrid[lx, ly] > max)
                                 max = preFlightGrid[lx, ly];
@@ -170,8 +170,8 @@ namespace DrasaZo
                         {
                             Vector2 lerp = Vector2.Lerp(cPos, dPos, i / length);
 
-                            int lx = rnd(lerp.X);
-                            int ly = rnd(lerp.Y);
+                            int lx = rnd(lerp.X, _maxX);
+                            int ly = rnd(lerp.Y, _maxY);
 
                             if (preFlightGrid[lx, ly] > max)
                                 max = preFlightGrid[lx, ly];
@@ -183,10 +183,10 @@ namespace DrasaZo
         }
 
         /// <summary>
-        /// Rounds to nearest (exactly .5 rounds down) and clamps to 0.._maxX-1. The clamp uses
-        /// _maxX for both axes, so Y is only bounded correctly on square grids.
+        /// Rounds to nearest (exactly .5 rounds down) and clamps to 0..size-1, size being _maxX or
+        /// _maxY for the axis.
         /// </summary>
-        private int rnd(float f)
+        private int rnd(float f, int size)
         {
             int r = (int)f;
 
@@ -195,8 +195,8 @@ namespace DrasaZo
 
             if (r < 0)
                 r = 0;
-            else if (r > _maxX - 1)
-                r = _maxX - 1;
+            else if (r > size - 1)
+                r = size - 1;
 
             return r;
         }
@@ -237,8 +237,8 @@ namespace DrasaZo
                 {
 
                     Vector2 l = Vector2.Lerp(pZ1, pZ2, (float)z / (float)len);
-                    int lx = rnd(l.X / ScreenManager.colMan.collisions._res);
-                    int ly = rnd(l.Y / ScreenManager.colMan.collisions._res);
+                    int lx = rnd(l.X / ScreenManager.colMan.collisions._res, _maxX);
+                    int ly = rnd(l.Y / ScreenManager.colMan.collisions._res, _maxY);
 
                     if (preFlightGrid[lx, ly] < obj.height)
                         preFlightGrid[lx, ly] = obj.height;
@@ -256,7 +256,7 @@ namespace DrasaZo
         public void SetupVisibility(Vector3 pos)
         {
             int px = ScreenManager.colMan.collisions.NormalBoth((int)(pos.X / ScreenManager.colMan.collisions._res));
-            int py = ScreenManager.colMan.collisions.NormalBoth((int)(pos.Y / ScreenManager.colMan.collisions._res));
+            int py = ScreenManager.colMan.collisions.NormalBoth((int)(pos.Y / ScreenManager.colMan.collisions._res), true);
 
             for (int x = 0; x < _maxX; x++)
             {

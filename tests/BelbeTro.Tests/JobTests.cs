@@ -429,6 +429,34 @@ public class JobTests
         Assert.Equal(ResultsTable.positions[me.lapPosition], results.lines.Single(l => l.Player == me).Position);
     }
 
+    [Fact]
+    public void AComputerKartInAnItemZoneFiresBackInTheLeadAndForwardFromBehind()
+    {
+        GameRunner.JoinKeyboardPlayer(2);
+        GameRunner.Press(Keys.Right);
+        GameRunner.Press(Keys.Enter);                         // Single Race
+        GameRunner.PressOn<CCMenuScreen>(Keys.Enter);
+        GameRunner.PressOn<CupSelectMenuScreen>(Keys.Enter);
+        GameRunner.PressOn<SingleTrackSelectMenuScreen>(Keys.Enter);
+        GameRunner.RaceStart();
+
+        // A place in a zone whose trigger one of the weapons answers, and a kart past its first lap holding that weapon.
+        PlayerItemDef[] defs = ColMan.playerItems.ItemDefs;
+        Vector2 place = Enumerable.Range(0, 200 * 200).Select(i => new Vector2(i % 200, i / 200))
+            .First(v => ColMan.backGround.GetAIItemZone(v) != TrackItemTrigger.None
+                && defs.Any(d => d.Trigger == ColMan.backGround.GetAIItemZone(v)));
+        int weapon = System.Array.FindIndex(defs, d => d.Trigger == ColMan.backGround.GetAIItemZone(place));
+        PlayerObject cpu = ColMan.players.InGamePlayers.First(p => !p.controlType.IsHuman);
+        foreach (int position in new[] { 0, 4 })
+        {
+            (cpu.x, cpu.y, cpu.lapCount, cpu.lapPosition, cpu.ShootWaitCount) = (place.X, place.Y, 2, position, 3f);
+            cpu.items = new[] { new PlayerItem { subType = weapon } };
+            cpu.stats.shotsFiredForward = cpu.stats.shotsFiredBackwards = 0;
+            cpu.DoAIWeapons();
+            Assert.Equal(position == 0 ? (0, 1) : (1, 0), (cpu.stats.shotsFiredForward, cpu.stats.shotsFiredBackwards));
+        }
+    }
+
     /// <summary>
     /// A left click at that point of the window: the pointer is moved there, and the button pressed and
     /// released through the X server (xdotool), where the game reads the mouse.

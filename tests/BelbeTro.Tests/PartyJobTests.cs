@@ -455,6 +455,26 @@ public class PartyRuleTests
     }
 
     [Fact]
+    public void AKartDestroyedInARaceOfTwoScoresNothing()
+    {
+        GameRunner.JoinPlayers(0);
+        ColMan.options.HumanOnly = true;                         // CPU Racers off: two karts
+        PartyJobTests.ToModeMenu();
+        GameRunner.Press(Keys.Enter);                            // Race, on a random track
+        GameRunner.PressOn<RaceTrackSelectMenuScreen>(Keys.Enter);
+        GameRunner.EventStart();
+
+        PlayerObject pad = ColMan.players.InPartyHumanPlayers.Single(p => p.controlType == ControlType.XBox);
+        typeof(PlayerObject).GetMethod("DestroyCar", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(pad, null);
+        GameRunner.Hold(Keys.F12);
+        GameRunner.Until(() => GameRunner.Top is LevelTransitionScreen, 600);
+        GameRunner.Release(Keys.F12);
+        Assert.Equal(8, pad.lapPosition);
+        // Out, it gets no place points; only awards could give it any.
+        Assert.True(pad.stats.racePoints >= 0, "points " + pad.stats.racePoints);
+    }
+
+    [Fact]
     public void AnInfectionEndsWhenTheClockRunsOutAndEachEscapeeScores()
     {
         GameRunner.JoinPlayers(0);

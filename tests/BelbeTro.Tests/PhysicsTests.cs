@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using Box2D.Physics;
+using Box2D.Scene_Management;
 using DrasaZo;
 using GameStateManagement;
 using Microsoft.Xna.Framework;
@@ -9,7 +11,8 @@ using Xunit;
 namespace BelbeTro.Tests
 {
     /// <summary>
-    /// The physics world as the race uses it, with bodies owned by the game's own objects. The
+    /// The physics world as the race uses it, with bodies owned by the game's own objects, the grids
+    /// that find what is near, and what else moves in it (an enemy's steering, the sun). The
     /// objects find the world through ScreenManager.colMan, so each test builds a fresh
     /// CollectionManager on the shared test device (a never-run MonoGame Game under Xvfb); no
     /// content is loaded.
@@ -147,6 +150,73 @@ namespace BelbeTro.Tests
             Assert.Equal(Vector2.Zero, source.body.velocity);
             Assert.True(other.body.velocity.X < -1f);
             Assert.InRange(other.body.velocity.Y, -0.001f, 0.001f);
+        }
+
+        [Fact]
+        public void GridsFindCellsWithinEachAxisOwnSize()
+        {
+            var colMan = NewColMan();
+
+            // A kart wholly in the last column of the collision grid is registered there.
+            PlayerObject kart = Kart(colMan, 0, 249f, 100f);
+            colMan.collisions.RegisterObject(kart);
+            Assert.True(colMan.collisions.grid[colMan.collisions.maxGridX - 1, 20].Contains(kart));
+
+            // Grids wider than they are tall: a body past the far Y edge lands in the last row.
+            colMan.collisions = new CollisionManager(250, 100, 5);
+            PlayerObject far = Kart(colMan, 1, 100f, 120f);
+            colMan.collisions.RegisterObject(far);
+            Assert.True(colMan.collisions.grid[20, 20].Contains(far));
+
+            var visibility = new VisibilityManager(20, 10);
+            PlayerObject wall = Kart(colMan, 2, 50f, 80f);
+            wall.body.scale = new Vector2(10f, 10f);
+            wall.height = 2f;
+            visibility.RegisterStaticObject(wall);
+            Assert.Equal(2f, Enumerable.Range(0, 20).Max(x => visibility.preFlightGrid[x, 9]));
+
+            var scene = new SceneManager(new Point(20, 10), new Vector2(200f, 100f));
+            var body = new RigidBody { position = new Vector2(195f, 95f), bb = Vector2.One, moving = true };
+            scene.Add(body);
+            Assert.Contains(body, scene.active[19 * 10 + 9]);
+        }
+
+        [Fact]
+        public void ATankTurnsTheShortWayAfterCirclingItsTarget()
+        {
+            var colMan = NewColMan();
+            PlayerObject kart = Kart(colMan, 0, 100f, 110f);
+            colMan.players.objects[0] = kart;
+            colMan.players.InGamePlayers = new[] { kart };
+            // Turning at 90 degrees a second, two turns and ten degrees past the kart straight ahead (0).
+            var tank = new EnemyTank(0f, 0f, 90f, 10f, 1f, null);
+            tank.Reset(100f, 100f, 0f, true, 0f);
+            tank.DoesGravity = false;                // no ground is loaded
+            tank.rotZ = 730f;
+            for (int i = 0; i < 30; i++)
+                tank.Update(dt, 0.75f, 0);
+            float off = PooMath.NormaliseAngle(tank.rotZ);
+            Assert.True(off < 3f || off > 357f, "facing " + tank.rotZ);
+        }
+
+        [Fact]
+        public void TheSunSettlesOnTheLightAtThirtyFramesASecond()
+        {
+            var colMan = NewColMan();
+            colMan.options.GameType = GameType.Race;
+            colMan.worldLightPostion = new Vector4(60f, 80f, 40f, 1f);
+            var sun = new Sun();
+            for (int i = 0; i < 60; i++)
+                sun.Update(1f / 30f);
+            Assert.True(Vector3.Distance(new Vector3(60f, 80f, 12f), sun.position) < 0.01f, "sun at " + sun.position);
+        }
+
+        [Fact]
+        public void ColoursComeBackFromHsl()
+        {
+            // Red has hue 1, the same as 0.
+            foreach (Color colour in new[] { Color.Red, Color.Lime, Color.Blue })
+                Assert.Equal(colour, new ColourHSL(colour).ToColor());
         }
 
         [Fact]

@@ -77,6 +77,8 @@ namespace BelbeTro.Tests
                 // Drag counts its one lap at marker 0, the finish.
                 Assert.True(type == GameType.Drag ? floors.lapMarkerCount == 1 : floors.lapMarkerCount >= 4, prefix);
                 Assert.True(floors.lapMarkers.Sum(m => m.BestRacingLine.Count) > 0, prefix);
+                // The line to each marker after the start goes with that marker.
+                Assert.All(floors.lapMarkers.Skip(1), m => Assert.True(m.BestRacingLine.Count > 0, prefix + " marker " + m.itemNumber));
                 // Each class has its AI ghost, faster ones for faster classes.
                 var laps = new List<TimeSpan>();
                 foreach (CCClass cc in Enum.GetValues(typeof(CCClass)))

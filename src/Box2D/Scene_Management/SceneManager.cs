@@ -63,7 +63,7 @@ namespace Box2D.Scene_Management
                 {
                     for (int j = start.Y; j <= end.Y; ++j)
                     {
-                        active[i * size.X + j].Add(_body);
+                        active[i * size.Y + j].Add(_body);
                     }
                 }
             }
@@ -73,7 +73,7 @@ namespace Box2D.Scene_Management
                 {
                     for (int j = start.Y; j <= end.Y; ++j)
                     {
-                        inactive[i * size.X + j].Add(_body);
+                        inactive[i * size.Y + j].Add(_body);
                     }
                 }
             }
