@@ -299,9 +299,8 @@ namespace GameStateManagement
             int tileX, tileY, indX, indY;
             if (mode == BackgroundMode.Checker)
             {
-                // One extra column and two extra rows cover the gap left by the negative scroll
-                // offset.
-                tileX = rect.Width / checkerTexture.Width + 1;
+                // Two extra columns and rows cover the gap left by the negative scroll offset.
+                tileX = rect.Width / checkerTexture.Width + 2;
                 tileY = rect.Height / checkerTexture.Height + 2;
                 for (int y = 0; y < tileY; y++)
                 {
@@ -317,7 +316,7 @@ namespace GameStateManagement
             }
             else if (mode == BackgroundMode.Galdalors)
             {
-                tileX = rect.Width / galdalorTexture.Width + 1;
+                tileX = rect.Width / galdalorTexture.Width + 2;
                 tileY = rect.Height / galdalorTexture.Height + 2;
                 for (int y = 0; y < tileY; y++)
                 {

@@ -166,8 +166,8 @@ namespace GameStateManagement
                 }
 
                 // Advances at most one step per frame, and only once the step time is reached and
-                // more than timeIndex textures have loaded.
-                if (timeIndex < times.Length && (tickCount >= times[timeIndex] && _loadedSteps > timeIndex))
+                // the next step's texture has loaded (past the last step there is none to wait for).
+                if (timeIndex < times.Length && (tickCount >= times[timeIndex] && _loadedSteps > Math.Min(timeIndex + 1, texs.Length - 1)))
                 {
                     timeIndex++;
                 }

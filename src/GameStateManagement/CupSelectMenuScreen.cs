@@ -55,7 +55,7 @@ namespace GameStateManagement
 			Color col = Color.White.NewWithAlpha(alpha);
 			
 			
-			if (selectedEntry > 0 && selectedEntry <= ScreenManager.colMan.options.Tracks.RaceCups.Count && ScreenManager.colMan.options.GameLoopType != GameLoopType.Party)
+			if (selectedEntry >= 0 && selectedEntry < ScreenManager.colMan.options.Tracks.RaceCups.Count && ScreenManager.colMan.options.GameLoopType != GameLoopType.Party)
 			{			
 				SpriteBatch spriteBatch = this.ScreenManager.SpriteBatch;
 				spriteBatch.Begin();

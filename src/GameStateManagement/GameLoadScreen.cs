@@ -163,7 +163,7 @@ namespace GameStateManagement
 
             Vector2 fontTitlePos = new Vector2(viewport.Width / 2+475, viewport.Height / 2-320);
 
-            sb.DrawString(ScreenManager.font, _loading + _activeStep + "/23)..." + _messages[_activeStep], fontTitlePos, Color.White, MathHelper.ToRadians(90f), new Vector2(0.5f, 0.5f), 1f, SpriteEffects.None, 0f);
+            sb.DrawString(ScreenManager.font, _loading + Math.Min(_activeStep, 23) + "/23)..." + _messages[_activeStep], fontTitlePos, Color.White, MathHelper.ToRadians(90f), new Vector2(0.5f, 0.5f), 1f, SpriteEffects.None, 0f);
 
             sb.End();
 

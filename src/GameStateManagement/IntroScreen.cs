@@ -204,6 +204,8 @@ namespace GameStateManagement
 
         private void Continue()
         {
+            // The menu goes on first, so that the sign-in question stays above it and takes the input.
+            ScreenManager.AddScreen(new MainMenuScreen());
             // Storage lookup only happens when not bypassed and no connected device is held; if
             // profile data is found, no prompt is shown.
             if (!ScreenManager.colMan.options.BypassStorage && (ScreenManager.colMan.storageDevice == null || !ScreenManager.colMan.storageDevice.IsConnected)) //Try and find storage unless we've explicitly said no.
@@ -219,10 +221,7 @@ namespace GameStateManagement
                 }
             }
             
-            // The intro exits and the main menu is added even when the sign-in box was queued, so
-            // the box and the menu are both on the stack.
             ExitScreen();
-            ScreenManager.AddScreen(new MainMenuScreen());
         }
 
         private void SignInMessageBoxAccepted(object sender, EventArgs e)

@@ -100,8 +100,9 @@ namespace GameStateManagement
         protected override void OnCancel()
         {
             base.OnCancel();
-            // Cancelling saves too. Volume and overscan changes were already applied live, so they
-            // are kept whichever way the screen is left.
+            // Cancelling saves too, and rebuilds the viewports as the save entry does, so volume
+            // and overscan changes are kept whichever way the screen is left.
+            ScreenManager.colMan.SetViewports();
             ScreenManager.colMan.options.SaveDefaults();
             ExitScreen();
         }

@@ -93,8 +93,8 @@ namespace GameStateManagement
             
             switch (entryIndex)
             {
-                // Sounds and music are restored only during a race or pre-race. In any other state
-                // the game just unpauses while the music stays muted.
+                // Sounds are restored only during a race or pre-race; the music, as on Back, in
+                // any state.
                 case 0: //Resume Race
                     if (ScreenManager.colMan.options.State == GameState.Race || ScreenManager.colMan.options.State == GameState.PreRace)
                     {
@@ -105,12 +105,10 @@ namespace GameStateManagement
                             {
                                 p.ResumeSounds();
                             }
-                            // This sits inside the player loop, so the volume is set once per
-                            // player; with no players in game, the music stays muted.
-                            AudioCategory acMusic = ScreenManager.colMan.audioManager.audioEngine.GetCategory("Music");
-                            acMusic.SetVolume(ScreenManager.colMan.options.MusicVolume);
                         }
                     }
+                    AudioCategory acMusic = ScreenManager.colMan.audioManager.audioEngine.GetCategory("Music");
+                    acMusic.SetVolume(ScreenManager.colMan.options.MusicVolume);
 
                     ScreenManager.colMan.IsPaused = false;
                     ExitScreen();

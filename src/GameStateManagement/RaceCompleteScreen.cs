@@ -18,7 +18,7 @@ namespace GameStateManagement
 
 
         ContentManager content;
-        bool galdalorToggle = true;
+        bool galdalorToggle = false;
 
 
         /// <summary>

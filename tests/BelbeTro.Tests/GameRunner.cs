@@ -42,6 +42,11 @@ static class GameRunner
     static readonly MethodInfo runQueued = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.NonPublic);
 
     /// <summary>
+    /// Whether frames run that queued work; while false, background content loading waits.
+    /// </summary>
+    public static bool RunQueued = true;
+
+    /// <summary>
     /// Saves go to a folder of this run, not to the user's.
     /// </summary>
     /// <summary>
@@ -149,7 +154,8 @@ static class GameRunner
         doUpdate.Invoke(game, new object[] { time });
         if (draw)
             doDraw.Invoke(game, new object[] { time });
-        runQueued.Invoke(null, null);
+        if (RunQueued)
+            runQueued.Invoke(null, null);
     }
 
     /// <summary>

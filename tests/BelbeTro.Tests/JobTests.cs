@@ -77,10 +77,22 @@ public class JobTests
         GameRunner.ToMainMenu();
         for (int i = 0; i < 3; i++)
             GameRunner.Press(Keys.Right);
-        GameRunner.Press(Keys.Enter);
-        GameRunner.Until(() => GameRunner.Top is CreditsScreen, 60);
-        GameRunner.Seconds(7);
+        // A step waits for its picture: while the background load is held up, the first stays past its six seconds.
+        FieldInfo step = typeof(CreditsScreen).GetField("timeIndex", BindingFlags.Instance | BindingFlags.NonPublic);
+        GameRunner.RunQueued = false;
+        try
+        {
+            GameRunner.Press(Keys.Enter);
+            GameRunner.Until(() => GameRunner.Top is CreditsScreen, 60);
+            GameRunner.Seconds(7);
+        }
+        finally
+        {
+            GameRunner.RunQueued = true;
+        }
         Assert.True(GameRunner.Top is CreditsScreen);
+        Assert.Equal(0, (int)step.GetValue(GameRunner.Top));
+        GameRunner.Until(() => (int)step.GetValue(GameRunner.Top) == 1, 120);
         GameRunner.Press(Keys.Enter);
         GameRunner.Until(() => GameRunner.Top is MainMenuScreen && GameRunner.Top.ScreenState == ScreenState.Active, 300);
     }

@@ -210,7 +210,14 @@ public class PartyJobTests
         Assert.Contains(ColMan.options.CurrentLevel, ColMan.options.Tracks.RaceCups.SelectMany(c => c.Tracks));
         GameRunner.EventEnd();
 
-        // Esc on the mode menu pauses; quitting leaves the party.
+        // Esc on the mode menu pauses and silences the music; Resume brings it back.
+        GameRunner.PressOn<ModeMenuScreen>(Keys.Escape);
+        GameRunner.PressOn<PauseMenuScreen>(Keys.Enter);         // Resume Game
+        object music = ColMan.audioManager.audioEngine.GetCategory("Music");
+        float[] volume = (float[])music.GetType().GetField("_volume", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(music);
+        Assert.Equal(ColMan.options.MusicVolume, volume[0]);
+
+        // Quitting from the pause leaves the party.
         GameRunner.PressOn<ModeMenuScreen>(Keys.Escape);
         GameRunner.PressOn<PauseMenuScreen>(Keys.Up);            // Quit to Main Menu
         GameRunner.Press(Keys.Enter);
