@@ -404,16 +404,24 @@ public class JobTests
         Assert.True(ColMan.options.State > GameState.Race);
     }
 
-    [Fact]
-    public void ARaceCountsDownDrivesFiresCountsLapsAndEndsInTheResults()
+    /// <summary>
+    /// From the main menu: the keyboard joins, then a Single Race on the first track, up to its start.
+    /// </summary>
+    static PlayerObject SingleRaceStart()
     {
         GameRunner.JoinKeyboardPlayer(2);
         GameRunner.Press(Keys.Right);
-        GameRunner.Press(Keys.Enter);                         // Single Race, three laps
+        GameRunner.Press(Keys.Enter);                         // Single Race
         GameRunner.PressOn<CCMenuScreen>(Keys.Enter);
         GameRunner.PressOn<CupSelectMenuScreen>(Keys.Enter);
         GameRunner.PressOn<SingleTrackSelectMenuScreen>(Keys.Enter);
-        PlayerObject me = GameRunner.RaceStart();
+        return GameRunner.RaceStart();
+    }
+
+    [Fact]
+    public void ARaceCountsDownDrivesFiresCountsLapsAndEndsInTheResults()
+    {
+        PlayerObject me = SingleRaceStart();                  // three laps
         Assert.Equal(3, ColMan.options.LapCount);
 
         // The countdown: four seconds from the shop closing to the start.
@@ -444,13 +452,7 @@ public class JobTests
     [Fact]
     public void AComputerKartInAnItemZoneFiresBackInTheLeadAndForwardFromBehind()
     {
-        GameRunner.JoinKeyboardPlayer(2);
-        GameRunner.Press(Keys.Right);
-        GameRunner.Press(Keys.Enter);                         // Single Race
-        GameRunner.PressOn<CCMenuScreen>(Keys.Enter);
-        GameRunner.PressOn<CupSelectMenuScreen>(Keys.Enter);
-        GameRunner.PressOn<SingleTrackSelectMenuScreen>(Keys.Enter);
-        GameRunner.RaceStart();
+        SingleRaceStart();
 
         // A place in a zone whose trigger one of the weapons answers, and a kart past its first lap holding that weapon.
         PlayerItemDef[] defs = ColMan.playerItems.ItemDefs;
@@ -515,13 +517,7 @@ public class JobTests
 
             // In a race the form pauses it until Send (the pointer off the menus meanwhile).
             Mouse.SetPosition(pointer.X, pointer.Y);
-            GameRunner.JoinKeyboardPlayer(2);
-            GameRunner.Press(Keys.Right);
-            GameRunner.Press(Keys.Enter);                         // Single Race
-            GameRunner.PressOn<CCMenuScreen>(Keys.Enter);
-            GameRunner.PressOn<CupSelectMenuScreen>(Keys.Enter);
-            GameRunner.PressOn<SingleTrackSelectMenuScreen>(Keys.Enter);
-            GameRunner.RaceStart();
+            SingleRaceStart();
             Click(1250, 30);
             Assert.IsType<FeedbackMenuScreen>(GameRunner.Top);
             float clock = ColMan.levelTickCount;
