@@ -678,7 +678,6 @@ namespace DrasaZo
                     }
 
                     reader.Close();
-                    container.Dispose();
                     
                 }
             }
@@ -687,7 +686,7 @@ namespace DrasaZo
             }
             finally
             {
-                // A missing or unreadable file must not leave the container open.
+                // The container is closed here on every path, a missing or unreadable file included.
                 if (container != null)
                     container.Dispose();
             }
@@ -732,7 +731,6 @@ namespace DrasaZo
                         
 
                         writer.Close();
-                        container.Dispose();
 
                     }
                 }
@@ -741,7 +739,7 @@ namespace DrasaZo
                 }
                 finally
                 {
-                    // A failed write must not leave the container open.
+                    // The container is closed here on every path, a failed write included.
                     if (container != null)
                         container.Dispose();
                 }
