@@ -42,7 +42,7 @@ namespace DrasaZo
                     // Truffle hunters are also tracked in a separate list. This list is only
                     // cleared by Reset, not when an individual enemy dies.
                     case EnemyType.TruffleHunter:
-                        objects[count] = new EnemyTruffelHunter(enemyRot);
+                        objects[count] = new EnemyTruffleHunter(enemyRot);
                         ActiveTruffleHunters.Add(objects[count] as EnemyObject);
                         break;
                     case EnemyType.Bikini:

@@ -5,9 +5,9 @@ namespace DrasaZo
     /// <summary>
     /// Seeker that chases whichever player holds the truffle.
     /// </summary>
-    class EnemyTruffelHunter : EnemySeeker
+    class EnemyTruffleHunter : EnemySeeker
     {
-        public EnemyTruffelHunter(float rotZ) :
+        public EnemyTruffleHunter(float rotZ) :
             base(new Vector2(1.5f), rotZ, 2, false, null)
         {
             maxLife = 1;
