@@ -793,11 +793,11 @@ namespace DrasaZo
         }
 
         /// <summary>
-        /// Returns if the player is off the track or not
+        /// Returns whether the position is on the track
         /// </summary>
         /// <param name="pos"></param>
         /// <returns></returns>
-        public bool GetHeight(Vector3 pos)
+        public bool IsOnTrack(Vector3 pos)
         {
             int x = (int)(pos.X / 200.0f * frictionTexture.Width);
             int y = frictionTexture.Width - (int)(pos.Y / 200.0f * frictionTexture.Height);
@@ -813,7 +813,7 @@ namespace DrasaZo
             Color c = frictionData[x + y * frictionTexture.Width];
             Vector3 val = c.ToVector3();
 
-            //Is off track
+            //Is on track
             return val.Y > 0;
         }
 
@@ -827,18 +827,18 @@ namespace DrasaZo
             // index the data, but the return value is false whenever a clamp happened. Both the
             // width check and the clamp use the friction texture's width, so the track texture is
             // only covered correctly when it is no larger.
-            bool flag = true;
+            bool inBounds = true;
             if (val >= frictionTexture.Width)
             {
-                flag = false;
+                inBounds = false;
                 val = frictionTexture.Width - 1;
             }
             else if (val < 0)
             {
-                flag = false;
+                inBounds = false;
                 val = 0;
             }
-            return flag;
+            return inBounds;
         }
     }
 }

@@ -7,7 +7,7 @@ using GameStateManagement;
 namespace DrasaZo
 {
     /// <summary>
-    /// Base game object with position, velocity (the acc fields), life, gravity and hit tests. x, y
+    /// Base game object with position, velocity, life, gravity and hit tests. x, y
     /// and z are the working values, and position is kept in sync with them during Update.
     /// </summary>
     public class BaseObject : IAudioEmitter
@@ -20,9 +20,9 @@ namespace DrasaZo
         protected float oldX;
         protected float oldY;
 
-        public float accX;
-        public float accY;
-        public float accZ;
+        public float velX;
+        public float velY;
+        public float velZ;
         public int life = 1;
         public bool bumpable = true;
         public bool hitObject;
@@ -97,9 +97,9 @@ namespace DrasaZo
             this.positionShadow.X = x;
             this.positionShadow.Y = y;
 
-            this.accX = 0;
-            this.accY = 0;
-            this.accZ = 0;
+            this.velX = 0;
+            this.velY = 0;
+            this.velZ = 0;
 
             life = maxLife;
 
@@ -157,10 +157,10 @@ namespace DrasaZo
             tickCount+= deltaTime;
             aniCount += deltaTime;
 
-            // The acc fields are used as velocities: a position moves by acc * deltaTime.
-            x += accX * deltaTime;
-            y += accY * deltaTime;
-            z += accZ * deltaTime;
+            // A position moves by its velocity * deltaTime.
+            x += velX * deltaTime;
+            y += velY * deltaTime;
+            z += velZ * deltaTime;
 
             if (DoesGravity)
                 DoGravity(deltaTime);
@@ -191,17 +191,17 @@ namespace DrasaZo
         protected virtual void DoGravity(float deltaTime)
         {
             // Gravity pulls along -Z at 25.4 units per second squared.
-            accZ += -25.4f * deltaTime;
+            velZ += -25.4f * deltaTime;
             // Over ground, the object is clamped to Z=0. Past an edge, once it drops below -0.1 it
             // keeps falling even if it later passes over ground again.
-            if (ScreenManager.colMan.backGround.GetHeight(position))
+            if (ScreenManager.colMan.backGround.IsOnTrack(position))
             {
                 if (!IsFalling)
                 {
                     if (z <= 0.0f)
                     {
                         z = 0.0f;
-                        accZ = 0.0f;
+                        velZ = 0.0f;
 
                         PlayerObject obj = this as PlayerObject;
                         // The bump sound plays only for a human player who was in the air last
@@ -357,7 +357,7 @@ namespace DrasaZo
 
         public Vector3 Velocity
         {
-            get { return new Vector3(accX, accY, accZ); }
+            get { return new Vector3(velX, velY, velZ); }
         }
 
         public void PlaySound3D(SoundCue cueName)

@@ -39,9 +39,9 @@ namespace DrasaZo
 
                 // Each unit of size adds two trails; a size of 3 starts 6 trails of up to 10 parts
                 // each.
-                int numBoobles = (int)(size * 2);
+                int trailCount = (int)(size * 2);
 
-                for (int i = 0; i < numBoobles; i++)
+                for (int i = 0; i < trailCount; i++)
                     NewEmitter(size, x, y, z);
 
                 Vector3 pos = new Vector3(x,y,z);
@@ -89,14 +89,14 @@ namespace DrasaZo
 			Vector3 dir = new Vector3 (((float)rand.NextDouble () - 0.5f), (float)rand.NextDouble () - 0.5f, (float)rand.NextDouble ());
 			dir.Normalize ();
 
-			int numBoobles = 10;
+			int puffCount = 10;
 
 			Vector3 p = new Vector3 (x, y, z);
 
 			// The -0.18 on Z bends each trail down a little at every step.
 			Vector3 dirAcc = new Vector3 (((float)rand.NextDouble () - 0.5f) * minSize * 0.1f, ((float)rand.NextDouble () - 0.5f) * minSize * 0.1f, -0.18f);
 
-			for (int i = 0; i < numBoobles; i++)
+			for (int i = 0; i < puffCount; i++)
 			{
 				if (count < maxObjects)
 				{

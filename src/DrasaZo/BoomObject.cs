@@ -36,9 +36,9 @@ namespace DrasaZo
 
 			DoesGravity = false;
 
-			accX = 0;
-			accY = 0;
-			accZ = 0;
+			velX = 0;
+			velY = 0;
+			velZ = 0;
 
 			tickCount = 0;
 		}

@@ -20,9 +20,9 @@ namespace DrasaZo
         {
             float glow = engineGlow;
             // Boost charge widens the booster in X and Z; a charge of 3 doubles its width.
-            float chargeHeight2 = 1 + (boostCharge) / 3.0f;
+            float chargeWidthScale = 1 + (boostCharge) / 3.0f;
             Matrix boostMat = 
-                Matrix.CreateScale(new Vector3(chargeHeight2, 1, chargeHeight2)) *
+                Matrix.CreateScale(new Vector3(chargeWidthScale, 1, chargeWidthScale)) *
                 currentCar.BoosterBaseMatrix *
                 carBase;
             GameStateManagement.ScreenManager.colMan.playerDecoration.Add(boostMat,

@@ -57,7 +57,7 @@ namespace DrasaZo
 
 
                     // Upward kick so scattered coins hop as they spread.
-                    o.accZ = 15f;
+                    o.velZ = 15f;
                 }
 
             }

@@ -43,7 +43,7 @@ namespace DrasaZo
             }
             else if (controlType == ControlType.XBox)
             {
-                var p = GetXBoxPad1(playerIndex);
+                var p = GetXBoxPad(playerIndex);
                 return p;
             }
             else if(controlType == ControlType.Ghost)
@@ -261,7 +261,7 @@ namespace DrasaZo
             return p;
         }
 
-        private PlayerInput GetXBoxPad1(PlayerIndex playerIndex)
+        private PlayerInput GetXBoxPad(PlayerIndex playerIndex)
         {
             //return value
             PlayerInput p = new PlayerInput();

@@ -26,10 +26,10 @@ namespace DrasaZo
             int index = 1;
 
             string str = cup.Name;
-            Vector2 textPos = GameStateManagement.ScreenManager.Font.MeasureString(str);
+            Vector2 textSize = GameStateManagement.ScreenManager.Font.MeasureString(str);
 
             // Names are right-aligned to end 4 px left of the icon grid, bottom on the row line.
-            Vector2 title = new Vector2(iPosX - 4 - textPos.X, iPosY + index * ySpacing - textPos.Y);
+            Vector2 title = new Vector2(iPosX - 4 - textSize.X, iPosY + index * ySpacing - textSize.Y);
             sb.DrawString(GameStateManagement.ScreenManager.Font, str, title, grayed);
             index++;
 
@@ -72,9 +72,9 @@ namespace DrasaZo
             foreach (Cup cup in GameStateManagement.ScreenManager.colMan.options.Tracks.RaceCups)
             {
                 string str = cup.Name;
-                Vector2 textPos = GameStateManagement.ScreenManager.Font.MeasureString(str);
+                Vector2 textSize = GameStateManagement.ScreenManager.Font.MeasureString(str);
 
-                Vector2 title = new Vector2(iPosX - 4 - textPos.X, iPosY + index * ySpacing - textPos.Y);
+                Vector2 title = new Vector2(iPosX - 4 - textSize.X, iPosY + index * ySpacing - textSize.Y);
                 sb.DrawString(GameStateManagement.ScreenManager.Font, str, title, grayed);
                 index++;
             }

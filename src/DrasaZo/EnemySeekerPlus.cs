@@ -15,12 +15,12 @@ namespace DrasaZo
         /// hit.
         /// </summary>
         public EnemySeekerPlus(
-            float accX, float accY, float rotZ,
+            float velX, float velY, float rotZ,
             Matrix[] bones)
             : base(new Vector2(.5f), rotZ, (int)EnemyType.SeekerPlus, bones)
         {
-            this.accX = accX;
-            this.accY = accY;
+            this.velX = velX;
+            this.velY = velY;
             maxLife = 1;
             maxAcc = 40;
             acc = 80;

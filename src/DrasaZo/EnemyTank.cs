@@ -18,11 +18,11 @@ namespace DrasaZo
         float shotVel;
         float rotRate;
 
-		public EnemyTank (float accX, float accY, float rotZ, float shotRate, float shotVel, Matrix[] bones) : 
+		public EnemyTank (float velX, float velY, float rotZ, float shotRate, float shotVel, Matrix[] bones) : 
 			base (new Vector2(0.75f), rotZ, 6, bones)
 		{
-			this.accX = accX;
-			this.accY = accY;
+			this.velX = velX;
+			this.velY = velY;
             // The rotZ argument is used both as the starting facing and as the turn rate in
             // degrees per second.
             this.rotRate = rotZ;
@@ -108,39 +108,39 @@ namespace DrasaZo
                 // (3).
                 if (targetX > x)
 				{
-					accX += acc * (float)(deltaTime);
+					velX += acc * (float)(deltaTime);
 
-					if (accX > maxAcc)
+					if (velX > maxAcc)
 					{
-						accX = maxAcc;
+						velX = maxAcc;
 					}
 				}
 				else
 				{
-					accX -= acc * (float)(deltaTime);
+					velX -= acc * (float)(deltaTime);
 
-					if (accX < -maxAcc)
+					if (velX < -maxAcc)
 					{
-						accX = -maxAcc;
+						velX = -maxAcc;
 					}
 				}
 
                 if (targetY > y)
 				{
-					accY += acc * (float)(deltaTime);
+					velY += acc * (float)(deltaTime);
 
-					if (accY > maxAcc)
+					if (velY > maxAcc)
 					{
-						accY = maxAcc;
+						velY = maxAcc;
 					}
 				}
 				else
 				{
-					accY -= acc * (float)(deltaTime);
+					velY -= acc * (float)(deltaTime);
 
-					if (accY < -maxAcc)
+					if (velY < -maxAcc)
 					{
-						accY = -maxAcc;
+						velY = -maxAcc;
 					}
 				}
 			}

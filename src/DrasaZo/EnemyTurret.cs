@@ -12,11 +12,11 @@ namespace DrasaZo
         
 
         float shotVel;
-        public EnemyTurret(float accX, float accY,float rotZ, float shotRate, float shotVel, Matrix[] bones)
+        public EnemyTurret(float velX, float velY,float rotZ, float shotRate, float shotVel, Matrix[] bones)
             : base(new Vector2(.5f), rotZ,(int)EnemyType.Turret, bones)
         {
-            this.accX = accX;
-            this.accY = accY;
+            this.velX = velX;
+            this.velY = velY;
             
             this.rotZ = rotZ;
             

@@ -126,7 +126,7 @@ namespace DrasaZo
             }
         }
 
-        public bool IsSubDivitionType
+        public bool IsSubDivisionType
         {
             get { return FloorsCollection.IsSubDivisionType(subType); }
         }
@@ -155,9 +155,9 @@ namespace DrasaZo
                             // Sets the upward push only when the current one is under 10, so a
                             // kart already rising faster keeps its own value instead of being
                             // slowed to 11.
-                            if (obj.accZ < 10.0f)
+                            if (obj.velZ < 10.0f)
                             {
-                                obj.accZ = 11.0f;
+                                obj.velZ = 11.0f;
                             }
                             GameStateManagement.ScreenManager.colMan.audioManager.Play3DCue(SoundCue.JumpPad, this);
                         }
@@ -190,13 +190,13 @@ namespace DrasaZo
                                 obj.position.X,
                                 obj.position.Y,
                                 0);
-                            obj.accZ = 10.0f;
+                            obj.velZ = 10.0f;
                             // Next(10) - 5 gives a kick from -5 to +4 on each axis; Next(60) - 30
                             // gives a spin from -30 to +29.
                             obj.body.velocity.X += (float)GameStateManagement.ScreenManager.colMan.rand.Next(10) - 5.0f;
                             obj.body.velocity.Y += (float)GameStateManagement.ScreenManager.colMan.rand.Next(10) - 5.0f;
-                            obj.accX = obj.body.velocity.X;
-                            obj.accY = obj.body.velocity.Y;
+                            obj.velX = obj.body.velocity.X;
+                            obj.velY = obj.body.velocity.Y;
                             obj.body.angularVelocity += (float)GameStateManagement.ScreenManager.colMan.rand.Next(60) - 30.0f;
                             obj.rotZ = obj.body.angularVelocity;
                             // The mine takes one hit, which with maxLife 1 removes it, then the

@@ -262,7 +262,7 @@ namespace DrasaZo
             {
                 if (objects[a].active)
                 {
-                    if (objects[a].position.Z >= 0 && ScreenManager.colMan.backGround.GetHeight(objects[a].position))
+                    if (objects[a].position.Z >= 0 && ScreenManager.colMan.backGround.IsOnTrack(objects[a].position))
                     {
                         ModelObject mob = objects[a] as ModelObject;
                         ScreenManager.colMan.shadows.Add(Matrix.CreateTranslation(new Vector3(mob.x, mob.y, 0)), 0);

@@ -203,8 +203,8 @@ namespace DrasaZo
             for (int i = 0; i < count; ++i)
             {
                 // A shadow is drawn only for an active object at or above the floor, standing over
-                // ground that GetHeight reports. The shadow is placed at Z=0 under the object.
-                if (objects[i].active && objects[i].position.Z >= 0 && ScreenManager.colMan.backGround.GetHeight(objects[i].position))
+                // the track, as IsOnTrack reports. The shadow is placed at Z=0 under the object.
+                if (objects[i].active && objects[i].position.Z >= 0 && ScreenManager.colMan.backGround.IsOnTrack(objects[i].position))
                 {
                     ModelObject obj = objects[i] as ModelObject;
                     ScreenManager.colMan.shadows.Add(Matrix.CreateTranslation(new Vector3(obj.x, obj.y, 0)), 0);

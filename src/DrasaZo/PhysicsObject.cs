@@ -166,7 +166,7 @@ namespace DrasaZo
             base.SetPosition(x, y, z);
 
             FloorsObject castedThis = this as FloorsObject;
-            if (bumpable && (castedThis == null || !castedThis.IsSubDivitionType))
+            if (bumpable && (castedThis == null || !castedThis.IsSubDivisionType))
             {
                 body.position.X = x;
                 body.position.Y = y;
@@ -198,8 +198,8 @@ namespace DrasaZo
             // the body, except for falling, static or non-bumpable objects.
             if (bumpable && !IsFalling && !isStatic)
             {
-                accX = body.velocity.X;
-                accY = body.velocity.Y;
+                velX = body.velocity.X;
+                velY = body.velocity.Y;
 
                 x = body.position.X;
                 y = body.position.Y;

@@ -714,7 +714,7 @@ namespace DrasaZo
             for (int i = 0; i < poddedPlayerCount; i++)
             {
                 PlayerObject p = poddedPlayers[i];
-                if (p.active && p.position.Z >= 0 && GameStateManagement.ScreenManager.colMan.backGround.GetHeight(p.position))
+                if (p.active && p.position.Z >= 0 && GameStateManagement.ScreenManager.colMan.backGround.IsOnTrack(p.position))
                 {
                 }
             }

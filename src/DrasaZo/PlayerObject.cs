@@ -253,7 +253,7 @@ namespace DrasaZo
             movement.slideCharge = 0f;
             active = true;
             life = maxLife;
-            accZ = 0;
+            velZ = 0;
             IsFalling = false;
             lapCount = 1;
             // Starts the AI's line index ten packets before the end of the recorded lap, which is
@@ -1395,7 +1395,7 @@ namespace DrasaZo
                 }
                 // The car respawns 10 units up and drops back onto the track.
                 z = 10f;
-                accZ = 0f;
+                velZ = 0f;
                 IsFalling = false;
                 movement.dirtOnTyres = 0f;
                 movement.friction = 1f;
@@ -1423,13 +1423,13 @@ namespace DrasaZo
                     body.rotation = MathHelper.ToRadians(PooMath.FindAngle(new Vector2(body.position.X, body.position.Y), new Vector2(100f, 100f)));
                 }
                 z = 10f;
-                accZ = 0f;
+                velZ = 0f;
                 IsFalling = false;
                 movement.dirtOnTyres = 0f;
             }
             body.velocity = new Vector2();
-            accX = 0f;
-            accY = 0f;
+            velX = 0f;
+            velY = 0f;
             movement.boostCharge = 0f;
             movement.slideCharge = 0f;
         }
@@ -1612,7 +1612,7 @@ namespace DrasaZo
             }
 
 
-            if (active && position.Z>=0f && ScreenManager.colMan.backGround.GetHeight(position) && DoDraw)
+            if (active && position.Z>=0f && ScreenManager.colMan.backGround.IsOnTrack(position) && DoDraw)
             {
                 ScreenManager.colMan.shadows.Add(shadowMatrix, IsPodded ? 0 : 1 + subType);
             }
@@ -1698,7 +1698,7 @@ namespace DrasaZo
             body.bodyType = BodyType.Player;
             body.playerNumber = pNumber;
             z = 0f;
-            accZ = 0f;
+            velZ = 0f;
             IsFalling = false;
             this.bumpable = controlType != ControlType.Ghost;
             movement.slideCharge = 0f;
@@ -2061,23 +2061,23 @@ namespace DrasaZo
 
         protected override void DoGravity(float deltaTime)
         {
-            accZ += -25.4f * deltaTime;
+            velZ += -25.4f * deltaTime;
             bool isOnGround = true;
             if (IsPodded || !controlType.IsHuman)
             {
-                isOnGround = ScreenManager.colMan.backGround.GetHeight(position);
+                isOnGround = ScreenManager.colMan.backGround.IsOnTrack(position);
             }
             else
             {
                 // A human counts as on the ground if any wheel is over the track.
-                isOnGround = !(!ScreenManager.colMan.backGround.GetHeight(wheels.BackLOldPos) && !ScreenManager.colMan.backGround.GetHeight(wheels.BackROldPos) && !ScreenManager.colMan.backGround.GetHeight(wheels.frontLOldPos)) || ScreenManager.colMan.backGround.GetHeight(wheels.frontROldPos);
+                isOnGround = !(!ScreenManager.colMan.backGround.IsOnTrack(wheels.BackLOldPos) && !ScreenManager.colMan.backGround.IsOnTrack(wheels.BackROldPos) && !ScreenManager.colMan.backGround.IsOnTrack(wheels.frontLOldPos)) || ScreenManager.colMan.backGround.IsOnTrack(wheels.frontROldPos);
             }
             if (isOnGround)
             {
                 if (!IsFalling && z <= 0f)
                 {
                     z = 0f;
-                    accZ = 0f;
+                    velZ = 0f;
                     if (oldPos.Z > 0f)
                     {
                         PlaySound3D(SoundCue.Bump);

@@ -39,9 +39,9 @@ namespace DrasaZo
             hasDeathSound = false;
             doRotation = false;
             DoesGravity = false;
-            accX = 0;
-            accY = 0;
-            accZ = 0;
+            velX = 0;
+            velY = 0;
+            velZ = 0;
             tickCount = 0;
             player = p;
             trailColour = new Color(new Vector4(0.5f, 0.25f, 0, 1));

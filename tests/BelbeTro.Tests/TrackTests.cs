@@ -64,7 +64,7 @@ namespace BelbeTro.Tests
                     .Concat(Enumerable.Range(0, colMan.collectibles.count).Select(i => colMan.collectibles.objects[i].position))
                     .Concat(Enumerable.Range(0, colMan.enemies.count).Select(i => colMan.enemies.objects[i].position))
                     .Concat(colMan.trackGhost.data.LapData.Select(p => p.Position));
-                Assert.All(placed, p => Assert.True(colMan.backGround.GetHeight(new Vector3(p.X, p.Y, 0)), prefix + " at " + p));
+                Assert.All(placed, p => Assert.True(colMan.backGround.IsOnTrack(new Vector3(p.X, p.Y, 0)), prefix + " at " + p));
                 Assert.Equal(1f, colMan.backGround.GetFriction(new Vector2(floors.startPositions[0].x, floors.startPositions[0].y)));
 
                 if (type == GameType.Battle)
@@ -143,7 +143,7 @@ namespace BelbeTro.Tests
                     int before = kart.lapMarkerCount, laps = kart.lapCount;
                     colMan.physics.Step(dt);
                     Assert.False(kart.hitWall, track.FilePrefix + " hit a wall at " + kart.body.position);
-                    Assert.True(colMan.backGround.GetHeight(new Vector3(kart.body.position, 0)), track.FilePrefix + " off the track at " + kart.body.position);
+                    Assert.True(colMan.backGround.IsOnTrack(new Vector3(kart.body.position, 0)), track.FilePrefix + " off the track at " + kart.body.position);
                     if (kart.lapMarkerCount != before || kart.lapCount != laps)
                         crossed.Add(kart.lapMarkerCount);
                 }
