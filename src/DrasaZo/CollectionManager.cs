@@ -16,8 +16,8 @@ namespace DrasaZo
         public Matrix wideScreen;
         public Matrix activeProj;
 
-        public const float bX = 200.0f;
-        public const float bY = 200.0f;
+        public const float WorldWidth = 200.0f;
+        public const float WorldHeight = 200.0f;
         public const float gravity = -25.4f;
         public const int GALDALORHEADS = PlayerCollection.heads - 1;
         public GameOptions options;
@@ -1143,7 +1143,7 @@ namespace DrasaZo
         public float debugValue = -1;
 
         /// <summary>
-        /// Clamps a round object to the 0..bX, 0..bY area and reverses its velocity scaled by
+        /// Clamps a round object to the 0..WorldWidth, 0..WorldHeight area and reverses its velocity scaled by
         /// decel, e.g. x = -3, size 2 becomes 2 and accX 10 with decel 0.5 becomes -5; returns true
         /// if any side was hit.
         /// </summary>
@@ -1158,9 +1158,9 @@ namespace DrasaZo
                 accX = accX * -decel;
                 reset = true;
             }
-            else if (x + size > bX)
+            else if (x + size > WorldWidth)
             {
-                x = bX - size;
+                x = WorldWidth - size;
                 accX = accX * -decel;
                 reset = true;
             }
@@ -1172,9 +1172,9 @@ namespace DrasaZo
                 accY = accY * -decel;
                 reset = true;
             }
-            else if (y + size > bY)
+            else if (y + size > WorldHeight)
             {
-                y = bY - size;
+                y = WorldHeight - size;
                 accY = accY * -decel;
                 reset = true;
             }
@@ -1197,9 +1197,9 @@ namespace DrasaZo
                 accX = accX * -decel;
                 reset = true;
             }
-            else if (x + sizeX > bX + ac)
+            else if (x + sizeX > WorldWidth + ac)
             {
-                x = bX - sizeX;
+                x = WorldWidth - sizeX;
                 accX = accX * -decel;
                 reset = true;
             }
@@ -1210,9 +1210,9 @@ namespace DrasaZo
                 accY = accY * -decel;
                 reset = true;
             }
-            else if (y + sizeY > bY + ac)
+            else if (y + sizeY > WorldHeight + ac)
             {
-                y = bY - sizeY;
+                y = WorldHeight - sizeY;
                 accY = accY * -decel;
                 reset = true;
             }
@@ -1227,7 +1227,7 @@ namespace DrasaZo
         {
             //check boundaries and deal with them.
             float ac = 100.0f;
-            return ((x > 0 - ac) && (x < bX + ac) && (y > 0 - ac) && (y < bY + ac));
+            return ((x > 0 - ac) && (x < WorldWidth + ac) && (y > 0 - ac) && (y < WorldHeight + ac));
         }
 
         public void SetDevice(GraphicsDevice device)

@@ -30,7 +30,7 @@ namespace DrasaZo
 
         int _lapCount;
         GameType _gameType;
-        GameLoopType _series;
+        GameLoopType _gameLoopType;
         int _raceCount;
         List<Track> _visitedLevels;
         GameState _state;
@@ -60,7 +60,7 @@ namespace DrasaZo
         public int MaxPartyRoundCount;
         public bool WinnerTakesItAll;
         public bool WinnerTakesItAllEnabled;
-        bool _levelWeponsEnabled;
+        bool _levelWeaponsEnabled;
         private int _levelNumber;
         Track _currentLevel;
         public Cup CurrentCup;
@@ -86,7 +86,7 @@ namespace DrasaZo
         {
             _lapCount = 3;
             _gameType = GameType.Race;
-            _series = GameLoopType.Party;
+            _gameLoopType = GameLoopType.Party;
 
             _raceCount = 1;
             _visitedLevels = new List<Track>();
@@ -112,7 +112,7 @@ namespace DrasaZo
 
             BypassStorage = false;
             WinnerTakesItAllEnabled = true;
-            _levelWeponsEnabled = true;
+            _levelWeaponsEnabled = true;
             // The field is set directly, so CCClassDelta keeps the 1 set below until Class is next
             // assigned.
             _ccClass = CCClass.A;
@@ -166,8 +166,8 @@ namespace DrasaZo
 
         public GameLoopType GameLoopType
         {
-            get { return _series; }
-            set { _series = value; }
+            get { return _gameLoopType; }
+            set { _gameLoopType = value; }
         }
 
         public bool ShopEnabled
@@ -197,8 +197,8 @@ namespace DrasaZo
         {
             // Setting this stores only the level flag, so reading it back still gives false while
             // ItemsMode is Off.
-            get { return (ItemsMode != ItemMode.Off && _levelWeponsEnabled); }
-            set { _levelWeponsEnabled = value; }
+            get { return (ItemsMode != ItemMode.Off && _levelWeaponsEnabled); }
+            set { _levelWeaponsEnabled = value; }
         }
         
         public int RaceCount

@@ -24,7 +24,7 @@ namespace DrasaZo
         /// divided by this step.
         /// </summary>
         const float step = 1.0f / 60.0f;//dont want to get carried away with this....
-        public float stepCount = 0f;
+        public float playbackTime = 0f;
 
         public TimeSpan LapTime = TimeSpan.MaxValue;
         public List<PlayerGhostPacket> LapData = new List<PlayerGhostPacket>();
@@ -33,7 +33,7 @@ namespace DrasaZo
 
         public void StartLap()
         {
-            stepCount = 0f;
+            playbackTime = 0f;
             if (!IsReadOnly)
             {
                 // Read-only data keeps its loaded lap when a new lap starts.
@@ -43,16 +43,16 @@ namespace DrasaZo
 
         public void Update(float deltaTime)
         {
-            stepCount += deltaTime;
+            playbackTime += deltaTime;
         }
         public void RecordLapData(float deltaTime, PlayerObject player)
         {
-            stepCount += deltaTime;
+            playbackTime += deltaTime;
 
             LapData.Add(ExtractPacketData(player));
             // The timer is reset after each frame, so one packet is stored per call whatever the
             // frame time.
-            stepCount = 0f;
+            playbackTime = 0f;
         }
 
         public void SetNewBestLapData(GhostData bestGhost)
@@ -95,9 +95,9 @@ namespace DrasaZo
                 return Matrix.Identity;
             }
 
-            // stepCount is seconds into playback; e.g. 0.5 s gives frame 30, and the fraction
+            // playbackTime is seconds into playback; e.g. 0.5 s gives frame 30, and the fraction
             // between frames 30 and 31 is used for blending.
-            int ind = (int)(stepCount / step);
+            int ind = (int)(playbackTime / step);
             if (ind < 0)
             {
                 ind = 0;
@@ -110,15 +110,15 @@ namespace DrasaZo
                 return Matrix.CreateTranslation(LapData.Last().Position);
             }
 
-            float deltaDelta = (stepCount - (ind * step)) / step;
+            float frameFraction = (playbackTime - (ind * step)) / step;
             var p0 = LapData[ind];
             var p1 = LapData[ind2];
 
-            Vector3 pos = Vector3.Lerp(p0.Position, p1.Position, deltaDelta);
+            Vector3 pos = Vector3.Lerp(p0.Position, p1.Position, frameFraction);
             // Raised slightly above the recorded position.
             pos.Z += 0.2f;
 
-            Vector3 rot = Vector3.Lerp(p0.Rotations, p1.Rotations, deltaDelta);
+            Vector3 rot = Vector3.Lerp(p0.Rotations, p1.Rotations, frameFraction);
 
             // Rotations are stored in degrees.
             Matrix rotMat = Matrix.CreateRotationY(MathHelper.ToRadians(-rot.X)) * Matrix.CreateRotationX(MathHelper.ToRadians(rot.Y));
@@ -131,7 +131,7 @@ namespace DrasaZo
         public void GetGhostTargets(out int index, out Vector3 targetPos, out Vector3 targetRot)
         {
             // Unlike GetMatrix this does not check for empty LapData.
-            int ind = (int)(stepCount / step);
+            int ind = (int)(playbackTime / step);
             if (ind < 0)
             {
                 ind = 0;
@@ -148,12 +148,12 @@ namespace DrasaZo
             }
 
             index = ind;
-            float deltaDelta = (stepCount - (ind * step)) / step;
+            float frameFraction = (playbackTime - (ind * step)) / step;
             var p0 = LapData[ind];
             var p1 = LapData[ind2];
 
-            targetPos = Vector3.Lerp(p0.Position, p1.Position, deltaDelta);
-            targetRot = Vector3.Lerp(p0.Rotations, p1.Rotations, deltaDelta);
+            targetPos = Vector3.Lerp(p0.Position, p1.Position, frameFraction);
+            targetRot = Vector3.Lerp(p0.Rotations, p1.Rotations, frameFraction);
         }
 
         static public void SetAIWeaponDefaults(PlayerObject player)

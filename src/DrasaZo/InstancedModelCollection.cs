@@ -161,7 +161,7 @@ namespace DrasaZo
                 if (objects[a].active)
                 {
                     ModelObject mob = objects[a] as ModelObject;
-                    mob.DoVisbility();
+                    mob.DoVisibility();
                 }
             }
         }
@@ -338,14 +338,14 @@ namespace DrasaZo
             
             for (int a = 0; a < count; a++)
             {
-                ModelObject student = objects[a] as ModelObject;
+                ModelObject modelObj = objects[a] as ModelObject;
                 //Only generate a matrix if the object is on screen (for the local player) and is marked as "active"
-                if ((ProcessInactive || student.active) && student.IsVisible)
+                if ((ProcessInactive || modelObj.active) && modelObj.IsVisible)
                 {
-                    this.matrixArray[student.subType][this.subTypeIndex[student.subType]].Transform = student.worldMatrix;                    
-                    this.matrixArray[student.subType][this.subTypeIndex[student.subType]].Colour = student.maskColour;
-                    this.matrixArray[student.subType][this.subTypeIndex[student.subType]].Saturation = student.saturation;
-                    subTypeIndex[student.subType]++;                    
+                    this.matrixArray[modelObj.subType][this.subTypeIndex[modelObj.subType]].Transform = modelObj.worldMatrix;                    
+                    this.matrixArray[modelObj.subType][this.subTypeIndex[modelObj.subType]].Colour = modelObj.maskColour;
+                    this.matrixArray[modelObj.subType][this.subTypeIndex[modelObj.subType]].Saturation = modelObj.saturation;
+                    subTypeIndex[modelObj.subType]++;                    
                 }
             }
         }
@@ -362,12 +362,12 @@ namespace DrasaZo
 
             for (int a = 0; a < count; a++)
             {
-                ModelObject student = objects[a] as ModelObject;
+                ModelObject modelObj = objects[a] as ModelObject;
                 //Only generate a matrix if the object is on screen (for the local player) and is marked as "active"
-                if ((ProcessInactive || student.active) && student.IsVisible)
+                if ((ProcessInactive || modelObj.active) && modelObj.IsVisible)
                 {
-                    this.matrixArray[student.subType][this.subTypeIndex[student.subType]].Transform = student.worldMatrix;
-                    subTypeIndex[student.subType]++;
+                    this.matrixArray[modelObj.subType][this.subTypeIndex[modelObj.subType]].Transform = modelObj.worldMatrix;
+                    subTypeIndex[modelObj.subType]++;
                 }
             }
         }
@@ -383,13 +383,13 @@ namespace DrasaZo
 
             for (int a = 0; a < count; a++)
             {
-                ModelObject student = objects[a] as ModelObject;
+                ModelObject modelObj = objects[a] as ModelObject;
                 //Only update the colour if the object is on screen (for the local player) and is marked as "active"
-                if ((ProcessInactive || student.active) && student.IsVisible)
+                if ((ProcessInactive || modelObj.active) && modelObj.IsVisible)
                 {
-                    this.matrixArray[student.subType][this.subTypeIndex[student.subType]].Colour = student.maskColour;
-                    this.matrixArray[student.subType][this.subTypeIndex[student.subType]].Saturation = student.saturation;
-                    subTypeIndex[student.subType]++;
+                    this.matrixArray[modelObj.subType][this.subTypeIndex[modelObj.subType]].Colour = modelObj.maskColour;
+                    this.matrixArray[modelObj.subType][this.subTypeIndex[modelObj.subType]].Saturation = modelObj.saturation;
+                    subTypeIndex[modelObj.subType]++;
                 }
             }
         }

@@ -16,7 +16,7 @@ namespace DrasaZo
     {
         List<Texture2D> _frameTextures = new List<Texture2D>();
 
-        private const int MaxsSteps = 10;
+        private const int MaxFrames = 10;
         private string _title;
         private string _desc1;
         private string _desc2;
@@ -44,7 +44,7 @@ namespace DrasaZo
         {
             // Tries frames "step-0" to "step-9". A missing frame throws and is skipped, so gaps
             // are allowed; with no frames nothing is drawn.
-            for (int i = 0; i < MaxsSteps; i++)
+            for (int i = 0; i < MaxFrames; i++)
             {
                 try
                 {

@@ -146,7 +146,7 @@ namespace DrasaZo
                 if (objects[i].active)
                 {
                     ModelObject modelObj = objects[i] as ModelObject;
-                    modelObj.DoVisbility();
+                    modelObj.DoVisibility();
                 }
             }
         }

@@ -8,7 +8,7 @@ namespace DrasaZo
     {
         public Matrix[] bones;
         public float height;
-        public float colourCount;
+        public float colourChangeTime;
         public int shaderTechnique = 0;
         public Vector4 maskColour = new Vector4(1.0f, 1.0f, 1.0f, 1.0f);
         public Vector4 targetMaskColour = new Vector4(1.0f, 1.0f, 1.0f, 1.0f);
@@ -73,12 +73,12 @@ namespace DrasaZo
 
             if (DoColorChange)
             {
-                colourCount += deltaTime;
+                colourChangeTime += deltaTime;
                 // Each update closes the gap to the target at a rate of 2 per second, which slows
                 // as the gap shrinks. After 2 seconds the colour snaps to the target exactly.
                 maskColour += (targetMaskColour - maskColour) * deltaTime * 2;
 
-                if (colourCount > 2)
+                if (colourChangeTime > 2)
                 {
                     maskColour = targetMaskColour;
                     DoColorChange = false;
@@ -86,7 +86,7 @@ namespace DrasaZo
             }
         }
 
-        public void DoVisbility()
+        public void DoVisibility()
         {
             if (ScreenManager.colMan.InEditMode)
             {
@@ -112,7 +112,7 @@ namespace DrasaZo
         {
             targetMaskColour = target;
             DoColorChange = true;
-            colourCount = 0;
+            colourChangeTime = 0;
         }
 
         public virtual void DoDummyCollision(ModelObject obj, float deltaTime)

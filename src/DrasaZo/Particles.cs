@@ -15,7 +15,7 @@ namespace DrasaZo
     {
         ParticleSystem fireworkParticles;
         ParticleSystem cashParticles;
-        ParticleSystem explosionSmokeParticles;
+        ParticleSystem questionMarkParticles;
         ParticleSystem projectileTrailParticles;
         ParticleSystem dirtParticles;
         ParticleSystem dirtPoofParticles;
@@ -36,9 +36,8 @@ namespace DrasaZo
         {
             fireworkParticles = new FireWorkParticleSystem(game, game.Content);
             cashParticles = new CashParticleSystem(game, game.Content);
-            // The field named explosionSmokeParticles holds the question-mark system used by
-            // NewQuestionPoof, and dirtPoofParticles holds the star system.
-            explosionSmokeParticles = new QuestionmarkParticleSystem(game, game.Content);
+            // dirtPoofParticles holds the star system.
+            questionMarkParticles = new QuestionmarkParticleSystem(game, game.Content);
             projectileTrailParticles = new ProjectileTrailParticleSystem(game, game.Content);
             dirtParticles = new DirtParticleSystem(game, game.Content);
             sparkParticles = new SparkParticleSystem(game, game.Content);
@@ -50,7 +49,7 @@ namespace DrasaZo
             List = new ParticleSystem[10]
                 { fireworkParticles
                 , cashParticles
-                , explosionSmokeParticles
+                , questionMarkParticles
                 , projectileTrailParticles
                 , dirtParticles
                 , dirtPoofParticles
@@ -158,7 +157,7 @@ namespace DrasaZo
         {
             for (int j = 0; j < 20; j++)
             {
-                explosionSmokeParticles.AddParticle(pos, Vector3.Zero, Color.White);
+                questionMarkParticles.AddParticle(pos, Vector3.Zero, Color.White);
             }
         }
 

@@ -12,7 +12,7 @@ namespace DrasaZo
         public bool noMansLand = false;
         public bool isTouching = false;
         public bool wasTouching = false;
-        public float touchCount = 0f;
+        public float timeSinceBump = 0f;
 
         public CollisionGridItemArray gridSlots = new CollisionGridItemArray();
 
@@ -148,13 +148,13 @@ namespace DrasaZo
             // The bump sound plays only if the object was not touching in the previous update and
             // at least 0.5 seconds have passed since the last reset. Resetting the other object's
             // timer as well stops that object from playing a second sound for the same contact.
-            if (!wasTouching && touchCount > 0.5f)
+            if (!wasTouching && timeSinceBump > 0.5f)
             {
-                touchCount = 0f;
+                timeSinceBump = 0f;
 
                 if (otherObj != null && !otherObj.wasTouching)
                 {
-                    otherObj.touchCount = 0f;
+                    otherObj.timeSinceBump = 0f;
                 }
 
                 PlaySound3D(SoundCue.Bump);
@@ -186,7 +186,7 @@ namespace DrasaZo
 
         public override void Update(float deltaTime, float decel, int objNumber)
         {
-            touchCount += deltaTime;
+            timeSinceBump += deltaTime;
 
             // Last update's contact state is saved, then cleared, ready for this update's
             // collisions.

@@ -219,7 +219,7 @@ namespace DrasaZo
                 // The last argument is true only for a slot whose score is still 0. After base.New
                 // the count has grown, so the new player's index is count - 1.
                 base.New(x, y, z, (objects[count] as PlayerObject).score == 0);
-                SetIntput(count - 1, controlType);
+                SetInput(count - 1, controlType);
             }
         }
 
@@ -509,15 +509,13 @@ namespace DrasaZo
 
         public bool AllDead()
         {
-            bool dead = false;
+            bool anyActive = false;
             foreach (BaseObject p in objects)
             {
-                // The name reads inverted: dead holds "any player active", so this returns true
-                // only when no player object is active.
-                dead = dead || (p as PlayerObject).active;
+                anyActive = anyActive || p.active;
             }
 
-            return (!dead);
+            return (!anyActive);
 
         }
 
@@ -580,7 +578,7 @@ namespace DrasaZo
 
         }
 
-        public void SetIntput(int player, ControlType controlType)
+        public void SetInput(int player, ControlType controlType)
         {
             (objects[player] as PlayerObject).controlType = controlType;
         }

@@ -64,12 +64,12 @@ namespace DrasaZo
 
         public void Add(Matrix matrix, PlayerDecorationType subType, Vector4 col)
         {
-            int ind2 = (int)subType;
+            int type = (int)subType;
             // There is no bounds check: each type can take at most maxObjects Add calls between
             // Reset calls.
-            matrixArray[ind2][subTypeIndex[ind2]].Transform = matrix;            
-            matrixArray[ind2][subTypeIndex[ind2]].Colour = col;
-            subTypeIndex[ind2] += 1;
+            matrixArray[type][subTypeIndex[type]].Transform = matrix;            
+            matrixArray[type][subTypeIndex[type]].Colour = col;
+            subTypeIndex[type] += 1;
         }
     }
 }

@@ -661,20 +661,20 @@ namespace DrasaZo
             float s = (float)Math.Sin(a);
             float c = (float)Math.Cos(a);    
             float d = camLength;            
-            float deltaDelta = 2.5f;
-            float deltaTarget = 5;
+            float camHeight = 2.5f;
+            float camFollowRate = 5;
             // With one local human the camera follows the target more slowly, and in split screen
             // faster. Before the race both rates are lowered to 2.
-            float deltaPos = ScreenManager.colMan.players.InPartyHumanPlayers.Length==1 ? 10f : 15f;
+            float targetFollowRate = ScreenManager.colMan.players.InPartyHumanPlayers.Length==1 ? 10f : 15f;
             if (state == GameState.PreRace)
             {
-                deltaTarget = 2f;
-                deltaPos = 2f;
+                camFollowRate = 2f;
+                targetFollowRate = 2f;
             }
-            Vector3 targetCamPos = new Vector3(body.position.X - (s * d), body.position.Y + (c * d), deltaDelta);
+            Vector3 targetCamPos = new Vector3(body.position.X - (s * d), body.position.Y + (c * d), camHeight);
             // An exponential follow. Each frame the camera covers deltaTime*rate of the gap, e.g.
             // 0.016*5 = 8% per frame.
-            camPos = oldCamPos + ((targetCamPos - oldCamPos) * deltaTime * deltaTarget);
+            camPos = oldCamPos + ((targetCamPos - oldCamPos) * deltaTime * camFollowRate);
             oldCamPos = camPos;
             camPos.Z = oldCamPos.Z;
             
@@ -685,7 +685,7 @@ namespace DrasaZo
                 p.Z = z+0.3f;
                 targetTemp = p;
             }
-            target = oldTargetPos + ((targetTemp - oldTargetPos) * deltaTime * deltaPos);
+            target = oldTargetPos + ((targetTemp - oldTargetPos) * deltaTime * targetFollowRate);
             oldTargetPos = target;
             cameraListener.Forward = Forward;
             cameraListener.Position = camPos;
@@ -1066,11 +1066,11 @@ namespace DrasaZo
                             break;
                         case PlayerItemType.Flare:
                             ScreenManager.colMan.audioManager.Play3DCue(SoundCue.ShootRocket, this);
-                            int missileCheck = ScreenManager.colMan.bullets.FindClosest(x, y,this);
-                            if (missileCheck > -1)
+                            int closestIndex = ScreenManager.colMan.bullets.FindClosest(x, y,this);
+                            if (closestIndex > -1)
                             {
-                                BulletObject tempBullet = ScreenManager.colMan.bullets.objects[missileCheck] as BulletObject;                                
-                                float angle = PooMath.AngleTo(rotZ, body.position, tempBullet.body.position);
+                                BulletObject closestBullet = ScreenManager.colMan.bullets.objects[closestIndex] as BulletObject;                                
+                                float angle = PooMath.AngleTo(rotZ, body.position, closestBullet.body.position);
                                 ScreenManager.colMan.bullets.New(x, y, z, body.velocity.X, body.velocity.Y, angle, height, 2.3f, BulletType.Flare, this, maskColour);
                             }
                             else
@@ -1831,27 +1831,27 @@ namespace DrasaZo
                     {
                         if ((timeTrialStarted) && (controlType.IsHuman))
                         {
-                            TimeSpan bestLap = new TimeSpan(0, 0, 0, 0, (int)(lapTime * 1000));
+                            TimeSpan thisLap = new TimeSpan(0, 0, 0, 0, (int)(lapTime * 1000));
                             // Slot 0 holds the best lap and slot 1 the last lap. The first lap
                             // finished fills both.
                             if (LapTimes.Count == 0)
                             {
-                                LapTimes.Add(bestLap);
-                                LapTimes.Add(bestLap);
+                                LapTimes.Add(thisLap);
+                                LapTimes.Add(thisLap);
                             }
                             else
                             {
-                                if (LapTimes[0] > bestLap)
+                                if (LapTimes[0] > thisLap)
                                 {
-                                    LapTimes[0] = bestLap;
+                                    LapTimes[0] = thisLap;
                                 }
                             }
-                            LapTimes[1] = bestLap;
+                            LapTimes[1] = thisLap;
                             BuildPrevLapTimeStrings();
                             GhostData data = ScreenManager.colMan.trackGhost.data;
-                            GhostData.LapTime = bestLap;
+                            GhostData.LapTime = thisLap;
                             // The ghost is saved only when it beats the track's stored best lap.
-                            if (data.LapTime > bestLap)
+                            if (data.LapTime > thisLap)
                             {
                                 SetHint(ControlHint.NewRecord);
                                 data.SetNewBestLapData(GhostData);

@@ -13,7 +13,7 @@ namespace DrasaZo
     /// </summary>
     public class Shop
     {
-        private Texture2D[] prices = new Texture2D[10];
+        private Texture2D[] priceTextures = new Texture2D[10];
         private Texture2D invalidSelection;
         private Texture2D shield;
         private Texture2D title;
@@ -53,7 +53,7 @@ namespace DrasaZo
             fade = content.Load<Texture2D>("Content\\img\\ShopFade");
 
             for (int i = 0; i <= 9; i++)
-                prices[i] = content.Load<Texture2D>("Content\\PlayerItems\\Price"+i);
+                priceTextures[i] = content.Load<Texture2D>("Content\\PlayerItems\\Price"+i);
 
             for (int i = 0; i < Prices.Length; i++)
             {

@@ -10,7 +10,7 @@ namespace DrasaZo
 
 
         Effect basicEffect;
-        EffectParameter positionParam;
+        EffectParameter worldViewProjParam;
         EffectParameter saturationParam;
         EffectParameter diffuseParam;
         Texture2D diffuseTex;
@@ -21,7 +21,7 @@ namespace DrasaZo
         public void LoadContent(ContentManager content)
         {
             basicEffect = content.Load<Effect>("Content\\Shaders\\basiceffect");
-            this.positionParam = basicEffect.Parameters["WorldViewProj"];
+            this.worldViewProjParam = basicEffect.Parameters["WorldViewProj"];
             this.diffuseParam = basicEffect.Parameters["diffuseTexture"];
             this.saturationParam = basicEffect.Parameters["Saturation"];
             diffuseTex = content.Load<Texture2D>("Content\\Misc\\SunTex");
@@ -98,7 +98,7 @@ namespace DrasaZo
                             {
                                 if (i != j)
                                 {
-                                    positionParam.SetValue(world[j] * GameStateManagement.ScreenManager.colMan.viewProjs[i]);
+                                    worldViewProjParam.SetValue(world[j] * GameStateManagement.ScreenManager.colMan.viewProjs[i]);
                                     pass.Apply();
                                     device.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, 0, 0,
                                             part.NumVertices, part.StartIndex, part.PrimitiveCount);
@@ -124,7 +124,7 @@ namespace DrasaZo
                         {
                             device.Viewport = GameStateManagement.ScreenManager.colMan.viewPorts[i];
                             // Outside Battle one sun uses world[0], drawn in every viewport.
-                            positionParam.SetValue(world[0] * GameStateManagement.ScreenManager.colMan.viewProjs[i]);
+                            worldViewProjParam.SetValue(world[0] * GameStateManagement.ScreenManager.colMan.viewProjs[i]);
                             pass.Apply();
                             device.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList, 0, 0,
                                     part.NumVertices, part.StartIndex, part.PrimitiveCount);

@@ -64,9 +64,9 @@ namespace DrasaZo
             Matrix RRC = suspen.rearR < 1f ? Matrix.CreateRotationY((1f - suspen.rearR) * 1f) : Matrix.Identity;
             // Left wheels spin with -rotX and right wheels with +rotX. Steering is turn * -30
             // degrees, so turn = 1 gives -30.
-            Matrix fLRotX = Matrix.CreateRotationX(-rotX);
-            Matrix fLRotZ = Matrix.CreateRotationZ(MathHelper.ToRadians(turn * -30f));
-            Matrix fRRotX = Matrix.CreateRotationX(rotX);
+            Matrix leftSpin = Matrix.CreateRotationX(-rotX);
+            Matrix steer = Matrix.CreateRotationZ(MathHelper.ToRadians(turn * -30f));
+            Matrix rightSpin = Matrix.CreateRotationX(rotX);
 
             CarDetails carDets = CarDetails.List[player.carIndex];
             Matrix trans = Matrix.CreateTranslation(new Vector3(0f, 0f, carDets.wheelHeight));
@@ -75,21 +75,21 @@ namespace DrasaZo
             // spin, steer, base pose and finally the wheel-height offset. Back wheels skip the
             // steer step.
             Matrix.Multiply(ref carDets.baseFrontL, ref trans, out frontL);
-            Matrix.Multiply(ref fLRotZ, ref frontL, out frontL);
-            Matrix.Multiply(ref fLRotX, ref frontL, out frontL);
+            Matrix.Multiply(ref steer, ref frontL, out frontL);
+            Matrix.Multiply(ref leftSpin, ref frontL, out frontL);
             Matrix.Multiply(ref FLC, ref frontL, out frontL);
 
             Matrix.Multiply(ref carDets.baseFrontR, ref trans, out frontR);
-            Matrix.Multiply(ref fLRotZ, ref frontR, out frontR);
-            Matrix.Multiply(ref fRRotX, ref frontR, out frontR);
+            Matrix.Multiply(ref steer, ref frontR, out frontR);
+            Matrix.Multiply(ref rightSpin, ref frontR, out frontR);
             Matrix.Multiply(ref FRC, ref frontR, out frontR);
 
             Matrix.Multiply(ref carDets.baseBackL, ref trans, out backL);
-            Matrix.Multiply(ref fLRotX, ref backL, out backL);
+            Matrix.Multiply(ref leftSpin, ref backL, out backL);
             Matrix.Multiply(ref RLC, ref backL, out backL);
 
             Matrix.Multiply(ref carDets.baseBackR, ref trans, out backR);
-            Matrix.Multiply(ref fRRotX, ref backR, out backR);
+            Matrix.Multiply(ref rightSpin, ref backR, out backR);
             Matrix.Multiply(ref RRC, ref backR, out backR);
         }
 

@@ -59,7 +59,7 @@ namespace Box2D.Physics
         List<Arbiter> solving = new List<Arbiter>();
         List<RigidBody> active = new List<RigidBody>();
         List<TouchPair> touches = new List<TouchPair>();
-        SpacialGrid grid = new SpacialGrid(new Vector2(CollectionManager.bX, CollectionManager.bY), new Point(20, 20));
+        SpacialGrid grid = new SpacialGrid(new Vector2(CollectionManager.WorldWidth, CollectionManager.WorldHeight), new Point(20, 20));
         Collision collision = new Collision();
         Contact[] newContacts = new Contact[2];
         Contact[] mergedContacts = new Contact[2];
