@@ -303,7 +303,7 @@ namespace DrasaZo
             effect.CurrentTechnique = effect.Techniques[0];
             EffectPass pass = effect.CurrentTechnique.Passes[0];
             bumpTextureParam.SetValue(bumpResultTexture);
-            lightPosParam.SetValue(ScreenManager.colMan.worldLightPostion);
+            lightPosParam.SetValue(ScreenManager.colMan.worldLightPosition);
             MaxHeight.SetValue(1);
             Saturation.SetValue(ScreenManager.colMan.saturation);
             worldParam.SetValue(world);
@@ -365,7 +365,7 @@ namespace DrasaZo
             EffectPass pass = effect.CurrentTechnique.Passes[0];
             bumpTextureParam.SetValue(bumpResultTexture);
             viewProjParam.SetValue(viewProj);
-            lightPosParam.SetValue(ScreenManager.colMan.worldLightPostion);
+            lightPosParam.SetValue(ScreenManager.colMan.worldLightPosition);
             MaxHeight.SetValue(1);
             Saturation.SetValue(ScreenManager.colMan.saturation);
             worldParam.SetValue(world);
@@ -528,7 +528,7 @@ namespace DrasaZo
 
         void DrawLevelDec()
         {
-            decLightPos.SetValue(ScreenManager.colMan.worldLightPostion);
+            decLightPos.SetValue(ScreenManager.colMan.worldLightPosition);
             decorationEffect.CurrentTechnique = decorationEffect.Techniques[0];
             EffectPass pass = decorationEffect.CurrentTechnique.Passes[0];
             int c;
@@ -559,7 +559,7 @@ namespace DrasaZo
         void DrawLevelDec(Matrix viewProj)
         {
             decViewProj.SetValue(viewProj);
-            decLightPos.SetValue(ScreenManager.colMan.worldLightPostion);
+            decLightPos.SetValue(ScreenManager.colMan.worldLightPosition);
             decorationEffect.CurrentTechnique = decorationEffect.Techniques[0];
             EffectPass pass = decorationEffect.CurrentTechnique.Passes[0];
             foreach (ModelMesh mesh in levelDecModel.Meshes)

@@ -167,7 +167,7 @@ namespace DrasaZo
             
             
             // Leaving the world kills the object, except in the Breeding state.
-            if (!ScreenManager.colMan.WithinWorldBoundry(x, y) && ScreenManager.colMan.options.State != GameState.Breeding)
+            if (!ScreenManager.colMan.WithinWorldBoundary(x, y) && ScreenManager.colMan.options.State != GameState.Breeding)
                 kill();
             
             

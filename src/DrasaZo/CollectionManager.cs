@@ -25,7 +25,7 @@ namespace DrasaZo
         public float sSpaceX;
         public float sSpaceY;
 
-        public Vector4 worldLightPostion;
+        public Vector4 worldLightPosition;
 
         public static int safeX = 40;
         public static int safeY = 30;
@@ -236,7 +236,7 @@ namespace DrasaZo
         
             DancingGaldalors = new DancingGaldalorRenderer();
 
-            worldLightPostion = new Vector4(15, 10, 10, 1.0f);
+            worldLightPosition = new Vector4(15, 10, 10, 1.0f);
             
         }
 
@@ -983,7 +983,7 @@ namespace DrasaZo
 
         public void Draw(Matrix view, Matrix proj)
         {
-            Viewport orginalVP = device.Viewport;
+            Viewport originalViewport = device.Viewport;
 
             Matrix viewProj = view * proj;
             if (!InEditMode)
@@ -1052,7 +1052,7 @@ namespace DrasaZo
                 DrawGame();
                 // DrawGame may leave a pane viewport set on the device, so the viewport saved at
                 // entry is restored.
-                device.Viewport = orginalVP;
+                device.Viewport = originalViewport;
 
             }
             else
@@ -1147,7 +1147,7 @@ namespace DrasaZo
         /// decel, e.g. x = -3, size 2 becomes 2 and accX 10 with decel 0.5 becomes -5; returns true
         /// if any side was hit.
         /// </summary>
-        public bool WorldBoundry(ref float x, ref float y, ref float accX, ref float accY, float size, float decel)
+        public bool WorldBoundary(ref float x, ref float y, ref float accX, ref float accY, float size, float decel)
         {
             float ac = 100.0f;
             bool reset = false;
@@ -1186,7 +1186,7 @@ namespace DrasaZo
         /// Only triggers outside a 100-unit margin around the world, yet puts the object back
         /// inside the unmargined edge, e.g. x = -150 with sizeX 5 becomes 5.
         /// </summary>
-        public bool WorldBoundry(ref float x, ref float y, ref float accX, ref float accY, float sizeX, float sizeY, float decel)
+        public bool WorldBoundary(ref float x, ref float y, ref float accX, ref float accY, float sizeX, float sizeY, float decel)
         {
             float ac = 100.0f;
             bool reset = false;
@@ -1223,7 +1223,7 @@ namespace DrasaZo
         /// <summary>
         /// Same 100-unit margin as the box overload, e.g. x = -99 is still inside.
         /// </summary>
-        public bool WithinWorldBoundry(float x, float y)
+        public bool WithinWorldBoundary(float x, float y)
         {
             //check boundaries and deal with them.
             float ac = 100.0f;

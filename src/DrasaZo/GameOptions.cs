@@ -484,7 +484,7 @@ namespace DrasaZo
         private void StartBattle()
         {
             GameStateManagement.ScreenManager.colMan.IsPaused = false;
-            GameStateManagement.ScreenManager.colMan.worldLightPostion = new Vector4(100, 100, 40, 0);
+            GameStateManagement.ScreenManager.colMan.worldLightPosition = new Vector4(100, 100, 40, 0);
             //set out battle
             HasWeaponsEnabled = true;
             LevelCount = 1;
@@ -500,7 +500,7 @@ namespace DrasaZo
         private void StartDrag()
         {
             GameStateManagement.ScreenManager.colMan.IsPaused = false;
-            GameStateManagement.ScreenManager.colMan.worldLightPostion = new Vector4(100, 100, 40, 0);
+            GameStateManagement.ScreenManager.colMan.worldLightPosition = new Vector4(100, 100, 40, 0);
             //set out battle
 
             
@@ -573,7 +573,7 @@ namespace DrasaZo
         private void StartInfected()
         {
             GameStateManagement.ScreenManager.colMan.IsPaused = false;
-            GameStateManagement.ScreenManager.colMan.worldLightPostion = new Vector4(100, 100, 40, 0);
+            GameStateManagement.ScreenManager.colMan.worldLightPosition = new Vector4(100, 100, 40, 0);
             //set out battle
             HasWeaponsEnabled = false;
             LevelCount = 1;

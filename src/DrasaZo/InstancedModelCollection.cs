@@ -223,7 +223,7 @@ namespace DrasaZo
                     continue;
                 IInstancedShader sh = effects[k];
                 sh.AniVector = ScreenManager.colMan.aniVector;
-                sh.lightPos = ScreenManager.colMan.worldLightPostion;
+                sh.lightPos = ScreenManager.colMan.worldLightPosition;
                 sh.MaxHeight = heights[k];            
 
                 //We need to draw this for each view port, to generate correct world lighting and shadow positions, and to hit the correct frame buffer.
@@ -244,7 +244,7 @@ namespace DrasaZo
                     continue;
                 IInstancedShader sh = effects[k];
                 sh.AniVector = ScreenManager.colMan.aniVector;
-                sh.lightPos = ScreenManager.colMan.worldLightPostion;
+                sh.lightPos = ScreenManager.colMan.worldLightPosition;
                 sh.MaxHeight = heights[k];
                 sh.ViewProj = viewProj;
                 
@@ -403,7 +403,7 @@ namespace DrasaZo
             ToonShader sh = singleEffects[subType];
             sh.Effect.CurrentTechnique = sh.Effect.Techniques[techniques[subType]];
             sh.MaxHeight = heights[subType];
-            sh.lightPos = ScreenManager.colMan.worldLightPostion;
+            sh.lightPos = ScreenManager.colMan.worldLightPosition;
             sh.AniVector = ScreenManager.colMan.aniVector;
             sh.Saturation = saturation;
             sh.MaskOutputColour = maskColour;
@@ -442,7 +442,7 @@ namespace DrasaZo
             ToonShader sh = singleEffects[subType];
             sh.Effect.CurrentTechnique = sh.Effect.Techniques[techniques[subType]];
             sh.MaxHeight = heights[subType];
-            sh.lightPos = ScreenManager.colMan.worldLightPostion;
+            sh.lightPos = ScreenManager.colMan.worldLightPosition;
             sh.AniVector = ScreenManager.colMan.aniVector;
             sh.Saturation = saturation;
             sh.MaskOutputColour = maskColour;

@@ -230,7 +230,7 @@ namespace DrasaZo
 
                 shader.MaxHeight = heights[t];
 
-                shader.lightPos = ScreenManager.colMan.worldLightPostion;
+                shader.lightPos = ScreenManager.colMan.worldLightPosition;
                 shader.AniVector = ScreenManager.colMan.aniVector;
                 
 
@@ -290,7 +290,7 @@ namespace DrasaZo
 
                 shader.MaxHeight = heights[t];
 
-                shader.lightPos = ScreenManager.colMan.worldLightPostion;
+                shader.lightPos = ScreenManager.colMan.worldLightPosition;
                 shader.AniVector = ScreenManager.colMan.aniVector;
                 
                 shader.ViewProj = viewProj;
@@ -342,7 +342,7 @@ namespace DrasaZo
 
             shader.MaxHeight = heights[subType];
 
-            shader.lightPos = ScreenManager.colMan.worldLightPostion;
+            shader.lightPos = ScreenManager.colMan.worldLightPosition;
             shader.AniVector = ScreenManager.colMan.aniVector;
             
             shader.Saturation = saturation;
@@ -387,7 +387,7 @@ namespace DrasaZo
 
             shader.MaxHeight = heights[subType];
 
-            shader.lightPos = ScreenManager.colMan.worldLightPostion;
+            shader.lightPos = ScreenManager.colMan.worldLightPosition;
             shader.AniVector = ScreenManager.colMan.aniVector;
             
             shader.Saturation = saturation;

@@ -121,7 +121,7 @@ namespace DrasaZo
                     _hasHit = true;
                     if (Type == PlayerAwardType.Last)
                     {
-                        _line.PopPentalties();
+                        _line.PopPenalties();
                     }
                     else
                     {

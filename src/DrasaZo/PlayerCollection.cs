@@ -642,7 +642,7 @@ namespace DrasaZo
                 effect.Effect.CurrentTechnique = effect.Effect.Techniques[techniques[i]];
 
                 effect.MaxHeight = heights[i];
-                effect.lightPos = GameStateManagement.ScreenManager.colMan.worldLightPostion;
+                effect.lightPos = GameStateManagement.ScreenManager.colMan.worldLightPosition;
 
                 effect.AniVector = GameStateManagement.ScreenManager.colMan.aniVector;
 
@@ -725,7 +725,7 @@ namespace DrasaZo
             if (GameStateManagement.ScreenManager.colMan.options.GameType == GameType.TimeTrial)
             {
                 Vector3 t = GameStateManagement.ScreenManager.colMan.trackGhost._world.Translation;
-                GameStateManagement.ScreenManager.colMan.worldLightPostion = new Vector4(t.X, t.Y, 40, 1);
+                GameStateManagement.ScreenManager.colMan.worldLightPosition = new Vector4(t.X, t.Y, 40, 1);
             }
             else
             {
@@ -759,7 +759,7 @@ namespace DrasaZo
                     // world light follows that racer. This throws if no racer is in the game.
                     PlayerObject first = InGamePlayers[0];
 
-                    GameStateManagement.ScreenManager.colMan.worldLightPostion = new Vector4(first.position.X, first.position.Y, 40, 1);
+                    GameStateManagement.ScreenManager.colMan.worldLightPosition = new Vector4(first.position.X, first.position.Y, 40, 1);
                 }
             }
         }

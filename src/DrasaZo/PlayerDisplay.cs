@@ -106,7 +106,7 @@ namespace DrasaZo
 				p.tickCount+=deltaTime;
 			}
 			
-			GameStateManagement.ScreenManager.colMan.worldLightPostion = new Vector4(2, -10, 15, 1.0f);
+			GameStateManagement.ScreenManager.colMan.worldLightPosition = new Vector4(2, -10, 15, 1.0f);
 			// Shared light and bob value are written every frame, so whichever screen updates last
 			// decides them.
 			GameStateManagement.ScreenManager.colMan.aniVector = (float)Math.Sin(tickCount * 5) * 0.1f;
@@ -215,7 +215,7 @@ namespace DrasaZo
 		/// </summary>
 		public void DrawPlayerPositions(SpriteBatch spriteBatch, Color col, bool drawCar)
 		{
-			GameStateManagement.ScreenManager.colMan.worldLightPostion = new Vector4(150.0f, -50f, 100f, 1.0f);
+			GameStateManagement.ScreenManager.colMan.worldLightPosition = new Vector4(150.0f, -50f, 100f, 1.0f);
 			
 			spriteBatch.Begin();
 			
@@ -290,7 +290,7 @@ namespace DrasaZo
 		{
 			Viewport fullScreen = graphicsDevice.Viewport;
 			
-			GameStateManagement.ScreenManager.colMan.worldLightPostion = new Vector4(15.0f, 10f, 10f, 1.0f);
+			GameStateManagement.ScreenManager.colMan.worldLightPosition = new Vector4(15.0f, 10f, 10f, 1.0f);
 			
 			GameStateManagement.GameplayScreen.SetDeviceRenderState(graphicsDevice);
 			// Clears depth only, so the sprite backgrounds already drawn stay visible behind the

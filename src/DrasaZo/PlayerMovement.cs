@@ -14,7 +14,7 @@ namespace DrasaZo
         /// <summary>
         /// To save participants from directional spinouts we can share friction with the difficulty bonus.
         /// </summary>
-        public const float frictionThreshhold = 0.75f;
+        public const float frictionThreshold = 0.75f;
         private const float boostHeadShake = 0.04f;
 
         private bool vunerable = true;
@@ -57,7 +57,7 @@ namespace DrasaZo
                 groundFriction = ScreenManager.colMan.backGround.GetFriction(new Vector2(player.x, player.y));
                 // Ground below the threshold only ever lowers dirtFriction immediately; rising
                 // back is handled by the slow easing below.
-                if (groundFriction < frictionThreshhold)
+                if (groundFriction < frictionThreshold)
                 {
                     dirtOnTyres = 1;
                     if (groundFriction < dirtFriction)
@@ -68,7 +68,7 @@ namespace DrasaZo
 
                 // Get the grip decrease from the dirt on our tyres.
                 // We have a friction threshold that happens when grip is lower.
-                dirtOnTyres = dirtFriction < frictionThreshhold ? frictionThreshhold - dirtFriction : 0;
+                dirtOnTyres = dirtFriction < frictionThreshold ? frictionThreshold - dirtFriction : 0;
 
                 // Our friction is the tyre build up from stodgy background
                 // combined with the amount of grip thats left 
@@ -133,7 +133,7 @@ namespace DrasaZo
                     // A slide can only start on the ground while steering, and its direction is
                     // fixed by the stick at that moment.
                     player.slideTimeout = 0;
-                    if (groundFriction > frictionThreshhold)
+                    if (groundFriction > frictionThreshold)
                     {
                         PlaySkid(player);
                     }
@@ -166,7 +166,7 @@ namespace DrasaZo
                         // stick can only tighten or widen the slide, not cancel it.
                         player.body.angularVelocity -= (slideRotation + input.tX * 5) * deltaTime;
 
-                        if (groundFriction > frictionThreshhold && player.position.Z == 0)
+                        if (groundFriction > frictionThreshold && player.position.Z == 0)
                         {
                             PlaySkid(player);
                         }

@@ -146,7 +146,7 @@ namespace DrasaZo
         public float offTrackTime = 0;
         public float ejectWarningCounter = 0;
         private float performanceTickCount = 0f;
-        public float perfomanceDelta = 1;
+        public float performanceDelta = 1;
         public float targetPerformanceDelta = 1;
         public int targetPosition = 0;
         public float raceLineOffsetDelta = 0.5f;
@@ -710,7 +710,7 @@ namespace DrasaZo
             performanceTickCount += deltaTime;
             // The pace eases toward the target at 0.5 per second, so a change of 0.2 takes about
             // 0.4 s instead of a sudden jump.
-            UpdateDelta(ref perfomanceDelta, targetPerformanceDelta * MaxPerformanceDeltas[(int)ScreenManager.colMan.options.Class, targetPosition], deltaTime);
+            UpdateDelta(ref performanceDelta, targetPerformanceDelta * MaxPerformanceDeltas[(int)ScreenManager.colMan.options.Class, targetPosition], deltaTime);
             UpdateDelta(ref raceLineOffsetDelta, targetRaceLineOffsetDelta, deltaTime);
             GhostData data = ScreenManager.colMan.trackGhost.data;
             Vector3 gPos=new Vector3();
@@ -723,7 +723,7 @@ namespace DrasaZo
                 // packet is the ghost's lap time divided by the packet count, e.g. 60 s over 600
                 // packets gives 0.1 s each, so 0.5 s at delta 1 moves five packets on from
                 // onTrackIndex.
-                float dVal = onTrackIndex + (float)((onTrackTime * perfomanceDelta) / (data.LapTime.TotalSeconds / data.LapData.Count));
+                float dVal = onTrackIndex + (float)((onTrackTime * performanceDelta) / (data.LapTime.TotalSeconds / data.LapData.Count));
                 // The fractional part blends between this packet and the next, so the AI moves
                 // smoothly between recorded samples.
                 float lerp = dVal - (int)dVal;
@@ -789,7 +789,7 @@ namespace DrasaZo
             movement.sliding = gPack.IsSliding;
             movement.UpdateBoosters(this,deltaTime);
             // Every 2 seconds the timing restarts from the packet just reached. This stops
-            // onTrackTime from piling up, and a new perfomanceDelta is then applied only from that
+            // onTrackTime from piling up, and a new performanceDelta is then applied only from that
             // packet on.
             if (performanceTickCount > 2f)
             {
@@ -1188,7 +1188,6 @@ namespace DrasaZo
                     {
                         DoInfect();
 
-                        // Both Avatar.World and awardString are assigned here as is.
                         if (p.stats.awardString != InfectMessage)
                            p.stats.awardString = InfectMessage;
 
@@ -1752,18 +1751,18 @@ namespace DrasaZo
                 Vector3 finalCameraDelta = Vector3.Zero;
                 if (headShakeHighFreq > 0f)
                 {
-                    float currant = tickCount * 80f;
-                    float s = (float)Math.Sin(currant);
-                    float c = (float)Math.Cos(currant);
+                    float phase = tickCount * 80f;
+                    float s = (float)Math.Sin(phase);
+                    float c = (float)Math.Cos(phase);
                     float amount = headShakeHighFreq * ((movement.boostCharge / 2f) + (movement.slideCharge / Car.slideChargeMax * 0.5f));
                     finalCameraDelta.X = s * amount;
                     finalCameraDelta.Y = c * amount;
                 }
                 if (headShakeLowFreq > 0f)
                 {
-                    float currant = tickCount * 30f;
-                    float s = (float)Math.Sin(currant);
-                    float c = (float)Math.Cos(currant);
+                    float phase = tickCount * 30f;
+                    float s = (float)Math.Sin(phase);
+                    float c = (float)Math.Cos(phase);
                     float amount = headShakeLowFreq;
                     finalCameraDelta.X += s * amount;
                     finalCameraDelta.Y += c * amount;

@@ -17,7 +17,7 @@ namespace DrasaZo
         public Vector2 Pos;
         public Vector2 Target;
         public string Position = "";
-        public float PopPentaltiesTimer;
+        public float PopPenaltiesTimer;
         public float PopPointsTimer;
 
         string _points = "";
@@ -33,9 +33,9 @@ namespace DrasaZo
         /// <summary>
         /// The Last badge has landed: the penalties pop.
         /// </summary>
-        public void PopPentalties()
+        public void PopPenalties()
         {
-            PopPentaltiesTimer = PopTime;
+            PopPenaltiesTimer = PopTime;
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace DrasaZo
                 Texture2D penaltyTex = ScreenManager.colMan.PartyHUD.penaltyTex;
                 float scale = 32f / penaltyTex.Height;
                 sBatch.Draw(penaltyTex, new Vector2(ResultsTable.penaltyX + Pos.X, y), null, c, 0f, new Vector2(penaltyTex.Width / 2, penaltyTex.Height / 2), scale, SpriteEffects.None, 0f);
-                sBatch.DrawStringCentreAligned(font, Player.stats.penaltyCount.ToString(), new Vector2(ResultsTable.penaltyTextX + 20 + Pos.X, y), 1f + PopPentaltiesTimer, c, sc);
+                sBatch.DrawStringCentreAligned(font, Player.stats.penaltyCount.ToString(), new Vector2(ResultsTable.penaltyTextX + 20 + Pos.X, y), 1f + PopPenaltiesTimer, c, sc);
             }
         }
     }

@@ -100,16 +100,16 @@ namespace DrasaZo
 
             sBatch.Begin();
 
-            var fontSzall = ScreenManager.fontSmall;
-            sBatch.DrawStringCentreAligned(fontSzall, "Position", new Vector2(positionX + 20, headingOffset), 0, c, sc);
-            sBatch.DrawStringCentreAligned(fontSzall, "Player", new Vector2(nameX + 30, headingOffset), 0, c, sc);
-            sBatch.DrawStringCentreAligned(fontSzall, "Points", new Vector2(pointsX + 20, headingOffset), 0, c, sc);
-            sBatch.DrawStringCentreAligned(fontSzall, "Colors", new Vector2(colourX - 7, headingOffset), 0, c, sc);
+            var fontSmall = ScreenManager.fontSmall;
+            sBatch.DrawStringCentreAligned(fontSmall, "Position", new Vector2(positionX + 20, headingOffset), 0, c, sc);
+            sBatch.DrawStringCentreAligned(fontSmall, "Player", new Vector2(nameX + 30, headingOffset), 0, c, sc);
+            sBatch.DrawStringCentreAligned(fontSmall, "Points", new Vector2(pointsX + 20, headingOffset), 0, c, sc);
+            sBatch.DrawStringCentreAligned(fontSmall, "Colors", new Vector2(colourX - 7, headingOffset), 0, c, sc);
             if (ScreenManager.colMan.options.PenaltiesEnabled)
             {
-                sBatch.DrawStringCentreAligned(fontSzall, "Penalties", new Vector2(penaltyTextX + 20, headingOffset), 0, c, sc);
+                sBatch.DrawStringCentreAligned(fontSmall, "Penalties", new Vector2(penaltyTextX + 20, headingOffset), 0, c, sc);
             }
-            sBatch.DrawStringCentreAligned(fontSzall, "Awards", new Vector2(awardX, headingOffset), 0, c, sc);
+            sBatch.DrawStringCentreAligned(fontSmall, "Awards", new Vector2(awardX, headingOffset), 0, c, sc);
 
             #region background lines
             int count = 0;
@@ -202,11 +202,11 @@ namespace DrasaZo
             foreach (ResultTableLine line in lines)
             {
                 line.Pos = line.Pos - (line.Pos - line.Target) * deltaTime * 5;
-                line.PopPentaltiesTimer = line.PopPentaltiesTimer - deltaTime;
+                line.PopPenaltiesTimer = line.PopPenaltiesTimer - deltaTime;
 
-                if (line.PopPentaltiesTimer < 0f)
+                if (line.PopPenaltiesTimer < 0f)
                 {
-                    line.PopPentaltiesTimer = 0f;
+                    line.PopPenaltiesTimer = 0f;
                 }
 
                 line.PopPointsTimer = line.PopPointsTimer - deltaTime;

@@ -52,7 +52,7 @@ namespace DrasaZo
             }
             else
             {
-                Vector3 dest = new Vector3(GameStateManagement.ScreenManager.colMan.worldLightPostion.X, GameStateManagement.ScreenManager.colMan.worldLightPostion.Y, 12);
+                Vector3 dest = new Vector3(GameStateManagement.ScreenManager.colMan.worldLightPosition.X, GameStateManagement.ScreenManager.colMan.worldLightPosition.Y, 12);
                 // Moves 100*dt of the gap per frame, at most the whole gap, so a slow frame lands
                 // on the light instead of overshooting it.
                 position -= (position - dest) * MathHelper.Min(100.0f * deltaTime, 1f);

@@ -58,7 +58,7 @@ namespace GameStateManagement
             if (content == null)
                 content = new ContentManager(this.ScreenManager.Game.Services);
 
-            GameStateManagement.ScreenManager.colMan.worldLightPostion = new Vector4(0, -10, 10, 1);
+            GameStateManagement.ScreenManager.colMan.worldLightPosition = new Vector4(0, -10, 10, 1);
 
             GameStateManagement.ScreenManager.colMan.audioManager.StartMenuMusic();
         }

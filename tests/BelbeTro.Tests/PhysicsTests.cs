@@ -204,7 +204,7 @@ namespace BelbeTro.Tests
         {
             var colMan = NewColMan();
             colMan.options.GameType = GameType.Race;
-            colMan.worldLightPostion = new Vector4(60f, 80f, 40f, 1f);
+            colMan.worldLightPosition = new Vector4(60f, 80f, 40f, 1f);
             var sun = new Sun();
             for (int i = 0; i < 60; i++)
                 sun.Update(1f / 30f);
