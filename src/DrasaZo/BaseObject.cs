@@ -191,7 +191,7 @@ namespace DrasaZo
         protected virtual void DoGravity(float deltaTime)
         {
             // Gravity pulls along -Z at 25.4 units per second squared.
-            velZ += -25.4f * deltaTime;
+            velZ += CollectionManager.gravity * deltaTime;
             // Over ground, the object is clamped to Z=0. Past an edge, once it drops below -0.1 it
             // keeps falling even if it later passes over ground again.
             if (ScreenManager.colMan.backGround.IsOnTrack(position))

@@ -199,8 +199,8 @@ namespace DrasaZo
 
             shadows = new DefaultShadows(device, this);
 
-            wheels = new WheelCollection(device, "Content\\Wheels", 8, this);
-            players = new PlayerCollection(device, "Content\\Fighters", 8, this);
+            wheels = new WheelCollection(device, "Content\\Wheels", PlayerCollection.MaxPlayers, this);
+            players = new PlayerCollection(device, "Content\\Fighters", PlayerCollection.MaxPlayers, this);
 
             heads = new PlayerHeads(device);
 

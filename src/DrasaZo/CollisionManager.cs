@@ -48,7 +48,7 @@ namespace DrasaZo
                 // Only half a circle (0 to Pi) is sampled, in 16 steps, with radius 0.5.
                 float a = (MathHelper.Pi * i) / circleRes;
 
-                circlePreCalc[i] = new Vector2((float)Math.Sin(a) * 0.5f, (float)Math.Cos(a) * 0.5f);
+                circlePreCalc[i] = new Vector2((float)Math.Sin(a) * radius, (float)Math.Cos(a) * radius);
             }
         }
 

@@ -62,7 +62,7 @@ namespace DrasaZo
                 Matrix viewProj = view * proj;
 
                 // The same test as in Update picks the puppet path, which draws nothing here.
-                if (player.headIndex < 8 || player.Avatar == null)
+                if (player.headIndex < CollectionManager.GALDALORHEADS || player.Avatar == null)
                 {
                     // Heads without an avatar are not drawn here.
                 }
@@ -88,7 +88,7 @@ namespace DrasaZo
             {
                 // Bones are chained parent-last: the legs and body hang off the crutch at bone 2,
                 // the head at 0 off body 1, and the arms at 3 and 4 off body 1.
-                if (player.headIndex < 8 || player.Avatar == null)
+                if (player.headIndex < CollectionManager.GALDALORHEADS || player.Avatar == null)
                 {
                     DoInput(deltaTime);
                     int i;
@@ -101,27 +101,27 @@ namespace DrasaZo
                     Matrix rotZMatrix = Matrix.CreateRotationZ(rotation);
 
                     // updating position
-                    Bones[7].matrix = Matrix.CreateTranslation(position.X - 0.1f, position.Y, position.Z + 0.1f) * rotZMatrix;
-                    Bones[8].matrix = Matrix.CreateTranslation(position.X + 0.1f, position.Y, position.Z + 0.1f) * rotZMatrix;
-                    Bones[2].matrix = Matrix.CreateTranslation(position.X + crutchOffset.X, position.Y + crutchOffset.Y, position.Z + 0.45f) * rotZMatrix;
+                    Bones[(int)DDBone.FootL].matrix = Matrix.CreateTranslation(position.X - 0.1f, position.Y, position.Z + 0.1f) * rotZMatrix;
+                    Bones[(int)DDBone.FootR].matrix = Matrix.CreateTranslation(position.X + 0.1f, position.Y, position.Z + 0.1f) * rotZMatrix;
+                    Bones[(int)DDBone.Crutch].matrix = Matrix.CreateTranslation(position.X + crutchOffset.X, position.Y + crutchOffset.Y, position.Z + 0.45f) * rotZMatrix;
                     Matrix legRotMatrix = Matrix.CreateRotationY(legRotation.X) * Matrix.CreateRotationX(-legRotation.Y);
 
-                    Bones[5].matrix = (legRotMatrix) * Matrix.CreateTranslation(-0.1f, 0, 0) * Bones[2].matrix;
-                    Bones[6].matrix = (legRotMatrix) * Matrix.CreateTranslation(0.1f, 0, 0) * Bones[2].matrix;
+                    Bones[(int)DDBone.LegL].matrix = (legRotMatrix) * Matrix.CreateTranslation(-0.1f, 0, 0) * Bones[(int)DDBone.Crutch].matrix;
+                    Bones[(int)DDBone.LegR].matrix = (legRotMatrix) * Matrix.CreateTranslation(0.1f, 0, 0) * Bones[(int)DDBone.Crutch].matrix;
 
                     Matrix bodyRotMatrix = Matrix.CreateRotationY(-bodyRotation.X) * Matrix.CreateRotationX(bodyRotation.Y);
-                    Bones[1].matrix = bodyRotMatrix * Bones[2].matrix;
-                    Bones[0].matrix = bodyRotMatrix * Matrix.CreateTranslation(0, 0, 0.3f) * Bones[1].matrix;
+                    Bones[(int)DDBone.Body].matrix = bodyRotMatrix * Bones[(int)DDBone.Crutch].matrix;
+                    Bones[(int)DDBone.Head].matrix = bodyRotMatrix * Matrix.CreateTranslation(0, 0, 0.3f) * Bones[(int)DDBone.Body].matrix;
                     Matrix toHead = Matrix.CreateTranslation(new Vector3(0, 0, 0.38f));
                     // The balloon grows with penalty count, for example 4 penalties scales it 1.2
                     // wide and 1.4 tall.
-                    balloonMatrix = Matrix.CreateScale(new Vector3(1 + (player.stats.penaltyCount * 0.05f), 1, 1 + (player.stats.penaltyCount * 0.1f))) * toHead * Bones[0].matrix;
+                    balloonMatrix = Matrix.CreateScale(new Vector3(1 + (player.stats.penaltyCount * 0.05f), 1, 1 + (player.stats.penaltyCount * 0.1f))) * toHead * Bones[(int)DDBone.Head].matrix;
 
                     Matrix armRotMatrix = Matrix.CreateRotationY(-armRotation.X) * Matrix.CreateRotationZ(armRotation.Y);
 
-                    Bones[3].matrix = (Matrix.CreateRotationY(-armRotation.X) * Matrix.CreateRotationZ(armRotation.Y)) * Matrix.CreateTranslation(-0.1f, 0, 0.2f) * Bones[1].matrix;
-                    Bones[4].matrix = (Matrix.CreateRotationY(-armRotation.X) * Matrix.CreateRotationZ(-armRotation.Y)) * Matrix.CreateTranslation(0.1f, 0, 0.2f) * Bones[1].matrix;
-                    headMatrix = Bones[0].matrix;
+                    Bones[(int)DDBone.ArmL].matrix = (Matrix.CreateRotationY(-armRotation.X) * Matrix.CreateRotationZ(armRotation.Y)) * Matrix.CreateTranslation(-0.1f, 0, 0.2f) * Bones[(int)DDBone.Body].matrix;
+                    Bones[(int)DDBone.ArmR].matrix = (Matrix.CreateRotationY(-armRotation.X) * Matrix.CreateRotationZ(-armRotation.Y)) * Matrix.CreateTranslation(0.1f, 0, 0.2f) * Bones[(int)DDBone.Body].matrix;
+                    headMatrix = Bones[(int)DDBone.Head].matrix;
                 }
                 else
                 {

@@ -66,15 +66,15 @@ namespace DrasaZo
             {
                 // Bone 0 has no mesh; the head is drawn separately from its matrix. The legs share
                 // one mesh and the feet share another.
-                d.Bones[0].model = null;
-                d.Bones[1].model = models[0];
-                d.Bones[2].model = models[1];
-                d.Bones[3].model = models[2];
-                d.Bones[4].model = models[3];
-                d.Bones[5].model = models[4];
-                d.Bones[6].model = models[4];
-                d.Bones[7].model = models[5];
-                d.Bones[8].model = models[5];
+                d.Bones[(int)DDBone.Head].model = null;
+                d.Bones[(int)DDBone.Body].model = models[0];
+                d.Bones[(int)DDBone.Crutch].model = models[1];
+                d.Bones[(int)DDBone.ArmL].model = models[2];
+                d.Bones[(int)DDBone.ArmR].model = models[3];
+                d.Bones[(int)DDBone.LegL].model = models[4];
+                d.Bones[(int)DDBone.LegR].model = models[4];
+                d.Bones[(int)DDBone.FootL].model = models[5];
+                d.Bones[(int)DDBone.FootR].model = models[5];
                 d.LoadContent(content);
             }
 
@@ -167,10 +167,10 @@ namespace DrasaZo
                     Matrix viewProj = view * proj;
                     // Heads with an index below 8, or players without an avatar, use the segmented
                     // body and head models; all others use their Xbox avatar.
-                    if (d.player.headIndex < 8 || d.player.Avatar == null)
+                    if (d.player.headIndex < CollectionManager.GALDALORHEADS || d.player.Avatar == null)
                     {
                         DrawBody(viewProj, d, maskCol);
-                        GameStateManagement.ScreenManager.colMan.heads.DrawModel(GameStateManagement.ScreenManager.colMan.device, viewProj, d.Bones[0].matrix, 0, d.player.headIndex, maskCol, false, 1f);
+                        GameStateManagement.ScreenManager.colMan.heads.DrawModel(GameStateManagement.ScreenManager.colMan.device, viewProj, d.Bones[(int)DDBone.Head].matrix, 0, d.player.headIndex, maskCol, false, 1f);
                     }
                     else
                     {
@@ -242,12 +242,12 @@ namespace DrasaZo
                     {
                         if (p.stats.penaltyCount > 0)
                         {
-                            GameStateManagement.ScreenManager.colMan.playerDecoration.DrawModel(GameStateManagement.ScreenManager.colMan.device, viewProj, d.headMatrix, 0, 4, Vector4.One, false, 1f);
+                            GameStateManagement.ScreenManager.colMan.playerDecoration.DrawModel(GameStateManagement.ScreenManager.colMan.device, viewProj, d.headMatrix, 0, (int)PlayerDecorationType.BalloonHat, Vector4.One, false, 1f);
                             // The marker line gets taller with each penalty and slightly wider;
                             // for example, 3 penalties gives a scale of (1.3, 1, 3), raised 0.38
                             // above the head.
                             Matrix line = Matrix.CreateScale(new Vector3(1 + (p.stats.penaltyCount * 0.1f), 1, p.stats.penaltyCount)) * Matrix.CreateTranslation(new Vector3(0, 0, 0.38f)) * d.headMatrix;
-                            GameStateManagement.ScreenManager.colMan.playerDecoration.DrawModel(GameStateManagement.ScreenManager.colMan.device, viewProj, line, 0, 3, Vector4.One, false, 1f);
+                            GameStateManagement.ScreenManager.colMan.playerDecoration.DrawModel(GameStateManagement.ScreenManager.colMan.device, viewProj, line, 0, (int)PlayerDecorationType.Balloon, Vector4.One, false, 1f);
                         }
                     }
                 }

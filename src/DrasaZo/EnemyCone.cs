@@ -6,7 +6,7 @@ namespace DrasaZo
 {
     class EnemyCone : EnemyObject
     {
-        public EnemyCone(Vector2 size, float rotZ, Matrix[] bones) : base(size, rotZ, 1, bones)
+        public EnemyCone(Vector2 size, float rotZ, Matrix[] bones) : base(size, rotZ, (int)EnemyType.Cone, bones)
         {
             DoSaturate = false;
             DoColorChange = true;

@@ -19,7 +19,7 @@ namespace DrasaZo
         float rotRate;
 
 		public EnemyTank (float velX, float velY, float rotZ, float shotRate, float shotVel, Matrix[] bones) : 
-			base (new Vector2(0.75f), rotZ, 6, bones)
+			base (new Vector2(0.75f), rotZ, (int)EnemyType.Tank, bones)
 		{
 			this.velX = velX;
 			this.velY = velY;

@@ -8,7 +8,7 @@ namespace DrasaZo
     class EnemyTruffleHunter : EnemySeeker
     {
         public EnemyTruffleHunter(float rotZ) :
-            base(new Vector2(1.5f), rotZ, 2, false, null)
+            base(new Vector2(1.5f), rotZ, (int)EnemyType.TruffleHunter, false, null)
         {
             maxLife = 1;
             maxAcc = 10;

@@ -115,7 +115,7 @@ namespace DrasaZo
                 int y = col.NormalBoth(col.rnd(pt.Position.Y / col._res), true);
 
                 // Subtype 5 marks a lap marker; the first one in the cell is taken.
-                var lapMarker = col.grid[x, y].Items.OfType<FloorsObject>().FirstOrDefault(f => f.subType == 5);
+                var lapMarker = col.grid[x, y].Items.OfType<FloorsObject>().FirstOrDefault(f => f.subType == (int)FloorType.LapMarker);
 
                 // Moves on only for the current checkpoint's marker or a later one, so revisits or
                 // earlier markers are ignored.

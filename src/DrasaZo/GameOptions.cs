@@ -151,11 +151,10 @@ namespace DrasaZo
         public int GetLapsTexture()
         {
             GameOptions options = GameStateManagement.ScreenManager.colMan.options;
-            // Reads the shared options instance. The texture index is 10 plus the option's
+            // Reads the shared options instance. The texture index is Laps1 plus the option's
             // position: 5 laps sits at index 2 and gives 12; a value not in the list gives 9.
             int i = options.LapCountOptions.IndexOf(options.LapCount);
-            int texIndex = 10 + i;
-            return texIndex;
+            return (int)MenuGraphic.Laps1 + i;
         }
         
         public GameType GameType
@@ -188,9 +187,8 @@ namespace DrasaZo
 
         public int GetItemTexture()
         {
-            // The texture index is 7 plus the enum's numeric value.
-            int texIndex = 7 + (int) ItemsMode;
-            return texIndex;
+            // The texture index is ItemsShop plus the enum's numeric value.
+            return (int)MenuGraphic.ItemsShop + (int) ItemsMode;
         }
         
         public bool HasWeaponsEnabled
@@ -386,8 +384,8 @@ namespace DrasaZo
                 // Centres a row of 200-pixel slots: width 1280 with 4 party players gives 640 -
                 // 400 + 100 = 340, then 540, 740, 940. i counts every player, not only those in
                 // the party.
-                int listPosition = GameStateManagement.ScreenManager.colMan.device.Viewport.Width / 2 - 200 *
-                                GameStateManagement.ScreenManager.colMan.players.InPartyPlayers.Length/2 + 100 + 200*i;
+                int listPosition = GameStateManagement.ScreenManager.colMan.device.Viewport.Width / 2 - PartyPoints.listWidth *
+                                GameStateManagement.ScreenManager.colMan.players.InPartyPlayers.Length/2 + PartyPoints.halfListWidth + PartyPoints.listWidth*i;
                 player.PartyPoints.SetListCentre(listPosition);
                 i++;
             }
@@ -846,7 +844,7 @@ namespace DrasaZo
                 // gives 135.
                 if (GameStateManagement.ScreenManager.colMan.players.galdalorColours[player.headIndex] == Color.White)
                 {
-                    player.Colour = PooMath.MixedColourFromAngle(player.colourIndex * 45);
+                    player.Colour = PooMath.MixedColourFromAngle(player.colourIndex * PlayerCollection.colourAngle);
                 }
                 else
                 {

@@ -36,7 +36,7 @@ namespace DrasaZo
             string text = player.Name;
             // Centres the player's name above a column 468 pixels high that is vertically centred
             // on the viewport.
-            Vector2 pos = new Vector2(CurrentX - font.MeasureString(text).X / 2, (ScreenManager.colMan.device.Viewport.Height - 468) / 2);
+            Vector2 pos = new Vector2(CurrentX - font.MeasureString(text).X / 2, (ScreenManager.colMan.device.Viewport.Height - PartyPoints.listHeight) / 2);
             sBatch.DrawString(font, text, pos + ScreenManager.ShadowOffset, sc);
             sBatch.DrawString(font, text, pos, player.Colour.NewWithAlpha(c.A));
 
@@ -48,7 +48,7 @@ namespace DrasaZo
 
             text = Total.ToString();
             pos = new Vector2(CurrentX - font.MeasureString(text).X / 2,
-                (ScreenManager.colMan.device.Viewport.Height - 468) / 2 + 468 - 39);
+                (ScreenManager.colMan.device.Viewport.Height - PartyPoints.listHeight) / 2 + PartyPoints.listHeight - PartyPoints.listItemHeight);
             sBatch.DrawString(ScreenManager.FontSmall, text, pos + ScreenManager.ShadowOffset, sc);
             sBatch.DrawString(ScreenManager.FontSmall, text, pos, c);
         }

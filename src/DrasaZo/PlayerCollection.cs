@@ -495,13 +495,13 @@ namespace DrasaZo
                 // Each party member has a 200-pixel column, and the whole row is centred in the
                 // viewport. Example: a 1280-wide viewport with 4 members gives x = 640 - 400 + 100
                 // + 200j, so 340, 540, 740 and 940.
-                int xPos = GameStateManagement.ScreenManager.colMan.device.Viewport.Width / 2 - ((200 * GameStateManagement.ScreenManager.colMan.players.InPartyPlayers.Length) / 2) + 100 + 200 * j;
+                int xPos = GameStateManagement.ScreenManager.colMan.device.Viewport.Width / 2 - ((PartyPoints.listWidth * GameStateManagement.ScreenManager.colMan.players.InPartyPlayers.Length) / 2) + PartyPoints.halfListWidth + PartyPoints.listWidth * j;
                 int ySlide = 1;
                 int points = player.stats.racePoints;
                 string scoreString = ScoreDisplay.positions[player.stats.LastRacePosition] + (player.stats.racePoints > 0 ? " (+" + (points) + ")" : "");
                 // The label starts below the screen at y = 1000 and slides to its target. Each
                 // entry already in PartyPoints moves the new label down by another 39 pixels.
-                player.PartyPoints.Add(new PartyPoints() { Text = scoreString, Points = points, Pos = new Vector2(xPos, 1000) , TargetPos = new Vector2(xPos - (GameStateManagement.ScreenManager.FontSmall.MeasureString(scoreString).X / 2), (GameStateManagement.ScreenManager.colMan.device.Viewport.Height - 468)/ 2 + 39*(1+ player.PartyPoints.Count))});
+                player.PartyPoints.Add(new PartyPoints() { Text = scoreString, Points = points, Pos = new Vector2(xPos, 1000) , TargetPos = new Vector2(xPos - (GameStateManagement.ScreenManager.FontSmall.MeasureString(scoreString).X / 2), (GameStateManagement.ScreenManager.colMan.device.Viewport.Height - PartyPoints.listHeight)/ 2 + PartyPoints.listItemHeight*(1+ player.PartyPoints.Count))});
                 j++;
             }
 
@@ -874,7 +874,7 @@ namespace DrasaZo
             {
                 // This runs over all 8 slots. The loop assumes at least 8 objects exist, as
                 // MaxPlayers sets.
-                for (int i = 0; i < 8; ++i)
+                for (int i = 0; i < MaxPlayers; ++i)
                 {
                     PlayerObject p = this.objects[i] as PlayerObject;
                     if (p.inGame && p.controlType == ControlType.GhostBasedAI)
@@ -886,7 +886,7 @@ namespace DrasaZo
             }
             else
             {
-                for (int i = 0; i < 8; ++i)
+                for (int i = 0; i < MaxPlayers; ++i)
                 {
                     PlayerObject p = this.objects[i] as PlayerObject;
                     if (!p.inGame)
@@ -903,7 +903,7 @@ namespace DrasaZo
 
         public void EmptyParty()
         {
-            for (int i = 0; i < 8; ++i)
+            for (int i = 0; i < MaxPlayers; ++i)
             {
                 PlayerObject p = this.objects[i] as PlayerObject;
                 p.inGame = false;

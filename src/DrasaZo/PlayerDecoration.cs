@@ -24,7 +24,7 @@ namespace DrasaZo
                 techniques[i] = 0;
             }
             // Only type 5 uses technique 1; every other type uses technique 0.
-            techniques[5] = 1;
+            techniques[(int)PlayerDecorationType.Warning] = 1;
         }
 
         public override void LoadContent(ContentManager content)

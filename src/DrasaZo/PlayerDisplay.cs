@@ -170,7 +170,7 @@ namespace DrasaZo
 			positions[3].player.inputIndex = PlayerIndex.Four;
 
 			// Marks eight players as in use even though only four slots are shown here.
-			GameStateManagement.ScreenManager.colMan.players.count = 8;
+			GameStateManagement.ScreenManager.colMan.players.count = PlayerCollection.MaxPlayers;
 			
 			positions[0].player.controlType = ControlType.XBox;
 			positions[0].pluggedIn = false;
@@ -367,7 +367,7 @@ namespace DrasaZo
 					
 					
 					Matrix deco = CarDetails.List[pos.player.carIndex].BoosterBaseMatrix * baseRotation;
-					GameStateManagement.ScreenManager.colMan.playerDecoration.DrawModel(graphicsDevice, viewProj, deco, animNum, 6, Vector4.One, false, 1f);
+					GameStateManagement.ScreenManager.colMan.playerDecoration.DrawModel(graphicsDevice, viewProj, deco, animNum, (int)PlayerDecorationType.Booster, Vector4.One, false, 1f);
 					
 					
 					

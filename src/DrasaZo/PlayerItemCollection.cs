@@ -49,7 +49,7 @@ namespace DrasaZo
             () => { return GameStateManagement.ScreenManager.colMan.Shaders.CloneInstancedToonWithAnimation() ; }, 8, colMan)
         {
             // All 8 item types use technique 1.
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < typeCount; i++)
                 techniques[i] = 1;
         }
 

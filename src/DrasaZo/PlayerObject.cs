@@ -190,7 +190,7 @@ namespace DrasaZo
             }
             else
             {
-                Colour = PooMath.MixedColourFromAngle(playerNumber * 45);
+                Colour = PooMath.MixedColourFromAngle(playerNumber * PlayerCollection.colourAngle);
             }
             
             podBurnerMatrix = Matrix.CreateTranslation(new Vector3(0f, -1f, 0.3f));
@@ -1618,7 +1618,7 @@ namespace DrasaZo
 
             #region AVATAR EXTRAS
 
-            if (headIndex < 8)
+            if (headIndex < CollectionManager.GALDALORHEADS)
             {
                 BalloonBaseMatrix = galdalorMatrix;
             }
@@ -2060,7 +2060,7 @@ namespace DrasaZo
 
         protected override void DoGravity(float deltaTime)
         {
-            velZ += -25.4f * deltaTime;
+            velZ += CollectionManager.gravity * deltaTime;
             bool isOnGround = true;
             if (IsPodded || !controlType.IsHuman)
             {

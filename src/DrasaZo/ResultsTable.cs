@@ -172,7 +172,7 @@ namespace DrasaZo
                 sBatch.Draw(head, destRect, c);
 
                 // The colour dots only appear once the display has gone past the first step.
-                if ((int)step > 0)
+                if (step > DisplayStep.Intro)
                 {
                     sBatch.Draw(ScreenManager.colMan.colourDotTex, new Vector2(colourDotX + (int)l.Pos.X, l.Pos.Y-2), col);
                 }

@@ -440,7 +440,7 @@ namespace GameStateManagement
                                                 && ScreenManager.colMan.players.galdalorColours[p.headIndex] == Color.White
                                                 && p.colourIndex == playerObject.colourIndex) > 1);
                             // Index times 45 gives the hue angle, so index 2 is 90 degrees.
-                            playerObject.Colour = PooMath.MixedColourFromAngle(playerObject.colourIndex * 45);
+                            playerObject.Colour = PooMath.MixedColourFromAngle(playerObject.colourIndex * PlayerCollection.colourAngle);
                         }
 
                         // move up the name of the place they joined for their HUD
@@ -504,7 +504,7 @@ namespace GameStateManagement
                 {
                     // Each colour index is 45 degrees apart on the colour wheel, so index 3 gives
                     // 135 degrees.
-                    playerObject.Colour = PooMath.MixedColourFromAngle(playerObject.colourIndex * 45);
+                    playerObject.Colour = PooMath.MixedColourFromAngle(playerObject.colourIndex * PlayerCollection.colourAngle);
                 }
 
                 // set racing colour
@@ -536,7 +536,7 @@ namespace GameStateManagement
                             playerObject.colourIndex = 0;
                         }
                     }
-                    playerObject.Colour = PooMath.MixedColourFromAngle(playerObject.colourIndex * 45);
+                    playerObject.Colour = PooMath.MixedColourFromAngle(playerObject.colourIndex * PlayerCollection.colourAngle);
                 }
             }
 
@@ -694,7 +694,7 @@ namespace GameStateManagement
                             playerObject.colourIndex = 0;
                         }
                     }
-                    playerObject.Colour = PooMath.MixedColourFromAngle(playerObject.colourIndex * 45);
+                    playerObject.Colour = PooMath.MixedColourFromAngle(playerObject.colourIndex * PlayerCollection.colourAngle);
                 }
             }            
         }
