@@ -658,7 +658,7 @@ namespace DrasaZo
                         // Writing red = 64 lowers friction under the spill to 64/255, about 0.25.
                         // Only the CPU copy changes, so GetFriction sees the oil while the texture
                         // itself does not.
-                        frictionData[(int)((x + j - 8) + (y + i - 8) * frictionTexture.Width)].R = 64;
+                        frictionData[(x + j - 8) + (y + i - 8) * frictionTexture.Width].R = 64;
                     }
                 }
                 // The spill is stored only after the friction data is written. Oil beyond maxOils

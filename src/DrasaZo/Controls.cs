@@ -33,18 +33,15 @@ namespace DrasaZo
             // overrideGameState is set.
             if (controlType == ControlType.GhostBasedAI || ((overrideGameState == false) && (player.state >= GameState.Finished)))
             {
-                PlayerInput p = GameStateManagement.ScreenManager.colMan.trackGhost.data.GetInputs(deltaTime, player);
-                return p;
+                return GameStateManagement.ScreenManager.colMan.trackGhost.data.GetInputs(deltaTime, player);
             }
             else if (controlType == ControlType.Keys)
             {
-                PlayerInput p = GetPlayerKeysOnly();
-                return p;
+                return GetPlayerKeysOnly();
             }
             else if (controlType == ControlType.XBox)
             {
-                var p = GetXBoxPad(playerIndex);
-                return p;
+                return GetXBoxPad(playerIndex);
             }
             else if(controlType == ControlType.Ghost)
             {
@@ -57,8 +54,7 @@ namespace DrasaZo
                     player.maskColour = ghost;
                     player.wheels.maskColour = ghost;
                   
-                    PlayerInput p = GameStateManagement.ScreenManager.colMan.trackGhost.data.GetInputs(deltaTime, player);
-                    return p;
+                    return GameStateManagement.ScreenManager.colMan.trackGhost.data.GetInputs(deltaTime, player);
                 }
                 else
                 {
@@ -69,13 +65,11 @@ namespace DrasaZo
             }
             else if (controlType == ControlType.NNet)
             {
-                var p = AIRacers.GetAIInput(player);
-                return p;            
+                return AIRacers.GetAIInput(player);
             }
             else if (controlType == ControlType.StateMachine)
             {
-                var p = GetStateMachineOutput(player);
-                return p;
+                return GetStateMachineOutput(player);
             }
 
             return new PlayerInput();

@@ -57,7 +57,7 @@ namespace DrasaZo
 
         public override void Update(float deltaTime, float decel, int objNumber)
         {
-            shotCount += (float)deltaTime;
+            shotCount += deltaTime;
             base.Update(deltaTime, decel, objNumber);
         }
 

@@ -108,7 +108,7 @@ namespace DrasaZo
                 // (3).
                 if (targetX > x)
 				{
-					velX += acc * (float)(deltaTime);
+					velX += acc * deltaTime;
 
 					if (velX > maxAcc)
 					{
@@ -117,7 +117,7 @@ namespace DrasaZo
 				}
 				else
 				{
-					velX -= acc * (float)(deltaTime);
+					velX -= acc * deltaTime;
 
 					if (velX < -maxAcc)
 					{
@@ -127,7 +127,7 @@ namespace DrasaZo
 
                 if (targetY > y)
 				{
-					velY += acc * (float)(deltaTime);
+					velY += acc * deltaTime;
 
 					if (velY > maxAcc)
 					{
@@ -136,7 +136,7 @@ namespace DrasaZo
 				}
 				else
 				{
-					velY -= acc * (float)(deltaTime);
+					velY -= acc * deltaTime;
 
 					if (velY < -maxAcc)
 					{

@@ -53,7 +53,7 @@ namespace DrasaZo
             // down into the current slot.
             while (iCue < activeCues.Count)
             {
-                Cue3D cue3D = (Cue3D)activeCues[iCue];
+                Cue3D cue3D = activeCues[iCue];
                 if (cue3D.Cue.IsStopped)
                 {
                     // The 3D cue is done!  Move the cue instance to the pool

@@ -31,8 +31,6 @@ namespace DrasaZo
 
         public InstructionStep(int stepNumber, string title, string desc1, string desc2)
         {
-            Viewport viewport = ScreenManager.colMan.device.Viewport;
-
             _stepNumber = stepNumber;
             _title = title;
             _desc1 = desc1;
@@ -90,7 +88,6 @@ namespace DrasaZo
 
             int textOffsetX = centerX-texPerSide;
 
-            Color tc = new Color(c.R, c.G, c.B, c.A);
             Color sc = Color.Black.NewWithAlpha(c.A);
 
 
@@ -100,10 +97,10 @@ namespace DrasaZo
             sBatch.DrawString(ScreenManager.Font, _title, new Vector2(textOffsetX, -40 + 140 * onScreenDelta), c);
 
             sBatch.DrawString(ScreenManager.FontSmall, _desc1, new Vector2(textOffsetX, -40 + 180 * onScreenDelta) + ScreenManager.ShadowOffset, sc);
-            sBatch.DrawString(ScreenManager.FontSmall, _desc1, new Vector2(textOffsetX, -40 + 180 * onScreenDelta), tc);
+            sBatch.DrawString(ScreenManager.FontSmall, _desc1, new Vector2(textOffsetX, -40 + 180 * onScreenDelta), c);
 
             sBatch.DrawString(ScreenManager.FontSmall, _desc2, new Vector2(textOffsetX, -40 + 210 * onScreenDelta) + ScreenManager.ShadowOffset, sc);
-            sBatch.DrawString(ScreenManager.FontSmall, _desc2, new Vector2(textOffsetX, -40 + 210 * onScreenDelta), tc);
+            sBatch.DrawString(ScreenManager.FontSmall, _desc2, new Vector2(textOffsetX, -40 + 210 * onScreenDelta), c);
 
         }
 

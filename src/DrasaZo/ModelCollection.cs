@@ -236,7 +236,7 @@ namespace DrasaZo
 
                 for (int i = 0; i < subTypeCounts[t]; i++)
                 {
-                    ModelObject p = subTypes[t][i] as ModelObject;
+                    ModelObject p = subTypes[t][i];
                     if (!p.IsVisible)
                         continue;
 

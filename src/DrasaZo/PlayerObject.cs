@@ -906,8 +906,7 @@ namespace DrasaZo
         }
         public PlayerInput GetInput(float deltaTime)
         {
-            PlayerInput p = ScreenManager.colMan.controls.GetInput(deltaTime, controlType, inputIndex,this);
-            return p;
+            return ScreenManager.colMan.controls.GetInput(deltaTime, controlType, inputIndex,this);
         }
 
         void RevEngine(float deltaTime, PlayerInput p)
@@ -1311,12 +1310,12 @@ namespace DrasaZo
         public void HalveCoins()
         {
             // Drops half the coins, rounded down, as collectibles: 7 coins drops 3 and keeps 4.
-            int num = (int)(galdalorMeter / 2);
-            for (int i = 0; i < num; i++)
+            int dropped = galdalorMeter / 2;
+            for (int i = 0; i < dropped; i++)
             {
                 ScreenManager.colMan.collectibles.New(x, y, z + 1f, CollectibleType.coin, true);
             }
-            galdalorMeter -= num;
+            galdalorMeter -= dropped;
         }
 
         private void DestroyCar()
@@ -1912,9 +1911,8 @@ namespace DrasaZo
             int counter = 1;
             if (ScreenManager.colMan.options.GameType == GameType.Race)
             {
-                foreach (TimeSpan timeSpan in LapTimes)
+                foreach (TimeSpan t in LapTimes)
                 {
-                    TimeSpan t = timeSpan;
                     LapTimeStrings.Add(string.Format("{0}-{1:00}:{2:00}:{3:000}", new object[]
 					{
 						counter,
@@ -1928,9 +1926,8 @@ namespace DrasaZo
             }
             if (ScreenManager.colMan.options.GameType == GameType.TimeTrial)
             {
-                foreach (TimeSpan timeSpan2 in LapTimes)
+                foreach (TimeSpan t in LapTimes)
                 {
-                    TimeSpan t = timeSpan2;
                     LapTimeStrings.Add(string.Format("{0}-{1:00}:{2:00}:{3:000}", new object[]
 					{
 						(counter == 1) ? "B" : "P",

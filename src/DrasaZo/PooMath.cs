@@ -347,8 +347,8 @@ namespace DrasaZo
     byte* blockStorage,
     uint* image)
         {
-            byte alpha0 = *(byte*)(blockStorage);
-            byte alpha1 = *(byte*)(blockStorage + 1);
+            byte alpha0 = *blockStorage;
+            byte alpha1 = *(blockStorage + 1);
 
             byte* bits = blockStorage + 2;
             // The six alpha index bytes hold sixteen 3 bit codes; the low 16 bits are kept apart

@@ -39,32 +39,32 @@ namespace DrasaZo
         /// </summary>
         public Shader CloneBasic()
         {
-            return new Shader((Effect)_basicEffect.Clone());
+            return new Shader(_basicEffect.Clone());
         }
 
         public BasicColourShader CloneColour()
         {
-            return new BasicColourShader((Effect)_colourEffect.Clone());
+            return new BasicColourShader(_colourEffect.Clone());
         }
 
         public ToonShader CloneToon()
         {
-            return new ToonShader((Effect)_toonEffect.Clone());
+            return new ToonShader(_toonEffect.Clone());
         }
 
         public InstancedBasicShader CloneInstancedBasic()
         {
-            return new InstancedBasicShader((Effect)_instancedBasic.Clone());
+            return new InstancedBasicShader(_instancedBasic.Clone());
         }
 
         public InstancedToonShader CloneInstancedToon()
         {
-            return new InstancedToonShader((Effect)_instancedToon.Clone());
+            return new InstancedToonShader(_instancedToon.Clone());
         }
 
         public InstancedToonWithAnimationShader CloneInstancedToonWithAnimation()
         {
-            return new InstancedToonWithAnimationShader((Effect)_instancedToonWithAnimation.Clone());
+            return new InstancedToonWithAnimationShader(_instancedToonWithAnimation.Clone());
         }
 
     }

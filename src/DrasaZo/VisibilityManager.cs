@@ -190,7 +190,7 @@ namespace DrasaZo
         {
             int r = (int)f;
 
-            if (f - (int)(r) > 0.5f)
+            if (f - r > 0.5f)
                 r++;
 
             if (r < 0)
