@@ -159,7 +159,6 @@ namespace DrasaZo
             sHeight = screenHeight;
 
             float fov = MathHelper.PiOver4;
-            float covCenter = fov / 2;
 
 
             float nearClip = 1.0f;
@@ -441,9 +440,6 @@ namespace DrasaZo
 
         public void SetViewports()
         {
-            int sSpaceX = safeX * 2;
-            int sSpaceY = safeY * 2;
-
             // Arrays are resized to the human party count every call, so SetViewports must run
             // again whenever that count changes; Draw and DrawHUD index views, viewProjs,
             // safeRects and rects by the same player order.
@@ -476,9 +472,6 @@ namespace DrasaZo
                     Viewport original = device.Viewport;
                     Viewport adjusted = device.Viewport;
 
-                    // totalWidth holds the full viewport height and is never read below; each
-                    // split-screen pane is derived from adjusted instead.
-                    int totalWidth = original.Height;
                     // Two players stack top and bottom, each pane taking full width and half
                     // height, e.g. 1280x720 gives two 1280x360 panes at Y=0 and Y=360.
                     adjusted.Height = adjusted.Height / 2;

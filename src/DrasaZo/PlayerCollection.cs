@@ -496,7 +496,6 @@ namespace DrasaZo
                 // viewport. Example: a 1280-wide viewport with 4 members gives x = 640 - 400 + 100
                 // + 200j, so 340, 540, 740 and 940.
                 int xPos = GameStateManagement.ScreenManager.colMan.device.Viewport.Width / 2 - ((PartyPoints.listWidth * GameStateManagement.ScreenManager.colMan.players.InPartyPlayers.Length) / 2) + PartyPoints.halfListWidth + PartyPoints.listWidth * j;
-                int ySlide = 1;
                 int points = player.stats.racePoints;
                 string scoreString = ScoreDisplay.positions[player.stats.LastRacePosition] + (player.stats.racePoints > 0 ? " (+" + (points) + ")" : "");
                 // The label starts below the screen at y = 1000 and slides to its target. Each

@@ -219,8 +219,6 @@ namespace DrasaZo
 			
 			spriteBatch.Begin();
 			
-			Viewport fullScreen = graphicsDevice.Viewport;
-			
 			foreach (PlayerPosition pos in positions)
 			{
 				// A joined slot is tinted with its player colour but keeps the fade alpha from
@@ -354,8 +352,6 @@ namespace DrasaZo
 							GameStateManagement.ScreenManager.colMan.players.InitialiseBones();
 						}
 						
-						CarDetails cd = CarDetails.List[pos.player.carIndex];
-						
 						Matrix headBaseRotation = headTranslation * baseRotation;
 						p.Avatar.World = PlayerCollection.GaldalorMatrix * headBaseRotation;
 						
@@ -389,11 +385,6 @@ namespace DrasaZo
 		
 		public void DrawPlayerSplash(SpriteBatch spriteBatch, Color col)
 		{
-			Effect e = GameStateManagement.ScreenManager.colMan.MaskedSpriteShader;
-			Viewport fullScreen = GameStateManagement.ScreenManager.colMan.device.Viewport;
-			
-			Vector2 resolution = new Vector2(fullScreen.Width, fullScreen.Height);
-		
 			spriteBatch.Begin();
 			
 			foreach (PlayerPosition pos in positions)
@@ -429,10 +420,7 @@ namespace DrasaZo
 		
 		public void DrawPlayerAvatar(SpriteBatch spriteBatch, Color col)
 		{
-			Effect e = GameStateManagement.ScreenManager.colMan.MaskedSpriteShader;
 			Viewport fullScreen = GameStateManagement.ScreenManager.colMan.device.Viewport;
-			
-			Vector2 resolution = new Vector2(fullScreen.Width, fullScreen.Height);
 		
 			foreach (PlayerPosition pos in positions)
 			{

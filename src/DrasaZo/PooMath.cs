@@ -116,7 +116,6 @@ namespace DrasaZo
             // the default and returns red, matching 0 degrees.
             int i = (int)v;
 
-            int vi = i % 6;
             float f = v - (float)i;
 
             float f0 = 0;
@@ -324,8 +323,6 @@ namespace DrasaZo
         {
             UInt32 blockCountX = width / 4;
             UInt32 blockCountY = height / 4;
-            UInt32 blockWidth = (width < 4) ? width : 4;
-            UInt32 blockHeight = (height < 4) ? height : 4;
 
             for (UInt32 j = 0; j < blockCountY; j++)
             {
@@ -467,8 +464,6 @@ namespace DrasaZo
         {
             UInt32 blockCountX = width / 4;
             UInt32 blockCountY = height / 4;
-            UInt32 blockWidth = (width < 4) ? width : 4;
-            UInt32 blockHeight = (height < 4) ? height : 4;
 
             for (UInt32 j = 0; j < blockCountY; j++)
             {

@@ -112,28 +112,19 @@ namespace DrasaZo
             sBatch.DrawStringCentreAligned(fontSmall, "Awards", new Vector2(awardX, headingOffset), 0, c, sc);
 
             #region background lines
-            int count = 0;
             foreach (ResultTableLine l in lines)
             {
                 Vector2 pos = new Vector2(l.Pos.X + middle - ResultLine.Width / 2, l.Pos.Y);
                 sBatch.Draw(ResultLine, pos, c);
-
-                count++;
             }
 
             DrawPlayerCharacters(sBatch, ref c);
             #endregion
 
             #region colored result info text
-            count = 0;
-
             foreach (ResultTableLine l in lines)
             {
-                Vector2 pos = new Vector2(l.Pos.X + middle - ResultLine.Width / 2, l.Pos.Y);
-                
                 l.Draw(sBatch, ref c, ref sc, step, colourCount);
-
-                count++;
             }
             #endregion
 
