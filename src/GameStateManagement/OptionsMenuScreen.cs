@@ -142,14 +142,14 @@ namespace GameStateManagement
                         MathHelper.Clamp(ScreenManager.colMan.options.MusicVolume + 0.1f, 0.0f, 2.0f);
                 // Applied to the XACT category at once so the player hears the new level while
                 // adjusting it.
-                musicSounds.SetVolume((float)ScreenManager.colMan.options.MusicVolume);
+                musicSounds.SetVolume(ScreenManager.colMan.options.MusicVolume);
             }
 
             if (input.MenuLeft)
             {
                 ScreenManager.colMan.options.MusicVolume =
                         MathHelper.Clamp(ScreenManager.colMan.options.MusicVolume - 0.1f, 0.0f, 2.0f);
-                musicSounds.SetVolume((float)ScreenManager.colMan.options.MusicVolume);
+                musicSounds.SetVolume(ScreenManager.colMan.options.MusicVolume);
             }
 
         }
@@ -160,7 +160,7 @@ namespace GameStateManagement
             {
                 ScreenManager.colMan.options.SFXVolume =
                         MathHelper.Clamp(ScreenManager.colMan.options.SFXVolume + 0.1f, 0.0f, 2.0f);
-                sfxSounds.SetVolume((float)ScreenManager.colMan.options.SFXVolume);
+                sfxSounds.SetVolume(ScreenManager.colMan.options.SFXVolume);
                 // Plays a sample cue so the player can hear the new effects level.
                 ScreenManager.colMan.audioManager.soundBank.PlayCue("Bump");
             }
@@ -169,7 +169,7 @@ namespace GameStateManagement
             {
                 ScreenManager.colMan.options.SFXVolume =
                         MathHelper.Clamp(ScreenManager.colMan.options.SFXVolume - 0.1f, 0.0f, 2.0f);
-                sfxSounds.SetVolume((float)ScreenManager.colMan.options.SFXVolume);
+                sfxSounds.SetVolume(ScreenManager.colMan.options.SFXVolume);
                 ScreenManager.colMan.audioManager.soundBank.PlayCue("Bump");
             }
         }
@@ -242,19 +242,19 @@ namespace GameStateManagement
             SpriteBatch sb = ScreenManager.SpriteBatch;
             sb.Begin();
 
-            Vector2 musicVolPos = new Vector2(372, 131);
+            Vector2 volumeBackPos = new Vector2(372, 131);
             // Knob x is 372 + 56 + volume * 100, so volumes 0 to 2 map to 428 to 628 (1.0 gives
             // 528). Music sits on row y 144 and effects on row y 180.
-            Vector2 sfxVolPos = new Vector2(372 + 56 + ScreenManager.colMan.options.MusicVolume  * 100, 131 + 13);
-            Vector2 overscanVolPos = new Vector2(372 + 56 + ScreenManager.colMan.options.SFXVolume * 100, 131 + 49);
+            Vector2 musicKnobPos = new Vector2(372 + 56 + ScreenManager.colMan.options.MusicVolume  * 100, 131 + 13);
+            Vector2 sfxKnobPos = new Vector2(372 + 56 + ScreenManager.colMan.options.SFXVolume * 100, 131 + 49);
 
             Color textureColour = Color.White.NewWithAlpha(fade);
             Color selectedColour = Color.Yellow.NewWithAlpha(fade);
 
-            sb.Draw(volumeBack, musicVolPos, textureColour);
+            sb.Draw(volumeBack, volumeBackPos, textureColour);
 
-            sb.Draw(volumeKnob, sfxVolPos, selectedEntry == 0 ? selectedColour : textureColour);
-            sb.Draw(volumeKnob, overscanVolPos, selectedEntry == 1 ? selectedColour : textureColour);
+            sb.Draw(volumeKnob, musicKnobPos, selectedEntry == 0 ? selectedColour : textureColour);
+            sb.Draw(volumeKnob, sfxKnobPos, selectedEntry == 1 ? selectedColour : textureColour);
 
             Viewport viewport = ScreenManager.colMan.device.Viewport;
 
