@@ -231,9 +231,9 @@ namespace GameStateManagement
 
             Viewport viewport = ScreenManager.colMan.device.Viewport;
 
-            // Actually the screen centre; splash positions are offsets from it, running from (300,
+            // The screen centre; splash positions are offsets from it, running from (300,
             // -600) to (300, 600).
-            Vector2 fullSize = new Vector2(viewport.Width / 2, viewport.Height / 2);
+            Vector2 screenCenter = new Vector2(viewport.Width / 2, viewport.Height / 2);
 
             SpriteBatch sb = ScreenManager.SpriteBatch;
 
@@ -250,7 +250,7 @@ namespace GameStateManagement
                         sb.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.LinearClamp, DepthStencilState.Default,
                             RasterizerState.CullNone, maskedSpriteShader);
 
-                        sb.Draw(s.Tex, fullSize + s.Pos, null, s.Colour.NewWithAlpha(fade), s.Rot, s.Origin, s.Scale, SpriteEffects.None, 0);
+                        sb.Draw(s.Tex, screenCenter + s.Pos, null, s.Colour.NewWithAlpha(fade), s.Rot, s.Origin, s.Scale, SpriteEffects.None, 0);
 
                         sb.End();
                     }
@@ -258,7 +258,7 @@ namespace GameStateManagement
                     {
                         sb.Begin();
 
-                        sb.Draw(s.Tex, fullSize + s.Pos, null, s.Colour.NewWithAlpha(fade), s.Rot, s.Origin, s.Scale, SpriteEffects.None, 0);
+                        sb.Draw(s.Tex, screenCenter + s.Pos, null, s.Colour.NewWithAlpha(fade), s.Rot, s.Origin, s.Scale, SpriteEffects.None, 0);
 
                         sb.End();
                     }
@@ -273,7 +273,7 @@ namespace GameStateManagement
 
                     // The credit lines start at the bottom edge and rise 50 pixels per unit of
                     // tickCount.
-                    Vector2 pos = new Vector2(fullSize.X, viewport.Height - tickCount * 50);
+                    Vector2 pos = new Vector2(screenCenter.X, viewport.Height - tickCount * 50);
 
 
                     for (int i = 0; i < CreditLines.Length; ++i)
@@ -287,7 +287,7 @@ namespace GameStateManagement
             base.Draw(gameTime);
         }
 
-        private Texture2D fx()
+        private Texture2D CurrentTexture()
         {
             return texs[timeIndex];
         }

@@ -182,15 +182,15 @@ namespace GameStateManagement
         {
             float aspect = (float)this.ScreenManager.GraphicsDevice.Viewport.Width / (float)this.ScreenManager.GraphicsDevice.Viewport.Height;
             float FOV = MathHelper.PiOver4;
-            float cN = 1.0f;
-            float cF = 1500.0f;
+            float nearPlane = 1.0f;
+            float farPlane = 1500.0f;
 
             // Moves 10*dt of the remaining gap each frame; at 60 fps about a sixth. Above 0.1 s
             // per frame it would overshoot.
             float deltaAmount = deltaTime * 10.0f;
             GameStateManagement.ScreenManager.colMan.editCamPos += (GameStateManagement.ScreenManager.colMan.editCamTargetPos - GameStateManagement.ScreenManager.colMan.editCamPos) * deltaAmount;
             GameStateManagement.ScreenManager.colMan.view = Matrix.CreateLookAt(GameStateManagement.ScreenManager.colMan.editCamPos, new Vector3(GameStateManagement.ScreenManager.colMan.editCamPos.X, GameStateManagement.ScreenManager.colMan.editCamPos.Y, 0), new Vector3(0, 1, 0));
-            GameStateManagement.ScreenManager.colMan.proj = Matrix.CreatePerspectiveFieldOfView(FOV, aspect, cN, cF);
+            GameStateManagement.ScreenManager.colMan.proj = Matrix.CreatePerspectiveFieldOfView(FOV, aspect, nearPlane, farPlane);
         }
 
 

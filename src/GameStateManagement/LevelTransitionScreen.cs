@@ -262,7 +262,7 @@ namespace GameStateManagement
                     if ((options.WinnerTakesItAllEnabled) &&
                         (((options.GameLoopType == GameLoopType.Party) && (options.PartyRoundCount == options.MaxPartyRoundCount)) ||
                         ((options.GameLoopType != GameLoopType.Party) && (options.LevelCount == 4))) &&
-                        FristPlayerHasInsurmountableLeed())
+                        FirstPlayerHasInsurmountableLead())
                     {
                         this.ScreenManager.AddScreen(new WinnerTakesItAllScreen());
                     }
@@ -290,12 +290,12 @@ namespace GameStateManagement
             results.Draw(this.ScreenManager.SpriteBatch, color, ShadowColour);
 
             var prevViewport = GameStateManagement.ScreenManager.colMan.device.Viewport;
-            int Top = GameStateManagement.ScreenManager.colMan.resultsTable.top;
+            int tableTop = GameStateManagement.ScreenManager.colMan.resultsTable.top;
             int w = 300;
             int h = 160;
             // Dancing characters are drawn in a 300 by 160 viewport next to the table, cropped to
             // the screen, and the old viewport is put back afterwards.
-            var rect = new Rectangle(ResultsTable.positionX - w + 50, Top + 50, w, h).Crop(prevViewport.Bounds);
+            var rect = new Rectangle(ResultsTable.positionX - w + 50, tableTop + 50, w, h).Crop(prevViewport.Bounds);
             GameStateManagement.ScreenManager.colMan.device.Viewport = new Viewport(rect);
             GameStateManagement.ScreenManager.colMan.DancingGaldalors.Draw(this.ScreenManager.SpriteBatch, color);
             GameStateManagement.ScreenManager.colMan.device.Viewport = prevViewport;
@@ -309,17 +309,17 @@ namespace GameStateManagement
         static void PassOnPlayerControl()
         {
             if (GameStateManagement.ScreenManager.colMan.options.PlayerWithControl == null) return;
-            int ind = 0;
-            while (GameStateManagement.ScreenManager.colMan.players.InPartyHumanPlayers[ind] != GameStateManagement.ScreenManager.colMan.options.PlayerWithControl)
+            int playerIndex = 0;
+            while (GameStateManagement.ScreenManager.colMan.players.InPartyHumanPlayers[playerIndex] != GameStateManagement.ScreenManager.colMan.options.PlayerWithControl)
             {
-                ind++;
+                playerIndex++;
             }
-            ind++;
-            if (ind >= GameStateManagement.ScreenManager.colMan.players.InPartyHumanPlayers.Length)
+            playerIndex++;
+            if (playerIndex >= GameStateManagement.ScreenManager.colMan.players.InPartyHumanPlayers.Length)
             {
-                ind = 0;
+                playerIndex = 0;
             }
-            GameStateManagement.ScreenManager.colMan.options.PlayerWithControl = GameStateManagement.ScreenManager.colMan.players.InPartyHumanPlayers[ind];
+            GameStateManagement.ScreenManager.colMan.options.PlayerWithControl = GameStateManagement.ScreenManager.colMan.players.InPartyHumanPlayers[playerIndex];
             GameStateManagement.ScreenManager.colMan.resultsTable.SetPlayerWithControl(GameStateManagement.ScreenManager.colMan.options.PlayerWithControl);
         }
 
@@ -327,7 +327,7 @@ namespace GameStateManagement
         /// False with fewer than two human players; otherwise true when first is more than 2 party
         /// points clear of second.
         /// </summary>
-        private bool FristPlayerHasInsurmountableLeed()
+        private bool FirstPlayerHasInsurmountableLead()
         {
             var ordered = GameStateManagement.ScreenManager.colMan.players.InPartyHumanPlayers.OrderByDescending(p => p.PartyPoints.Total).ToArray();
             if (ordered.Length < 2)
@@ -335,8 +335,8 @@ namespace GameStateManagement
                 return false;
             }
 
-            int leed = ordered[0].PartyPoints.Total - ordered[1].PartyPoints.Total;
-            return leed > 2;
+            int lead = ordered[0].PartyPoints.Total - ordered[1].PartyPoints.Total;
+            return lead > 2;
         }
 
     }

@@ -62,13 +62,12 @@ namespace GameStateManagement
 
             if (IsActive)
             {
-                // Despite the name this holds seconds, so the tickCount > 1 check below waits one
-                // second.
-                float elaspedMillis = (float)gameTime.ElapsedGameTime.TotalSeconds;
+                // Seconds, so the tickCount > 1 check below waits one second.
+                float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-                this.tickCount += elaspedMillis;
+                this.tickCount += elapsed;
 
-                ScreenManager.colMan.resultsTable.Update(elaspedMillis);
+                ScreenManager.colMan.resultsTable.Update(elapsed);
 
                 // After one second the screen moves on by itself; Continue resets tickCount so the
                 // wait restarts if the screen stays.
