@@ -32,8 +32,8 @@ namespace GameStateManagement
         /// </summary>
         float logoY = -300;
         float offX = 0, offY = 0;
-        int checkerIndex = 0;
-        int galdalorIndex = 0;
+        int checkerScroll = 0;
+        int galdalorScroll = 0;
         /// <summary>
         /// One fixed pool of particles; particles are recycled in place by NewParticle rather than
         /// reallocated.
@@ -151,10 +151,10 @@ namespace GameStateManagement
                 }
                 // The offset counts down one pixel per frame and wraps at the texture width, so
                 // the tiling scrolls seamlessly.
-                checkerIndex--;
-                if (checkerIndex <= 0)
+                checkerScroll--;
+                if (checkerScroll <= 0)
                 {
-                    checkerIndex = checkerTexture.Width;
+                    checkerScroll = checkerTexture.Width;
                 }
             }
             else if (mode == BackgroundMode.Galdalors)
@@ -173,10 +173,10 @@ namespace GameStateManagement
                     galdalorColor.A = 16;
                 }
                 // Two pixels per frame, twice the checker scroll speed.
-                galdalorIndex -= 2;
-                if (galdalorIndex <= 0)
+                galdalorScroll -= 2;
+                if (galdalorScroll <= 0)
                 {
-                    galdalorIndex = galdalorTexture.Width;
+                    galdalorScroll = galdalorTexture.Width;
                 }
             }
             else
@@ -306,10 +306,10 @@ namespace GameStateManagement
                 {
                     for (int i = 0; i < tileX; i++)
                     {
-                        indX = -checkerIndex + i * checkerTexture.Width;
+                        indX = -checkerScroll + i * checkerTexture.Width;
                         // Both axes use the same offset, so the checker scrolls diagonally up and
                         // left.
-                        indY = -checkerIndex + y * checkerTexture.Height;
+                        indY = -checkerScroll + y * checkerTexture.Height;
                         ScreenManager.SpriteBatch.Draw(checkerTexture, new Vector2(indX, indY), checkerColor);
                     }
                 }
@@ -322,10 +322,10 @@ namespace GameStateManagement
                 {
                     for (int i = 0; i < tileX; i++)
                     {
-                        indX = -galdalorIndex + i * galdalorTexture.Width;
+                        indX = -galdalorScroll + i * galdalorTexture.Width;
                         // Y moves opposite to X: it starts one texture width up and rises with the
                         // offset, so the tiles scroll diagonally down and left.
-                        indY = -galdalorTexture.Width+galdalorIndex + y * galdalorTexture.Height;
+                        indY = -galdalorTexture.Width+galdalorScroll + y * galdalorTexture.Height;
                         ScreenManager.SpriteBatch.Draw(galdalorTexture, new Vector2(indX, indY), galdalorColor);
                     }
                 }

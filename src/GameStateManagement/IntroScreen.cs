@@ -63,7 +63,7 @@ namespace GameStateManagement
 
             introPlayed = false;
 
-            Vector2 mask3 = new Vector2(2.0f);
+            Vector2 maskedFromScale = new Vector2(2.0f);
 
             #region Intro
             // Indexed by timeIndex: entry 0 is empty because timeIndex starts at 0 and only
@@ -76,16 +76,16 @@ namespace GameStateManagement
                     new Splash(false, 8.50f, new Vector2(-100, -700), new Vector2(0, -150), Vector2.One, Vector2.One, 0.0f, 0.0f, Color.White, () => galdalorTex),
                     new Splash(false, 8.50f, new Vector2(100, 700), new Vector2(0, 150), Vector2.One, Vector2.One, 0.0f, 0.0f, Color.White, () => kartTex), //Hack - only because all Drift images are same size. easiest way to smooth scaling between.
                 },
-                new Splash[] {new Splash(true, 2.0f, new Vector2(100, 100), new Vector2(200, 200), mask3, new Vector2(2.1f), 0.0f, 0.0f, PooMath.mixedColours[0], () => ScreenManager.colMan.players.splashTexs[0], "Hazmat")},
-                new Splash[] {new Splash(true, 2.0f, new Vector2(100, 100), new Vector2(200, 200), mask3, new Vector2(2.3f), 0.0f, 0.0f, PooMath.mixedColours[7], () => ScreenManager.colMan.players.splashTexs[1], "Peaches")},
+                new Splash[] {new Splash(true, 2.0f, new Vector2(100, 100), new Vector2(200, 200), maskedFromScale, new Vector2(2.1f), 0.0f, 0.0f, PooMath.mixedColours[0], () => ScreenManager.colMan.players.splashTexs[0], "Hazmat")},
+                new Splash[] {new Splash(true, 2.0f, new Vector2(100, 100), new Vector2(200, 200), maskedFromScale, new Vector2(2.3f), 0.0f, 0.0f, PooMath.mixedColours[7], () => ScreenManager.colMan.players.splashTexs[1], "Peaches")},
                 new Splash[] {new Splash(false, 5.0f, new Vector2(100, 0), new Vector2(300, 0), new Vector2(1.8f), new Vector2(1.2f), 0.0f, 0.0f, Color.White, () => f1Tex, "The Hornet")},
-                new Splash[] {new Splash(true, 2.0f, new Vector2(100, 100), new Vector2(150, 100), mask3, new Vector2(2.6f), 0.0f, 0.0f, ScreenManager.colMan.players.galdalorColours[3], () => ScreenManager.colMan.players.splashTexs[3], "BrownBot")},
-                new Splash[] {new Splash(true, 2.0f, new Vector2(100, 100), new Vector2(200, 200), mask3, new Vector2(2.4f), 0.0f, 0.0f, ScreenManager.colMan.players.galdalorColours[2], () => ScreenManager.colMan.players.splashTexs[2], "Helmut")},
+                new Splash[] {new Splash(true, 2.0f, new Vector2(100, 100), new Vector2(150, 100), maskedFromScale, new Vector2(2.6f), 0.0f, 0.0f, ScreenManager.colMan.players.galdalorColours[3], () => ScreenManager.colMan.players.splashTexs[3], "BrownBot")},
+                new Splash[] {new Splash(true, 2.0f, new Vector2(100, 100), new Vector2(200, 200), maskedFromScale, new Vector2(2.4f), 0.0f, 0.0f, ScreenManager.colMan.players.galdalorColours[2], () => ScreenManager.colMan.players.splashTexs[2], "Helmut")},
                 new Splash[] {new Splash(false, 5.0f, new Vector2(100, 0), new Vector2(300, 0), new Vector2(1.2f), new Vector2(1.8f), 0.0f, 0.0f, Color.White, () => truckTex, "Truckasaurus")},
-                new Splash[] {new Splash(true, 2.0f, new Vector2(100, 0), new Vector2(200, 100), mask3, new Vector2(2.1f), 0.0f, 0.0f, PooMath.mixedColours[1], () => ScreenManager.colMan.players.splashTexs[4], "Berril")},
-                new Splash[] {new Splash(true, 2.0f, new Vector2(100, 100), new Vector2(200, 200), mask3, new Vector2(2.2f), 0.0f, 0.0f, PooMath.mixedColours[5], () => ScreenManager.colMan.players.splashTexs[6], "The Captain")},
+                new Splash[] {new Splash(true, 2.0f, new Vector2(100, 0), new Vector2(200, 100), maskedFromScale, new Vector2(2.1f), 0.0f, 0.0f, PooMath.mixedColours[1], () => ScreenManager.colMan.players.splashTexs[4], "Berril")},
+                new Splash[] {new Splash(true, 2.0f, new Vector2(100, 100), new Vector2(200, 200), maskedFromScale, new Vector2(2.2f), 0.0f, 0.0f, PooMath.mixedColours[5], () => ScreenManager.colMan.players.splashTexs[6], "The Captain")},
                 new Splash[] {new Splash(false, 5.0f, new Vector2(100, 0), new Vector2(300, 0), new Vector2(1.2f), new Vector2(1.4f), 0.0f, 0.0f, Color.White, () => caddyTex, "The Caddy")},
-                new Splash[] {new Splash(true, 2.0f, new Vector2(100, 0), new Vector2(250, 0), mask3, new Vector2(2.1f), 0.0f, 0.0f, PooMath.mixedColours[6], () => ScreenManager.colMan.players.splashTexs[5], "Joe")},
+                new Splash[] {new Splash(true, 2.0f, new Vector2(100, 0), new Vector2(250, 0), maskedFromScale, new Vector2(2.1f), 0.0f, 0.0f, PooMath.mixedColours[6], () => ScreenManager.colMan.players.splashTexs[5], "Joe")},
                 new Splash[] {new Splash(true, 2.0f, new Vector2(100, 100), new Vector2(100, 100), new Vector2(1.5f), new Vector2(2.5f), 0.0f, 0.0f, PooMath.mixedColours[2], () => ScreenManager.colMan.players.splashTexs[7], "Afro Chimp")},
                 new Splash[] {
                     new Splash(false, 5.0f, new Vector2(200, -700), new Vector2(200, 700), Vector2.One, Vector2.One, 0.0f, 0.0f, Color.White, () => battleTex),

@@ -34,13 +34,13 @@ namespace GameStateManagement
 
             if (IsActive == true)
             {
-                var c = ScreenManager.colMan;
+                var colMan = ScreenManager.colMan;
 
-                var d = (float)gameTime.ElapsedGameTime.TotalSeconds;
+                var elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-                c.wheels.Update(d);
+                colMan.wheels.Update(elapsed);
 
-                c.resultsTable.Update(d);
+                colMan.resultsTable.Update(elapsed);
 
 
             }

@@ -444,11 +444,11 @@ namespace GameStateManagement
                         }
 
                         // move up the name of the place they joined for their HUD
-                        Vector2 pos_ = new Vector2(
+                        Vector2 hudPosition = new Vector2(
                             pos.safeArea.Left + 10, pos.safeArea.Top + 10);
 
                         // add the human player to the HUD list
-                        ScreenManager.colMan.PartyHUD.Add(pos_, pos.player);
+                        ScreenManager.colMan.PartyHUD.Add(hudPosition, pos.player);
 
                         // assign player human as camera and controller source if not assigned
                         if (colMan.options.PlayerWithControl == null)
@@ -722,9 +722,9 @@ namespace GameStateManagement
 
             Color whiteAlpha = Color.White.NewWithAlpha(fade);
             // Shadows use half the fade alpha, so at full fade 255 they draw at 127.
-            Color whiteShadow = Color.White.NewWithAlpha((byte)(fade/2.0f));
+            Color whiteHalfAlpha = Color.White.NewWithAlpha((byte)(fade/2.0f));
             Color blackAlpha = Color.Black.NewWithAlpha(fade);
-            Color shadowAlpha = Color.Black.NewWithAlpha((byte)(fade/2.0f));
+            Color blackHalfAlpha = Color.Black.NewWithAlpha((byte)(fade/2.0f));
 
             playersDisplay.DrawPlayerSplash(ScreenManager.SpriteBatch, whiteAlpha);
 
@@ -740,7 +740,7 @@ namespace GameStateManagement
                     switch (pos.player.state)
                     {
                         case GameState.PlayerSelect:
-                            DrawCentreAligned("Select Character", new Vector2(area.X + area.Width / 2, area.Y), 0, whiteShadow, shadowAlpha);
+                            DrawCentreAligned("Select Character", new Vector2(area.X + area.Width / 2, area.Y), 0, whiteHalfAlpha, blackHalfAlpha);
 
 
                             string galdalorToDraw = ScreenManager.colMan.players.galdalorNames[pos.player.headIndex];
@@ -755,7 +755,7 @@ namespace GameStateManagement
                             
                             break;
                         case GameState.CarSelect:
-                            DrawCentreAligned("Select Car", new Vector2(area.X + area.Width / 2, area.Y), 0, whiteShadow, shadowAlpha);
+                            DrawCentreAligned("Select Car", new Vector2(area.X + area.Width / 2, area.Y), 0, whiteHalfAlpha, blackHalfAlpha);
 
                             DrawCarDetails(pos, new Vector2(area.X + area.Width - 120, area.Y + area.Height / 2), whiteAlpha, blackAlpha);
 
@@ -808,8 +808,8 @@ namespace GameStateManagement
 
         private void DrawRightAligned(string name, Vector2 centre, int heightOffset, Color c, Color b)
         {
-            Vector2 widthOffset = ScreenManager.FontSmall.MeasureString(name);
-            Vector2 pos = centre + new Vector2(-widthOffset.X, heightOffset);
+            Vector2 textSize = ScreenManager.FontSmall.MeasureString(name);
+            Vector2 pos = centre + new Vector2(-textSize.X, heightOffset);
             // The dark copy is drawn first, one pixel down and right, so it shows as a shadow
             // behind the text.
             this.ScreenManager.SpriteBatch.DrawString(ScreenManager.FontSmall, name, pos + Vector2.One,
@@ -820,7 +820,7 @@ namespace GameStateManagement
 
         private void DrawLeftAligned(string name, Vector2 centre, int heightOffset, Color c, Color b)
         {
-            Vector2 widthOffset = ScreenManager.FontSmall.MeasureString(name);
+            Vector2 textSize = ScreenManager.FontSmall.MeasureString(name);
             // Left-aligned text always starts 10 pixels right of centre, matching where the meters
             // and hearts begin.
             Vector2 pos = centre + new Vector2(10, heightOffset);
@@ -832,9 +832,9 @@ namespace GameStateManagement
 
         private void DrawCentreAligned(string name, Vector2 centre, int heightOffset, Color c, Color b)
         {
-            Vector2 widthOffset = ScreenManager.Font.MeasureString(name);
+            Vector2 textSize = ScreenManager.Font.MeasureString(name);
             // Half the measured width is taken off so the text centres on the point.
-            Vector2 pos = centre + new Vector2(-widthOffset.X / 2, heightOffset);
+            Vector2 pos = centre + new Vector2(-textSize.X / 2, heightOffset);
             this.ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, name, pos + Vector2.One,
                 b, 0, new Vector2(0, 0), 1, SpriteEffects.None, 0);
             this.ScreenManager.SpriteBatch.DrawString(ScreenManager.Font, name, pos,
