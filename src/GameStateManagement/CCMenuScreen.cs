@@ -71,7 +71,7 @@ namespace GameStateManagement
  			 base.Draw(gameTime);
 			 // Only the three tier entries have hints, so the Back entry (index 3) would index
 			 // past _hints.
-			 if (selectedEntry < 3)
+			 if (selectedEntry < _hints.Length)
 			 {
 				 Viewport vp = ScreenManager.colMan.device.Viewport;
 				 int hStart = vp.Width/2 - 250;
@@ -94,10 +94,9 @@ namespace GameStateManagement
 		/// </summary>
 		protected void DoSelectEntry()
 		{
-			var o = ScreenManager.colMan.options;
 			// Entries 0 to 2 map straight onto CCClass, so their order must match the enum and the
 			// ccStrings and _hints arrays.
-			o.Class = (CCClass)selectedEntry;
+			ScreenManager.colMan.options.Class = (CCClass)selectedEntry;
 			ScreenManager.MenuCrums.Add(ccStrings[selectedEntry]);
 			if (ScreenManager.colMan.options.GameLoopType == GameLoopType.Party)
 			{

@@ -66,9 +66,9 @@ namespace GameStateManagement
                 p.PauseSoundAndVibration();
             }
 
-            // Only bullets with subType 1 or 2 have their sound stopped. The cast assumes those
+            // Only Rocket and HeatSeeker bullets have their sound stopped. The cast assumes those
             // entries are BulletObject.
-            foreach (BaseObject b in ScreenManager.colMan.bullets.objects.Where(b => (b != null && (b.subType == 1 || b.subType == 2))))
+            foreach (BaseObject b in ScreenManager.colMan.bullets.objects.Where(b => (b != null && (b.subType == (int)BulletType.Rocket || b.subType == (int)BulletType.HeatSeeker))))
             {   
                 BulletObject obj = b as BulletObject;
                 obj.StopSound();

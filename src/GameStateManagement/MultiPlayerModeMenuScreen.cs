@@ -13,37 +13,36 @@ namespace GameStateManagement
 
             ScreenManager.MenuCrums.Add("Muliplayer");
 
-            MenuEntries.Add(new MenuEntry("Race Series", true, (DrasaZo.MenuGraphic)5, 0, 0, (Action)(() => DoSeries())));
-            MenuEntries.Add(new MenuEntry("Party", true, (DrasaZo.MenuGraphic)21, 0, 1, (Action)(() => DoParty())));
+            MenuEntries.Add(new MenuEntry("Race Series", true, MenuGraphic.RaceSeries, 0, 0, () => DoSeries()));
+            MenuEntries.Add(new MenuEntry("Party", true, MenuGraphic.Party, 0, 1, () => DoParty()));
 
-            MenuEntries.Add(new MenuEntry("Laps", true, (Func<int>)(() => ScreenManager.colMan.options.GetLapsTexture()), 1, 0, (Action)(() => ScreenManager.colMan.options.CycleLapCount())));
-            MenuEntries.Add(new MenuEntry("Party Rounds", true, (Func<int>)(() => GetRoundsTexture()), 1, 1, (Action)(() => ScreenManager.colMan.options.CyclePartyRoundCount())));
-            MenuEntries.Add(new MenuEntry("Items", true, (Func<int>)(() => ScreenManager.colMan.options.GetItemTexture()), 2, 0, (Action)(() => ScreenManager.colMan.options.CycleItemMode())));
+            MenuEntries.Add(new MenuEntry("Laps", true, () => ScreenManager.colMan.options.GetLapsTexture(), 1, 0, () => ScreenManager.colMan.options.CycleLapCount()));
+            MenuEntries.Add(new MenuEntry("Party Rounds", true, () => GetRoundsTexture(), 1, 1, () => ScreenManager.colMan.options.CyclePartyRoundCount()));
+            MenuEntries.Add(new MenuEntry("Items", true, () => ScreenManager.colMan.options.GetItemTexture(), 2, 0, () => ScreenManager.colMan.options.CycleItemMode()));
 
-            // Texture index 26 when HumanOnly is true and 27 when CPU racers are on; Penalties and
-            // WTA below use 28/29 and 30/31 the same way.
-            MenuEntries.Add(new MenuEntry("CPU Racers", true, (Func<int>)(() => 26 + Convert.ToInt32(!options.HumanOnly)), 2, 1,
-                (Action)(() => options.HumanOnly = !options.HumanOnly)));
+            // CPUOff when HumanOnly is true and CPUOn when CPU racers are on; Penalties and WTA
+            // below use their Off/On pairs the same way.
+            MenuEntries.Add(new MenuEntry("CPU Racers", true, () => (int)MenuGraphic.CPUOff + Convert.ToInt32(!options.HumanOnly), 2, 1,
+                () => options.HumanOnly = !options.HumanOnly));
 
             MenuEntries.Add(new MenuEntry("Penalties", true,
-                (Func<int>)(() => 28 + Convert.ToInt32(options.PenaltiesEnabled)), 3, 0,
-                (Action)(() => options.PenaltiesEnabled = !options.PenaltiesEnabled)));
+                () => (int)MenuGraphic.PenaltiesOff + Convert.ToInt32(options.PenaltiesEnabled), 3, 0,
+                () => options.PenaltiesEnabled = !options.PenaltiesEnabled));
 
             MenuEntries.Add(new MenuEntry("WTA", true,
-                (Func<int>)(() => 30 + Convert.ToInt32(options.WinnerTakesItAllEnabled)), 3, 1,
-                (Action)(() => options.WinnerTakesItAllEnabled = !options.WinnerTakesItAllEnabled)));
+                () => (int)MenuGraphic.WTAOff + Convert.ToInt32(options.WinnerTakesItAllEnabled), 3, 1,
+                () => options.WinnerTakesItAllEnabled = !options.WinnerTakesItAllEnabled));
         }
 
         /// <summary>
         /// Maps the round count to a texture index, assuming MaxPartyRoundCount is a multiple of 5:
-        /// 5 gives 22, 10 gives 23, 15 gives 24.
+        /// 5 gives Rounds5, 10 gives Rounds10, 15 gives Rounds15.
         /// </summary>
         private int GetRoundsTexture()
         {
             GameOptions options = ScreenManager.colMan.options;
-            int iRound = 22 + (options.MaxPartyRoundCount / 5) - 1;
             //-1 is for my "clever" textures
-            return iRound;
+            return (int)MenuGraphic.Rounds5 + (options.MaxPartyRoundCount / 5) - 1;
         }
 
         private void DoParty()
