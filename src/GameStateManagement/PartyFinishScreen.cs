@@ -26,19 +26,15 @@ namespace GameStateManagement
             TransitionOnTime = TimeSpan.FromSeconds(1.5);
             TransitionOffTime = TimeSpan.FromSeconds(0.5);
 
-            PlayerObject[] pArray = ScreenManager.colMan.players.InPartyPlayers;
-
             // OrderBy is stable, so players with equal CompPosition keep their InPartyPlayers
             // order.
-            PlayerObject[] playerArray = pArray.OrderBy(p => p.stats.CompPosition).ToArray();
+            PlayerObject[] playerArray = ScreenManager.colMan.players.InPartyPlayers.OrderBy(p => p.stats.CompPosition).ToArray();
 
             // With WinnerTakesItAll the podium follows lapPosition instead, and the series
             // ordering above is discarded.
             if (ScreenManager.colMan.options.WinnerTakesItAll)
             {
-                PlayerObject[] pArray2 = ScreenManager.colMan.players.InPartyPlayers;
-
-                playerArray = pArray2.OrderBy(p => p.lapPosition).ToArray();
+                playerArray = ScreenManager.colMan.players.InPartyPlayers.OrderBy(p => p.lapPosition).ToArray();
             }
 
             ScreenManager.colMan.DancingGaldalors.SetPlayers(playerArray, true);
@@ -96,8 +92,8 @@ namespace GameStateManagement
                     // The comparison uses the enum's numeric value. Only a higher value replaces
                     // the stored award; an equal or lower one leaves it unchanged, but the
                     // defaults are saved either way.
-                    if ((int) award >
-                        (int) cup.Awards[(int) ScreenManager.colMan.options.Class])
+                    if (award >
+                        cup.Awards[(int) ScreenManager.colMan.options.Class])
                     {
                         cup.Awards[(int) ScreenManager.colMan.options.Class] = award;
                     }

@@ -68,11 +68,8 @@ namespace GameStateManagement
         /// </summary>
         private void FinishRace()
         {
-            PlayerObject p;
-
-            foreach (PlayerObject j in ScreenManager.colMan.players.InPartyHumanPlayers)
+            foreach (PlayerObject p in ScreenManager.colMan.players.InPartyHumanPlayers)
             {
-                p = (PlayerObject)j;
                 p.state = GameState.Finished;
             }
 
@@ -89,8 +86,6 @@ namespace GameStateManagement
             base.OnSelectEntry(entryIndex);
 
 
-            PlayerObject p;
-            
             switch (entryIndex)
             {
                 // Sounds are restored only during a race or pre-race; the music, as on Back, in
@@ -98,9 +93,8 @@ namespace GameStateManagement
                 case 0: //Resume Race
                     if (ScreenManager.colMan.options.State == GameState.Race || ScreenManager.colMan.options.State == GameState.PreRace)
                     {
-                        foreach (PlayerObject j in ScreenManager.colMan.players.InGamePlayers)
+                        foreach (PlayerObject p in ScreenManager.colMan.players.InGamePlayers)
                         {
-                            p = (PlayerObject)j;
                             if (p.state != GameState.Finished)
                             {
                                 p.ResumeSounds();
@@ -139,15 +133,12 @@ namespace GameStateManagement
             base.OnCancel();
 
 
-            PlayerObject p;
-
             // Unlike Resume, Back restores player sounds only during Race, but it always restores
             // the music.
             if (ScreenManager.colMan.options.State == GameState.Race)
             {
-                foreach (PlayerObject j in ScreenManager.colMan.players.InGamePlayers)
+                foreach (PlayerObject p in ScreenManager.colMan.players.InGamePlayers)
                 {
-                    p = (PlayerObject)j;
                     if (p.state != GameState.Finished)
                     {
                         p.ResumeSounds();

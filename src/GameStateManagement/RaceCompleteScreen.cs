@@ -136,11 +136,8 @@ namespace GameStateManagement
         /// </summary>
         private void Finish()
         {
-            PlayerObject p;
-
-            foreach (PlayerObject j in ScreenManager.colMan.players.InGamePlayers)
+            foreach (PlayerObject p in ScreenManager.colMan.players.InGamePlayers)
             {
-                p = (PlayerObject)j;
                 p.stats.ClearRaceStats();
             }
 
