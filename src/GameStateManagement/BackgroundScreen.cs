@@ -369,7 +369,7 @@ namespace GameStateManagement
             // Breadcrumbs sit inside the safe area, one scaled line height above its bottom edge.
             Vector2 textPos = new Vector2(CollectionManager.safeX + 10, pp.BackBufferHeight - CollectionManager.safeY - font.LineSpacing * textScale.Y);
             Color textColour = Color.White.NewWithAlpha(0.1f);
-            foreach (string crumb in ScreenManager.MenuCrums)
+            foreach (string crumb in ScreenManager.MenuCrumbs)
             {
                 Vector2 size = font.MeasureString(crumb);
                 ScreenManager.SpriteBatch.DrawString(font, crumb, textPos, textColour, 0, Vector2.Zero, textScale, SpriteEffects.None, 0);

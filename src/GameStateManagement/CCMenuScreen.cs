@@ -97,7 +97,7 @@ namespace GameStateManagement
 			// Entries 0 to 2 map straight onto CCClass, so their order must match the enum and the
 			// ccStrings and _hints arrays.
 			ScreenManager.colMan.options.Class = (CCClass)selectedEntry;
-			ScreenManager.MenuCrums.Add(ccStrings[selectedEntry]);
+			ScreenManager.MenuCrumbs.Add(ccStrings[selectedEntry]);
 			if (ScreenManager.colMan.options.GameLoopType == GameLoopType.Party)
 			{
 				this.ScreenManager.AddScreen(new ModeMenuScreen());
@@ -115,7 +115,7 @@ namespace GameStateManagement
 		{
 			 base.OnCancel();
 			 // Drops the breadcrumb added when this screen was entered.
-			 ScreenManager.RemoveCrum();
+			 ScreenManager.RemoveCrumb();
 			 ExitScreen();
 		}
 

@@ -89,7 +89,7 @@ namespace GameStateManagement
         {
             base.OnCancel();
             // Pops this screen's breadcrumb along with the screen itself.
-            ScreenManager.RemoveCrum();
+            ScreenManager.RemoveCrumb();
 			ExitScreen();
         }
 

@@ -15,7 +15,7 @@ namespace GameStateManagement
         public MainMenuScreen()
         {
             // The main menu is the root, so the breadcrumb trail restarts here.
-            ScreenManager.MenuCrums.Clear();
+            ScreenManager.MenuCrumbs.Clear();
             // The grid coordinates put Play, Instructions, Options and Credits in row 0, with Exit
             // under Credits.
             MenuEntries.Add(new MenuEntry("Play", true, MenuGraphic.Play, 0, 0, () => PlayGame()));

@@ -11,7 +11,7 @@ namespace GameStateManagement
             // instance rather than reading ScreenManager.colMan.options again.
             GameOptions options = ScreenManager.colMan.options;
 
-            ScreenManager.MenuCrums.Add("Muliplayer");
+            ScreenManager.MenuCrumbs.Add("Muliplayer");
 
             MenuEntries.Add(new MenuEntry("Race Series", true, MenuGraphic.RaceSeries, 0, 0, () => DoSeries()));
             MenuEntries.Add(new MenuEntry("Party", true, MenuGraphic.Party, 0, 1, () => DoParty()));
@@ -48,7 +48,7 @@ namespace GameStateManagement
         private void DoParty()
         {
             GameOptions options = ScreenManager.colMan.options;
-            ScreenManager.MenuCrums.Add("-Party");
+            ScreenManager.MenuCrumbs.Add("-Party");
             ScreenManager.colMan.players.FillParty();
             options.GameLoopType = GameLoopType.Party;
             ScreenManager.AddScreen(new CCMenuScreen());
@@ -57,7 +57,7 @@ namespace GameStateManagement
         private void DoSeries()
         {
             GameOptions options = ScreenManager.colMan.options;
-            ScreenManager.MenuCrums.Add("-Series");
+            ScreenManager.MenuCrumbs.Add("-Series");
             ScreenManager.colMan.players.FillParty();
             options.GameLoopType = GameLoopType.Series;
             options.GameType = GameType.Race;
@@ -71,7 +71,7 @@ namespace GameStateManagement
             base.OnCancel();
             // The breadcrumb trail is cleared because going back restarts the menus from player
             // select.
-            ScreenManager.MenuCrums.Clear();
+            ScreenManager.MenuCrumbs.Clear();
             ScreenManager.colMan.options.State = GameState.PlayerSelect;
             ScreenManager.AddScreen(new PlayerSelectScreen());
             ExitScreen();

@@ -401,15 +401,15 @@ namespace GameStateManagement
             colMan.audioManager.soundBank.PlayCue("MenuMove");
         }
 
-        public static void DrawCentreAligned(string name, Vector2 centre, SpriteFont font, SpriteBatch sb, Color c, Color b)
+        public static void DrawCentreAligned(string name, Vector2 centre, SpriteFont font, SpriteBatch sb, Color colour, Color shadowColour)
         {
             Vector2 textSize = font.MeasureString(name);
             Vector2 stringPosition = centre + new Vector2(-textSize.X / 2, 0);
 
-            // The shadow is drawn first, one pixel down-right in colour b, then the text in c over
-            // it. Text is centred horizontally only, with centre.Y as its top.
-            sb.DrawString(font, name, stringPosition + Vector2.One, b);
-            sb.DrawString(font, name, stringPosition, c);
+            // The shadow is drawn first, one pixel down-right in shadowColour, then the text in
+            // colour over it. Text is centred horizontally only, with centre.Y as its top.
+            sb.DrawString(font, name, stringPosition + Vector2.One, shadowColour);
+            sb.DrawString(font, name, stringPosition, colour);
         }
 
         /// <summary>
@@ -426,16 +426,16 @@ namespace GameStateManagement
             }
         }
 
-        public static void RemoveCrum()
+        public static void RemoveCrumb()
         {
             // Calling this on an empty list does nothing.
-            if (MenuCrums.Count > 0)
+            if (MenuCrumbs.Count > 0)
             {
-                MenuCrums.RemoveAt(MenuCrums.Count - 1);
+                MenuCrumbs.RemoveAt(MenuCrumbs.Count - 1);
             }
 
         }
-        public static List<string> MenuCrums = new List<string>();
+        public static List<string> MenuCrumbs = new List<string>();
         
         public static bool IsLoading = false;
 

@@ -18,7 +18,7 @@ namespace GameStateManagement
         {
             // The breadcrumb is pushed on construction; OnCancel clears the whole list, so every
             // exit path must go through it to keep the trail in step.
-            ScreenManager.MenuCrums.Add("Single Player");
+            ScreenManager.MenuCrumbs.Add("Single Player");
 
             MenuEntries.Add(new MenuEntry("Race Series", true, MenuGraphic.RaceSeries, 0, 0,
                 delegate { DoRace(); }));
@@ -51,7 +51,7 @@ namespace GameStateManagement
             // filled with drivers before the cup menu opens.
             GameOptions options = ScreenManager.colMan.options;
             options.GameType = GameType.Race;
-            ScreenManager.MenuCrums.Add("-Series");
+            ScreenManager.MenuCrumbs.Add("-Series");
             ScreenManager.colMan.players.FillParty();
             options.GameLoopType = GameLoopType.Series;
             options.MaxPartyRoundCount = 5;
@@ -62,7 +62,7 @@ namespace GameStateManagement
         {
             GameOptions options = ScreenManager.colMan.options;
             options.GameType = GameType.Race;
-            GameStateManagement.ScreenManager.MenuCrums.Add("-Single Race");
+            GameStateManagement.ScreenManager.MenuCrumbs.Add("-Single Race");
             ScreenManager.colMan.players.FillParty();
             options.GameLoopType = GameLoopType.Single;
             options.MaxPartyRoundCount = 1;
@@ -76,7 +76,7 @@ namespace GameStateManagement
         {
             GameOptions options = ScreenManager.colMan.options;
             options.GameType = GameType.TimeTrial;
-            GameStateManagement.ScreenManager.MenuCrums.Add("-Time Trial");
+            GameStateManagement.ScreenManager.MenuCrumbs.Add("-Time Trial");
             options.GameLoopType = GameLoopType.Single;
             options.MaxPartyRoundCount = 1;
             ScreenManager.AddScreen(new CCMenuScreen());
@@ -91,7 +91,7 @@ namespace GameStateManagement
             // starts in the matching state.
             base.OnCancel();
             ScreenManager.colMan.options.State = GameState.PlayerSelect;
-            GameStateManagement.ScreenManager.MenuCrums.Clear();
+            GameStateManagement.ScreenManager.MenuCrumbs.Clear();
             ScreenManager.AddScreen(new PlayerSelectScreen());
             ExitScreen();
         }
