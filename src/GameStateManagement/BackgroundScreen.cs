@@ -290,7 +290,6 @@ namespace GameStateManagement
             Viewport rect = ScreenManager.GraphicsDevice.Viewport;
             Rectangle fullscreen = new Rectangle(0, 0, rect.Width, rect.Height);
             byte fade = TransitionAlpha;
-            float seconds = (float)gameTime.TotalGameTime.TotalSeconds;
             
             ScreenManager.SpriteBatch.Begin();
             

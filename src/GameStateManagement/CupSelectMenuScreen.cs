@@ -51,17 +51,11 @@ namespace GameStateManagement
         {
 			base.Draw(gameTime);
 			
-			byte alpha = TransitionAlpha;
-			Color col = Color.White.NewWithAlpha(alpha);
-			
 			
 			if (selectedEntry >= 0 && selectedEntry < ScreenManager.colMan.options.Tracks.RaceCups.Count && ScreenManager.colMan.options.GameLoopType != GameLoopType.Party)
 			{			
 				SpriteBatch spriteBatch = this.ScreenManager.SpriteBatch;
 				spriteBatch.Begin();
-				
-				int yOffset = ScreenManager.colMan.device.Viewport.Height / 2 + 128;
-				int xOffset = ScreenManager.colMan.device.Viewport.Width / 2 - 194;
 				
 				spriteBatch.End();
 			}

@@ -21,8 +21,6 @@ namespace GameStateManagement
         public FeedbackMenuScreen()
             : base("")
         {
-            GameOptions options = ScreenManager.colMan.options;
-            
             MenuEntries.Add(new MenuEntry("Send", true, MenuGraphic.FeedbackButton, 3, 0, () => SendFeedback()));
             MenuEntries.Add(new MenuEntry("Back", true, MenuGraphic.Back, 3, 1, () => OnCancel()));
             
@@ -185,7 +183,6 @@ namespace GameStateManagement
             ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2 / 3);
 
             byte transitionAlpha = TransitionAlpha;
-            float TotalSeconds = (float)gameTime.TotalGameTime.TotalSeconds;
 
             ScreenManager.SpriteBatch.Begin();
 

@@ -84,8 +84,6 @@ namespace GameStateManagement
         {
             base.Update(gameTime, otherScreenHasFocus, false);
 
-            float timeFactor = (float)gameTime.ElapsedGameTime.TotalSeconds;
-
             if (IsActive && TransitionAlpha == 255)
             {
                  if (!IsLoaded)
@@ -142,12 +140,8 @@ namespace GameStateManagement
         {
             // Draw the loading indicator.
             Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
-            Rectangle rec = new Rectangle(0, 0, viewport.Width, viewport.Height);
 
             ScreenManager.FadeBackBufferToBlack(TransitionAlpha);
-
-            byte fade = TransitionAlpha;
-            float timeFactor = (float)gameTime.TotalGameTime.TotalSeconds;
 
 
             SpriteBatch sb = ScreenManager.SpriteBatch;

@@ -266,8 +266,6 @@ namespace GameStateManagement
                     if (splash.IsMasked)
                     {
                         Effect softBorder = ScreenManager.colMan.MaskedSpriteShader;
-                        Viewport v = ScreenManager.colMan.device.Viewport;
-                        Vector2 resolution = new Vector2(v.Width, v.Height);
 
                         // Immediate sort mode applies the shader per draw call.
                         spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend,

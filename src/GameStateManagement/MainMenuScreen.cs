@@ -147,7 +147,6 @@ namespace GameStateManagement
         {
             // Read once so every colour in this frame uses the same alpha.
             byte TransitionAlpha = this.TransitionAlpha;
-            float totalTime = (float)gameTime.TotalGameTime.TotalSeconds;
             Color col = Color.White.NewWithAlpha(TransitionAlpha);
 
             

@@ -237,8 +237,6 @@ namespace GameStateManagement
 
             byte fade = TransitionAlpha;
 
-            float time = (float)gameTime.TotalGameTime.TotalSeconds;
-
             SpriteBatch sb = ScreenManager.SpriteBatch;
             sb.Begin();
 

@@ -194,8 +194,6 @@ namespace GameStateManagement
             // The controls image fades with the screen transition.
             byte fadeAlpha = TransitionAlpha;
 
-            float time = (float)gameTime.TotalGameTime.TotalSeconds;
-
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
 
             spriteBatch.Begin();

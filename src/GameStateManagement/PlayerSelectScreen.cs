@@ -161,7 +161,6 @@ namespace GameStateManagement
                 GetGamerTags();
 
                 // set up player colours for galdalors
-                float startPerc = 1f;
                 float lineOffset = 0f;
                 int pos = 0;
 
@@ -175,7 +174,6 @@ namespace GameStateManagement
                         playerObject.targetPosition = pos;
                         pos++;
 
-                        startPerc -= 0.01f;
                         // Race line offsets go up by 0.125 for each computer driver: 0, 0.125,
                         // 0.25, and so on.
                         playerObject.raceLineOffsetDelta = lineOffset;

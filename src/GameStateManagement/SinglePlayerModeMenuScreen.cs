@@ -36,9 +36,6 @@ namespace GameStateManagement
 
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
         {
-            // This value is computed but not used.
-            float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
-
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
         }
 
