@@ -210,12 +210,6 @@ namespace Box2D.Physics
             Mat22 RotAT = RotA.Transpose(); // Rotation Transposes
             Mat22 RotBT = RotB.Transpose(); // Rotation Transposes
 
-            Vector2 edgeA1 = RotA.col1; // Our first edge 
-            Vector2 edgeA2 = RotA.col2; // Our second edge
-
-            Vector2 edgeB1 = RotB.col1; // Other body's first edge
-            Vector2 edgeB2 = RotB.col2; // Other body's second edge
-
             // Compute the vector difference between the two bodies
             Vector2 diff = posB - posA;
             // get the vector difference in our bodies local space
@@ -294,10 +288,10 @@ namespace Box2D.Physics
 
             float frontOffset = 0.0f, sideOffset1 = 0.0f, sideOffset2 = 0.0f;
 
-            EdgeNumbers edge5 = EdgeNumbers.NO_EDGE;
-            EdgeNumbers edge7 = EdgeNumbers.NO_EDGE;
+            EdgeNumbers sideEdge1 = EdgeNumbers.NO_EDGE;
+            EdgeNumbers sideEdge2 = EdgeNumbers.NO_EDGE;
 
-            float front;
+            float side;
 
             // The chosen face is the reference. frontOffset places its plane, and the two side
             // planes bound its width. normal always points from A to B, so B faces negate it to
@@ -314,16 +308,16 @@ namespace Box2D.Physics
                     // Set the side normal facing directly
                     sideNormal = RotA.col2;
                     // find the offset of the normal
-                    front = MathPhysics.Dot(posA, sideNormal);
-                    // take the front and give it a negative
-                    sideOffset1 = -front + hA.Y;
-                    // take the front and give it a positive
-                    sideOffset2 = front + hA.Y;
+                    side = MathPhysics.Dot(posA, sideNormal);
+                    // take the side and give it a negative
+                    sideOffset1 = -side + hA.Y;
+                    // take the side and give it a positive
+                    sideOffset2 = side + hA.Y;
                     // set the edges being hit
-                    edge5 = EdgeNumbers.EDGE3;
-                    // edge5 and edge7 are the ids recorded on points cut by the first and second
+                    sideEdge1 = EdgeNumbers.EDGE3;
+                    // sideEdge1 and sideEdge2 are the ids recorded on points cut by the first and second
                     // side plane.
-                    edge7 = EdgeNumbers.EDGE1;
+                    sideEdge2 = EdgeNumbers.EDGE1;
                     
                     // Compute which edge of face B is the incident
                     ComputeIncidentEdge(ref incidentEdge, ref hB, ref posB, ref RotB, ref frontNormal);
@@ -340,14 +334,14 @@ namespace Box2D.Physics
                     // Set the side normal facing directly
                     sideNormal = RotA.col1;
                     // find the offset of the normal
-                    front = MathPhysics.Dot(posA, sideNormal);
-                    // take the front and give it a negative
-                    sideOffset1 = -front + hA.X;
-                    // take the front and give it a positive
-                    sideOffset2 = front + hA.X;
+                    side = MathPhysics.Dot(posA, sideNormal);
+                    // take the side and give it a negative
+                    sideOffset1 = -side + hA.X;
+                    // take the side and give it a positive
+                    sideOffset2 = side + hA.X;
                     // set the edges being hit
-                    edge5 = EdgeNumbers.EDGE2;
-                    edge7 = EdgeNumbers.EDGE4;
+                    sideEdge1 = EdgeNumbers.EDGE2;
+                    sideEdge2 = EdgeNumbers.EDGE4;
 
                     // Compute which edge of face B is the incident
                     ComputeIncidentEdge(ref incidentEdge, ref hB, ref posB, ref RotB, ref frontNormal);
@@ -365,14 +359,14 @@ namespace Box2D.Physics
                     // Set the side normal facing face A
                     sideNormal = RotB.col2;
                     // find the offset of the normal
-                    front = MathPhysics.Dot(posB, sideNormal);
-                    // take the front and give it a negative
-                    sideOffset1 = -front + hB.Y;
-                    // take the front and give it a positive
-                    sideOffset2 = front + hB.Y;
+                    side = MathPhysics.Dot(posB, sideNormal);
+                    // take the side and give it a negative
+                    sideOffset1 = -side + hB.Y;
+                    // take the side and give it a positive
+                    sideOffset2 = side + hB.Y;
                     // set the edges being hit
-                    edge5 = EdgeNumbers.EDGE3;
-                    edge7 = EdgeNumbers.EDGE1;
+                    sideEdge1 = EdgeNumbers.EDGE3;
+                    sideEdge2 = EdgeNumbers.EDGE1;
 
                     // Compute which edge of face A is the incident
                     ComputeIncidentEdge(ref incidentEdge, ref hA, ref posA, ref RotA, ref frontNormal);
@@ -390,14 +384,14 @@ namespace Box2D.Physics
                     // Set the side normal facing face A
                     sideNormal = RotB.col1;
                     // find the offset of the normal
-                    front = MathPhysics.Dot(posB, sideNormal);
-                    // take the front and give it a negative
-                    sideOffset1 = -front + hB.X;
-                    // take the front and give it a positive
-                    sideOffset2 = front + hB.X;
+                    side = MathPhysics.Dot(posB, sideNormal);
+                    // take the side and give it a negative
+                    sideOffset1 = -side + hB.X;
+                    // take the side and give it a positive
+                    sideOffset2 = side + hB.X;
                     // set the edges being hit
-                    edge5 = EdgeNumbers.EDGE2;
-                    edge7 = EdgeNumbers.EDGE4;
+                    sideEdge1 = EdgeNumbers.EDGE2;
+                    sideEdge2 = EdgeNumbers.EDGE4;
 
                     // Compute which edge of face A is the incident
                     ComputeIncidentEdge(ref incidentEdge, ref hA, ref posA, ref RotA, ref frontNormal);
@@ -407,7 +401,7 @@ namespace Box2D.Physics
 
             // Clip the segment from the incidentEdge against the orthognal lines
             // Store the number of clipped vertices in np
-            int np = ClipSegmentToLine(ref clipPoints1, incidentEdge, -sideNormal, sideOffset1, edge5);
+            int np = ClipSegmentToLine(ref clipPoints1, incidentEdge, -sideNormal, sideOffset1, sideEdge1);
 
             // If its less than 2 (Invalid)
             if (np < 2)
@@ -417,7 +411,7 @@ namespace Box2D.Physics
                 return 0;
             }
 
-            np = ClipSegmentToLine(ref clipPoints2, clipPoints1, sideNormal, sideOffset2, edge7);
+            np = ClipSegmentToLine(ref clipPoints2, clipPoints1, sideNormal, sideOffset2, sideEdge2);
 
             // If its less than 2 (Invalid)
             if (np < 2)
