@@ -21,7 +21,7 @@ namespace Box2D.Physics
 		Vector2 invScale;
 		Vector2 sizeFactor;
 		
-		List<RigidBody>[] grids;
+		List<RigidBody>[] cells;
 
 		public SpacialGrid (Vector2 _scale, Point _size)
 		{
@@ -33,11 +33,11 @@ namespace Box2D.Physics
 			// x=35 in cell 3.
 			sizeFactor = new Vector2(invScale.X * size.X, invScale.Y * size.Y);
 			
-			grids = new List<RigidBody>[size.X * _size.Y];
+			cells = new List<RigidBody>[size.X * _size.Y];
 			
 			for (int x = 0; x < _size.X * _size.Y; x++)
 			{
-				grids[x] = new List<RigidBody>();
+				cells[x] = new List<RigidBody>();
 			}
 		}
 		
@@ -56,7 +56,7 @@ namespace Box2D.Physics
 				for (int yy = spacePosition.Y; yy <= spaceBoundary.Y; yy++)
 				{
 					// Cells are stored row by row.
-					grids[(yy * size.X) + xx].Add(_body);
+					cells[(yy * size.X) + xx].Add(_body);
 				}
 			}
 		}
@@ -82,7 +82,7 @@ namespace Box2D.Physics
 			{
 				for (int yy = spacePosition.Y; yy <= spaceBoundary.Y; yy++)
 				{
-					foreach (RigidBody b in grids[(yy * size.X) + xx])
+					foreach (RigidBody b in cells[(yy * size.X) + xx])
 					{
 						if (!allBodies.Contains(b)) allBodies.Add(b);
 					}
@@ -97,9 +97,9 @@ namespace Box2D.Physics
 		/// </summary>
 		public void Clear()
 		{
-			foreach (List<RigidBody> rb in grids)
+			foreach (List<RigidBody> cell in cells)
 			{
-				rb.Clear();
+				cell.Clear();
 			}
 		}
 	}
