@@ -21,7 +21,7 @@ namespace DrasaZo
         protected IInstancedShader[] effects;
         protected ToonShader[] singleEffects;
         public Model[] models; //models are what hold all our actual level guff.
-        protected Vector4 lightPostion;
+        protected Vector4 lightPosition;
         protected float[] heights;
         public Texture2D[] textures;
         public int[] techniques;

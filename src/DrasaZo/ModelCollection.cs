@@ -17,7 +17,7 @@ namespace DrasaZo
     public class ModelCollection : BaseCollection
     {
         protected ToonShader[] effects;
-        protected Vector4 lightPostion;
+        protected Vector4 lightPosition;
 
         public Model[] models;
         protected float[] heights;
